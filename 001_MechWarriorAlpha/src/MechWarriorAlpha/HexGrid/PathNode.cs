@@ -1,0 +1,100 @@
+using System;
+
+namespace NortaZo.HexGrid
+{
+    public class PathNode : IComparable<PathNode>, IEquatable<PathNode>
+    {
+        public int X;
+        public int Y;
+        public NodeStatus Status;
+        private PathNode _parent;
+        private int _totalCost;
+        private int _costFromStart;
+        private int _estimatedCostToDestination;
+        private double _dot;
+        
+
+        public PathNode Parent
+        {
+            get { return _parent; }
+        }
+        public int TotalCost
+        {
+            get { return _totalCost; }
+        }
+        public int CostFromStart
+        {
+            get { return _costFromStart; }
+        }
+        public int EstimatedCostToDestination
+        {
+            get { return _estimatedCostToDestination; }
+        }
+        public bool IsOpen
+        {
+            get { return Status == NodeStatus.Open; }
+        }
+        public bool IsClosed
+        {
+            get { return Status == NodeStatus.Closed; }
+        }
+
+        public PathNode(int x, int y)
+        {
+            X = x;
+            Y = y;
+            Reset();
+        }
+        public void MarkAsOpen()
+        {
+            Status = NodeStatus.Open;
+            _parent = null;
+            _totalCost = _costFromStart = _estimatedCostToDestination = 0;
+            _dot = 0.0;
+        }
+        public void MarkAsOpen(PathNode parent, int costFromStart, int costToDest, double dot)
+        {
+            Status = NodeStatus.Open;
+            _parent = parent;
+            _costFromStart = costFromStart;
+            _estimatedCostToDestination = costToDest;
+            _totalCost = costFromStart + costToDest;
+            _dot = dot;
+        }
+        public void UpdateOpenNode(PathNode parent, int costFromStart, double dot)
+        {
+            _parent = parent;
+            _costFromStart = costFromStart;
+            _totalCost = costFromStart + _estimatedCostToDestination;
+            _dot = dot;
+        }
+        public void CloseNode()
+        {
+            Status = NodeStatus.Closed;
+        }
+
+        public void Reset()
+        {
+            Status = NodeStatus.Unknown;
+        }
+
+        #region IComparable<PathNode> Members
+
+        public int CompareTo(PathNode that)
+        {
+            int c = this._dot.CompareTo(that._dot);
+            return c;
+        }
+
+        #endregion
+
+        #region IEquatable<PathNode> Members
+
+        public bool Equals(PathNode that)
+        {
+            return this.X == that.X && this.Y == that.Y;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+namespace NortaZo.Graphics
+{
+    public enum GameState
+    {
+        None,
+        Edit,
+        Play,
+        Next,
+        Menu,
+        Kill
+    }
+}

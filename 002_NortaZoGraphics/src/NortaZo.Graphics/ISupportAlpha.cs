@@ -1,0 +1,7 @@
+namespace NortaZo.Graphics
+{
+    public interface ISupportAlpha
+    {
+        float Alpha { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.Xna.Framework.Graphics;
+
+namespace NortaZo.Graphics
+{
+    public interface ISupportColor
+    {
+        Color Color { get; set; }
+    }
+}

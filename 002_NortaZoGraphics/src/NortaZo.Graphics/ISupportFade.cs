@@ -1,0 +1,10 @@
+using System;
+
+namespace NortaZo.Graphics
+{
+    public interface ISupportFade
+    {
+        FadeDirection Direction { get; set; }
+        TimeSpan Duration { get; set; }
+    }
+}

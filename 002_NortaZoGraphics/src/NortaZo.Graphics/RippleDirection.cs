@@ -1,0 +1,8 @@
+namespace NortaZo.Graphics
+{
+    public enum RippleDirection
+    {
+        Outward,
+        Inward
+    }
+}

@@ -1,0 +1,10 @@
+namespace NortaZo.Graphics
+{
+    public enum ScreenState
+    {
+        TransitionOn,
+        Active,
+        TransitionOff,
+        Hidden,
+    }
+}

@@ -1,0 +1,8 @@
+namespace NortaZo.Graphics
+{
+    public enum TextureCoordType
+    {
+        Wedge,
+        Round
+    }
+}

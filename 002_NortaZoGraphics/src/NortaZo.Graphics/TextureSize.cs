@@ -1,0 +1,9 @@
+namespace NortaZo.Graphics
+{
+    public enum TextureSize
+    {
+        Small,
+        Medium,
+        Large
+    }
+}

@@ -1,0 +1,211 @@
+using System;
+using Microsoft.Xna.Framework.Input;
+using NortaZo.Graphics;
+using NortaZo.Core;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace TD
+{
+    public class LevelEditScreen : GameScreen
+    {
+        private Level _level;
+        private List<ParticleSystem> _particleSystems = new List<ParticleSystem>();
+        private GamePadState _previousGamePadState = TDGame.Instance.GamePadState;
+        private KeyboardState _previousKeyboardState = Keyboard.GetState();
+        private bool _subFormShown = false;
+        private SpriteFont _hudFont;
+        private bool _drawTeleportLines = true;
+        private BuildTileType _buildTileType;
+
+        bool _startingTeleport = false;
+        TeleportEntranceTile _selectedTeleportEntrance;
+
+        public LevelEditScreen() : base(TDGame.Instance.Camera)
+        {
+        }
+
+        public override void LoadContent()
+        {
+            base.LoadContent();
+
+            _hudFont = GraphicsManager.Instance.Content.Load<SpriteFont>(@"fonts\diagnostics");
+
+            // create a level with a default grid
+            _level = new Level(new LevelProperties(new Grid(Grid.DefaultGridWidth, Grid.DefaultGridHeight, true)), null);
+
+            // hook in particle systems
+            _particleSystems.Add(TeleportEntranceTile.TeleportEntranceParticleSystem);
+            _particleSystems.Add(TeleportExitTile.TeleportExitParticleSystem);
+
+            // lift the camera up for the level edit screen
+            TDGame.Instance.Camera.OrbitUp(-0.6f);
+        }
+
+        public override void ExitScreen(bool disposeWhenRemoving)
+        {
+            base.ExitScreen(disposeWhenRemoving);
+
+            TDGame.Instance.Camera.Reset();
+        }
+
+        public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+        {
+            GameState state = GameState;
+            TimeSpan totalTime = gameTime.TotalGameTime;
+            TimeSpan elapsedTime = gameTime.ElapsedGameTime;
+            base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+
+            // update level
+            _level.Update(ref totalTime, ref elapsedTime);
+
+            Matrix view = TDGame.Instance.Camera.View;
+            Matrix projection = TDGame.Instance.Camera.Projection;
+            foreach (ParticleSystem particleSystem in _particleSystems)
+            {
+                // set camera matrices
+                particleSystem.SetCamera(ref view, ref projection);
+
+                particleSystem.Update(ref totalTime, ref elapsedTime);
+            }
+
+            GameState = state;
+        }
+
+        public override void Draw(GameTime gameTime)
+        {
+            GraphicsManager.Instance.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.None);
+            GraphicsManager.Instance.LineBatch.Begin();
+
+            _level.Render();
+
+            // draw particle systems
+            RenderState renderState = GraphicsManager.Instance.GraphicsDevice.RenderState;
+            ParticleSystem.SetParticleRenderStates(renderState);
+            foreach (ParticleSystem particleSystem in _particleSystems)
+            {
+                particleSystem.Render();
+            }
+
+            int y = 0;
+
+            if (!TDGame.Instance.Paused)
+            {
+                // draw instructions
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "ESC: Quit",
+                    new Vector2(0, y), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "N  : New",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "L  : Load",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "S  : Save",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "P  : Properties",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "T  : Toggle Teleport Lines",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "1  : Grid Tile",
+                    new Vector2(0, y += 32), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "2  : Spawn Tile",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "3  : Exit Tile",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "4  : No Build Tile",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "5  : Teleport Tile",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "6  : Empty Tile",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+
+
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "Lft: Draw Tile",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+                GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "Rgt: Erase Tile or Cancel",
+                    new Vector2(0, y += 16), Color.WhiteSmoke);
+                        
+            }
+            else
+            {
+                if (!_subFormShown)
+                {
+                    GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "Grid Editor is Paused.  Hit ESC to Unpause.",
+                        new Vector2(0, y), Color.WhiteSmoke);
+                }
+            }
+
+            // explanation of how to create teleports
+            if (_buildTileType == BuildTileType.Teleport)
+            {
+                if (_startingTeleport)
+                {
+                    GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "Click to Add or Select a Teleport Entrance",
+                        new Vector2(0, Grid.DefaultGridHeight * 24), Color.WhiteSmoke);
+                }
+                else
+                {
+                    // draw line to cursor
+                    Vector3 start = _selectedTeleportEntrance._worldPosition;
+                    Vector3 end = _level.Cursor.GridPosition._worldPosition;
+                    Color color = Color.LimeGreen;
+                    GraphicsManager.Instance.LineBatch.DrawLine(ref start, ref end, ref color);
+
+                    GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "Click to Add or Select a Teleport Exit",
+                        new Vector2(0, Grid.DefaultGridHeight * 24), Color.WhiteSmoke);
+                }
+            }
+
+            if (_drawTeleportLines)
+            {
+                // draw line across teleports
+                foreach (ExitTile exit in _level.Grid.ExitTiles)
+                {
+                    if (exit is TeleportEntranceTile)
+                    {
+                        TeleportEntranceTile teleEntrance = exit as TeleportEntranceTile;
+                        foreach (TeleportExitTile teleExit in teleEntrance.ValidTeleportExits)
+                        {
+                            Vector3 start = teleEntrance._worldPosition;
+                            Vector3 end = teleExit._worldPosition;
+                            Color startColor = Color.GreenYellow;
+                            Color endColor = Color.Tomato;
+                            GraphicsManager.Instance.LineBatch.DrawLine(ref start, ref end, ref startColor, ref endColor);
+                        }
+                    }
+                }
+            }
+
+            GraphicsManager.Instance.SpriteBatch.End();
+            GraphicsManager.Instance.LineBatch.End();
+
+            _level.Cursor.AllowRoamingCursor = true;
+            _level.Cursor.ShowMouseCursor = true;
+            _level.Cursor.RenderMouseCursor();
+
+        }
+
+        protected override void Dispose(bool all)
+        {
+            if (!_isDisposed)
+            {
+                if (_level != null)
+                {
+                    _level.Dispose();
+                    _level = null;
+                }
+                if (_hudFont != null)
+                {
+                    _hudFont = null;
+                }
+                if(_selectedTeleportEntrance != null)
+                {
+                    _selectedTeleportEntrance = null;
+                }
+            }
+
+            base.Dispose(all);
+            _isDisposed = true;
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using NortaZo.Graphics;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace TD {
+	public class StealthCreep : Creep, IStealth {
+		private static ParticleSettings _particleSettings;
+		private static ParticleSettings _deathParticleSettings;
+		private static ParticleSystem _particleSystem;
+		private static ParticleSystem _deathParticleSystem;
+		
+		public static ParticleSettings ParticleSettings {
+			get {
+				if(_particleSettings == null) {
+					_particleSettings = new ParticleSettings();
+					_particleSettings.TextureName = "Textures/Particles/creep_particle_white";
+					_particleSettings.MaxParticles = 2000;
+					_particleSettings.Duration = TimeSpan.FromSeconds(0.5);
+					_particleSettings.DurationRandomness = 1.5f;
+					_particleSettings.EmitterVelocitySensitivity = 0.1f;
+					_particleSettings.MinHorizontalVelocity = -0.75f;
+					_particleSettings.MaxHorizontalVelocity = 0.75f;
+					_particleSettings.MinVerticalVelocity = -0.75f;
+					_particleSettings.MaxVerticalVelocity = 0.75f;
+					_particleSettings.MinColor = Color.Thistle;
+					_particleSettings.MinColor.A = 64;
+					_particleSettings.MaxColor = Color.DarkOrchid;
+					_particleSettings.MaxColor.A = 128;
+					_particleSettings.MinRotateSpeed = 0.0f;
+					_particleSettings.MaxRotateSpeed = 0.0f;
+					_particleSettings.MinStartSize = 2f;
+					_particleSettings.MaxStartSize = 3f;
+					_particleSettings.MinEndSize = 2f;
+					_particleSettings.MaxEndSize = 3.5f;
+					_particleSettings.SourceBlend = Blend.SourceAlphaSaturation;
+					_particleSettings.DestinationBlend = Blend.InverseSourceAlpha;
+				}
+				return _particleSettings;
+			}
+		}
+		
+		public static ParticleSettings DeathParticleSettings {
+			get {
+				if(_deathParticleSettings == null) {
+					_deathParticleSettings = new ParticleSettings();
+					_deathParticleSettings.TextureName = "Textures/Particles/creep_particle_white";
+					_deathParticleSettings.MaxParticles = 10000;
+					_deathParticleSettings.Duration = TimeSpan.FromSeconds(0.95);
+					_deathParticleSettings.DurationRandomness = 0.25f;
+					_deathParticleSettings.Gravity = new Microsoft.Xna.Framework.Vector3(0, 0, 0);
+					_deathParticleSettings.EmitterVelocitySensitivity = 0.4f;
+					_deathParticleSettings.MinHorizontalVelocity = -1.25f;
+					_deathParticleSettings.MaxHorizontalVelocity = 1.55f;
+					_deathParticleSettings.MinVerticalVelocity = -1.25f;
+					_deathParticleSettings.MaxVerticalVelocity = 1.55f;
+					_deathParticleSettings.MinColor = Color.Thistle;
+					_deathParticleSettings.MinColor.A = 64;
+					_deathParticleSettings.MaxColor = Color.DarkOrchid;
+					_deathParticleSettings.MaxColor.A = 128;
+					_deathParticleSettings.MinRotateSpeed = 0.0f;
+					_deathParticleSettings.MaxRotateSpeed = 0.0f;
+					_deathParticleSettings.MinStartSize = 0.65f;
+					_deathParticleSettings.MaxStartSize = 0.75f;
+					_deathParticleSettings.MinEndSize = 0.85f;
+					_deathParticleSettings.MaxEndSize = 0.95f;
+					_deathParticleSettings.SourceBlend = Blend.SourceAlphaSaturation;
+					_deathParticleSettings.DestinationBlend = Blend.InverseSourceAlpha;
+				}
+				return _deathParticleSettings;
+			}
+		}
+		
+		public static ParticleSystem ParticleSystem {
+			get {
+				if(_particleSystem == null) {
+					_particleSystem = new ParticleSystem(TDGame.Instance, TDGame.Instance.Camera, TDGame.Instance.GraphicsManager.Content, ParticleSettings);
+				}
+				return _particleSystem;
+			}
+		}
+		
+		public static ParticleSystem DeathParticleSystem {
+			get {
+				if(_deathParticleSystem == null) {
+					_deathParticleSystem = new ParticleSystem(TDGame.Instance, TDGame.Instance.Camera, TDGame.Instance.GraphicsManager.Content, DeathParticleSettings);
+				}
+				return _deathParticleSystem;
+			}
+		}
+		
+		public StealthCreep (CreepSpawn spawn, GridTile spawnTile, GridTile exitTile, Grid grid, float health, int payout) 
+			: base(spawn, spawnTile, exitTile, grid, health, payout, 4, ParticleSystem, DeathParticleSystem) {
+			CreepType = CreepType.Stealth;
+		}
+		
+		public StealthCreep (CreepSpawn spawn, GridTile spawnTile, GridTile exitTile, Grid grid, float health, int payout, ParticleSystem particleSystem, ParticleSystem deathParticleSystem) 
+			: base(spawn, spawnTile, exitTile, grid, health, payout, 4, particleSystem, deathParticleSystem) {
+			CreepType = CreepType.Stealth;
+		}
+	}
+}

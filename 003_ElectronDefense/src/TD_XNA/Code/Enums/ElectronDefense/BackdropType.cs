@@ -1,0 +1,8 @@
+namespace TD
+{
+    public enum BackdropType
+    {
+        Shifting,
+        Scrolling
+    }
+}

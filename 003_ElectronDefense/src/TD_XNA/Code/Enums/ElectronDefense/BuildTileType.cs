@@ -1,0 +1,7 @@
+namespace TD
+{
+    public enum BuildTileType
+    {
+        Grid, Spawn, Exit, NoBuild, Teleport, Empty
+    }
+}

@@ -1,0 +1,17 @@
+namespace TD
+{
+    public enum CreepState
+    {
+        Spawning,
+        Alive,
+        Escaping,
+        Escaped,
+        Destroying,
+        Destroyed,
+        TeleportingOut,
+        TeleportingHold,
+        TeleportingIn,
+        Exploding,
+        Exploded
+    }
+}

@@ -1,0 +1,9 @@
+namespace TD
+{
+    public enum FadeDirection
+    {
+        None,
+        Out,
+        In
+    }
+}

@@ -1,0 +1,10 @@
+namespace TD
+{
+    public enum FadeState
+    {
+        Off,
+        FadingIn,
+        On,
+        FadingOut
+    }
+}

@@ -1,0 +1,10 @@
+namespace TD
+{
+    public enum GameProgress
+    {
+        Building,
+        CreepStart,
+        Defending,
+        CreepEnd
+    }
+}

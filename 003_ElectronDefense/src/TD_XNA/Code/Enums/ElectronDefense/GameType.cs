@@ -1,0 +1,11 @@
+namespace TD
+{
+    public enum GameType
+    {
+        CampaignNormal,
+        PuzzleNormal,
+        EternalNormal,
+        Tutorial,
+        Trial,
+    }
+}

@@ -1,0 +1,10 @@
+namespace TD
+{
+    public enum InputMode
+    {
+        Build,
+        Nothing,
+        Selected,
+        Sell
+    }
+}

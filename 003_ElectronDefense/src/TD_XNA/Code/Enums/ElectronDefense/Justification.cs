@@ -1,0 +1,7 @@
+namespace TD
+{
+    public enum Justification
+    {
+        Left, Center, Right
+    }
+}

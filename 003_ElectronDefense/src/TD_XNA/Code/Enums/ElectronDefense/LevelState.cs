@@ -1,0 +1,11 @@
+namespace TD
+{
+    public enum LevelState
+    { 
+        Active,
+        Completing,
+        Complete,
+        Failing,
+        Failed
+    }
+}

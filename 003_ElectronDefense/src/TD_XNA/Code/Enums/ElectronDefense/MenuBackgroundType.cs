@@ -1,0 +1,7 @@
+namespace TD
+{
+    public enum MenuBackgroundType
+    {
+        Individual, Fixed
+    }
+}

@@ -1,0 +1,8 @@
+namespace TD
+{
+    public enum MenuOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+}

@@ -1,0 +1,7 @@
+namespace TD
+{
+    public enum PopupDirection
+    {
+        Top, Right, Bottom, Left, None
+    }
+}

@@ -1,0 +1,7 @@
+namespace TD
+{
+    public enum PositionAnchor
+    {
+        Left, Center, Right
+    }
+}

@@ -1,0 +1,7 @@
+namespace TD
+{
+    internal enum PulseState
+    {
+        On, Off
+    }
+}

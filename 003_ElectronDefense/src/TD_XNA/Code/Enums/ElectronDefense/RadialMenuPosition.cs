@@ -1,0 +1,13 @@
+namespace TD
+{
+    public enum RadialMenuPosition
+    {
+        Center,
+        Top,
+        TopRight,
+        BottomRight,
+        Bottom,
+        BottomLeft,
+        TopLeft
+    }
+}

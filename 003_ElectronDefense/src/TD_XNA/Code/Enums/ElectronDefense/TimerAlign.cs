@@ -1,0 +1,10 @@
+namespace TD
+{
+    public enum TimerAlign
+    {
+        Left,
+        Right,
+        Top,
+        Bottom
+    }
+}

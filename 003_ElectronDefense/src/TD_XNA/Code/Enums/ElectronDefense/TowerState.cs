@@ -1,0 +1,11 @@
+namespace TD
+{
+    public enum TowerState
+    {
+        Building,
+        Active,
+        Upgrading,
+        Selling,
+        Sold
+    }
+}

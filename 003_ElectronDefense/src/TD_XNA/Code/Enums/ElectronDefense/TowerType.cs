@@ -1,0 +1,13 @@
+namespace TD
+{
+    public enum TowerType
+    {
+        Wall,
+        Gun,
+        Freeze,
+        Laser,
+        Boost,
+        Burn,
+        Teleport
+    }
+}
