@@ -32,6 +32,13 @@ namespace NortaZo.Graphics
                 case EffectType.ZoomBlur: effect = new ZoomBlurEffectWrapper(); break;
                 case EffectType.LightStreak: effect = new LightStreak(); break;
                 case EffectType.ShiftingBackdrop: effect = new ShiftingBackdropEffectWrapper(); break;
+                case EffectType.Bloom: effect = new LightStreak(); break;
+                case EffectType.Phong:
+                case EffectType.FuzzyEdge:
+                case EffectType.Mesh: effect = new EdgeFuzzEffectWrapper(); break;
+                case EffectType.AlphaTestedGridTile:
+                case EffectType.Diffuse: effect = new GridTileEffectWrapper(); break;
+                case EffectType.RippleGridTile: effect = new RippleEffectWrapper(); break;
             }
             return effect;
         }

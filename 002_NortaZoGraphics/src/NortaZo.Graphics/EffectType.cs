@@ -17,6 +17,13 @@ namespace NortaZo.Graphics
         DirectionalBlur,
         ZoomBlur,
         LightStreak,
-        ShiftingBackdrop
+        ShiftingBackdrop,
+        Bloom,
+        Phong,
+        FuzzyEdge,
+        Mesh,
+        AlphaTestedGridTile,
+        RippleGridTile,
+        Diffuse
     }
 }

@@ -7,6 +7,27 @@ namespace NortaZo.Graphics
         Play,
         Next,
         Menu,
-        Kill
+        Kill,
+        PickLevel,
+        ConfirmLevel,
+        NextLevel,
+        LevelQuit,
+        Loading,
+        Completed,
+        Unloaded,
+        Credits,
+        MainMenu,
+        RestartLevel,
+        Exiting,
+        ExcludeFromPause,
+        ActiveIntro,
+        Confirmed,
+        Forgotten,
+        Back,
+        Reset,
+        Closed,
+        Active,
+        ActiveNeedsRemoved,
+        TransitioningOff
     }
 }

@@ -3,6 +3,8 @@ namespace NortaZo.Graphics
     public enum RippleDirection
     {
         Outward,
-        Inward
+        Inward,
+        RightLeft,
+        TopToBottom
     }
 }

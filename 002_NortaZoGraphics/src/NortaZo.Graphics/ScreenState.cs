@@ -6,5 +6,6 @@ namespace NortaZo.Graphics
         Active,
         TransitionOff,
         Hidden,
+        Running,
     }
 }

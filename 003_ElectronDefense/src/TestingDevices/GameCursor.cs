@@ -32,7 +32,7 @@ namespace TD
             {
                 if (_ongridEffect == null)
                 {
-                    _ongridEffect = EffectFactory.Create(EffectType.SpinEffect);
+                    _ongridEffect = EffectFactory.Create(EffectType.Spin);
                     SpinEffectWrapper effectWrapper = _ongridEffect as SpinEffectWrapper;
                     effectWrapper.TexturePath = CONTENT_TEXTURE_BACK;
                     effectWrapper.SpinningTexturePath = CONTENT_TEXTURE_FORE;

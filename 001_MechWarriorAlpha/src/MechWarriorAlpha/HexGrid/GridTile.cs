@@ -169,7 +169,7 @@ namespace NortaZo.HexGrid
             VectorPolygon.CreateHexagon(ref p, Grid.TileRadius, 30, ref _polygon);
             VertexPositionColorTextureShapes.CreatePolygon(ref _worldPosition,
                                                            _polygon.Points,
-                                                           TextureCoordType.Square,
+                                                           TextureCoordType.Wedge,
                                                            ref _wedgeTriangles);
             VertexPositionColorTextureShapes.CreatePolygon(ref _worldPosition,
                                                            _polygon.Points,
