@@ -25,12 +25,14 @@ ZERO_DB = 180  # XACT's volume byte for 0 dB
 
 
 def xgs():
-    # Header (77 bytes), then per category 10 bytes, then the category names.
+    # Header (77 bytes; tool and format version 42, XNA 3.1's XGS), then per category 10 bytes, then the category names.
     cats_offset = 77
     names_offset = cats_offset + 10 * len(CATEGORIES)
     header = struct.pack("<4sHHHIIB7H11I", b"XGSF", 42, 42, 0, 0, 0, 1,
                          len(CATEGORIES), 0, 0, 0, 0, 0, 0,
                          cats_offset, 0, 0, 0, 0, 0, names_offset, 0, 0, 0, 0)
+    # Category: max instances (255: no limit), fade in, fade out, crossfade, parent (none), volume,
+    # flags (2 public, 1 background music).
     cats = b"".join(struct.pack("<BHHBHBB", 255, 0, 0, 0, 0xFFFF, ZERO_DB,
                                 2 | (1 if name == "Music" else 0))
                     for name in CATEGORIES)
