@@ -45,7 +45,7 @@ namespace NortaZo.Graphics
                     var height = presentation.BackBufferHeight;
                     var backBufferFormat = presentation.BackBufferFormat;
                     _renderTarget = new RenderTarget2D(GraphicsDevice, width, height,
-                        1, backBufferFormat, RenderTargetUsage.DiscardContents);
+                        false, backBufferFormat, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.DiscardContents);
                 }
                 return _renderTarget;
             }

@@ -54,7 +54,7 @@ namespace NortaZo.Graphics
                 throw new ArgumentNullException("graphicsDevice");
             this.graphicsDevice = graphicsDevice;
 
-            _effect = new BasicEffect(graphicsDevice, null);
+            _effect = new BasicEffect(graphicsDevice);
 
             _effect.VertexColorEnabled = true;
             _effect.TextureEnabled = false;
@@ -62,7 +62,7 @@ namespace NortaZo.Graphics
             _effect.World = Matrix.Identity;
             _effect.View = _camera.View;
             _effect.Projection = camera.Projection;
-            _vertexDeclaration = new VertexDeclaration(graphicsDevice, VertexPositionColor.VertexElements);
+            _vertexDeclaration = VertexPositionColor.VertexDeclaration;
             vertices = new VertexPositionColor[maxVertexCount];
         }
 

@@ -182,7 +182,7 @@ namespace NortaZo.Graphics
             }
             GraphicsManager.Instance.SpriteBatch.Draw(_blankTexture,
                                  new Rectangle(0, 0, viewport.Width, viewport.Height),
-                                 new Color(0, 0, 0, (byte)alpha));
+                                 new Color((byte)0, (byte)0, (byte)0, (byte)alpha));
 
             GraphicsManager.Instance.SpriteBatch.End();
         }

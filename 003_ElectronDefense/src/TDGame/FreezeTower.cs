@@ -94,8 +94,8 @@ namespace TD
                     _freezeTowerL1ParticleSettings.MinVerticalVelocity = -0.5f;
                     _freezeTowerL1ParticleSettings.MaxVerticalVelocity = 1.5f;
 
-                    _freezeTowerL1ParticleSettings.MinColor = Microsoft.Xna.Framework.Graphics.Color.LightCyan;
-                    _freezeTowerL1ParticleSettings.MaxColor = Microsoft.Xna.Framework.Graphics.Color.DarkCyan;
+                    _freezeTowerL1ParticleSettings.MinColor = Microsoft.Xna.Framework.Color.LightCyan;
+                    _freezeTowerL1ParticleSettings.MaxColor = Microsoft.Xna.Framework.Color.DarkCyan;
 
                     _freezeTowerL1ParticleSettings.MinRotateSpeed = -3.0f;
                     _freezeTowerL1ParticleSettings.MaxRotateSpeed = 3.0f;
@@ -152,8 +152,8 @@ namespace TD
                     _freezeTowerL1RingParticleSettings.MinVerticalVelocity = -2.5f;
                     _freezeTowerL1RingParticleSettings.MaxVerticalVelocity = 2.5f;
 
-                    _freezeTowerL1RingParticleSettings.MinColor = Microsoft.Xna.Framework.Graphics.Color.LightCyan;
-                    _freezeTowerL1RingParticleSettings.MaxColor = Microsoft.Xna.Framework.Graphics.Color.DarkCyan;
+                    _freezeTowerL1RingParticleSettings.MinColor = Microsoft.Xna.Framework.Color.LightCyan;
+                    _freezeTowerL1RingParticleSettings.MaxColor = Microsoft.Xna.Framework.Color.DarkCyan;
 
                     _freezeTowerL1RingParticleSettings.MinRotateSpeed = -5.25f;
                     _freezeTowerL1RingParticleSettings.MaxRotateSpeed = 5.25f;

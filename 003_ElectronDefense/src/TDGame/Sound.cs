@@ -15,8 +15,8 @@ namespace TD
         private static WaveBank _wavebank = null;
         private static SoundBank _soundbank = null;
 
-        private static AudioCategory _musicCategory = null;
-        private static AudioCategory _effectsCategory = null;
+        private static AudioCategory _musicCategory = default;
+        private static AudioCategory _effectsCategory = default;
 
         private static bool _muted = false;
 

@@ -160,7 +160,7 @@ namespace NortaZo.Graphics
 
                 _random.NextBytes(bytes);
 
-                Texture2D newNoiseTexture = new Texture2D(GraphicsManager.Instance.GraphicsDevice, texDim, texDim, 0, TextureUsage.Linear, SurfaceFormat.Alpha8);
+                Texture2D newNoiseTexture = new Texture2D(GraphicsManager.Instance.GraphicsDevice, texDim, texDim, true, SurfaceFormat.Alpha8);
                 newNoiseTexture.SetData<byte>(bytes);
                 NoiseTexture = newNoiseTexture;
             }

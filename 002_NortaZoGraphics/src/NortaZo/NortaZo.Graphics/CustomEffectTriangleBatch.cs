@@ -52,7 +52,7 @@ namespace NortaZo.Graphics
         public CustomEffectTriangleBatch(Game game)
         {
             _graphicsDevice = GraphicsManager.Instance.GraphicsDevice;
-            _vertexDeclaration = new VertexDeclaration(_graphicsDevice, VertexPositionColorTexture.VertexElements);
+            _vertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
             _vertices = new VertexPositionColorTexture[_maxVertexCount];
         }
 

@@ -37,10 +37,10 @@ namespace NortaZo.Graphics
             _graphicsDevice = GraphicsManager.Instance.GraphicsDevice;
             if (_graphicsDevice == null) throw new ArgumentNullException("graphicsDevice");
 
-            _vertexDeclaration = new VertexDeclaration(_graphicsDevice, VertexPositionColor.VertexElements);
+            _vertexDeclaration = VertexPositionColor.VertexDeclaration;
             _vertices = new VertexPositionColor[MaxVertexCount];
 
-            _effect = new BasicEffect(_graphicsDevice, null);
+            _effect = new BasicEffect(_graphicsDevice);
             _effect.VertexColorEnabled = true;
             _effect.TextureEnabled = false;
             _effect.LightingEnabled = false;

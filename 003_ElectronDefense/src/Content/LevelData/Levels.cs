@@ -12,7 +12,6 @@ using Microsoft.Xna.Framework.Graphics;
 using NortaZo.Core;
 using NortaZo.Graphics;
 using NortaZo.Graphics.AnimSys;
-using Color = Microsoft.Xna.Framework.Graphics.Color;
 using System.Collections.Generic;
 
 namespace TD

@@ -12,7 +12,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using Keys = Microsoft.Xna.Framework.Input.Keys;
-using Color = Microsoft.Xna.Framework.Graphics.Color;
 using Button = Microsoft.Xna.Framework.Input.Buttons;
 
 using Graphics = NortaZo.Graphics;

@@ -28,7 +28,7 @@ namespace NortaZo.Graphics
             {
                 if (_defaultBasicEffect == null || _defaultBasicEffect.IsDisposed)
                 {
-                    _defaultBasicEffect = new BasicEffect(GraphicsManager.Instance.GraphicsDevice, null);
+                    _defaultBasicEffect = new BasicEffect(GraphicsManager.Instance.GraphicsDevice);
                 }
                 return _defaultBasicEffect;
             }

@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.Graphics;
 using NortaZo.Graphics;
 using T = TD.TowerType;
 using NortaZo.Graphics.AnimSys;
-using C = Microsoft.Xna.Framework.Graphics.Color;
+using C = Microsoft.Xna.Framework.Color;
 
 namespace TD
 {

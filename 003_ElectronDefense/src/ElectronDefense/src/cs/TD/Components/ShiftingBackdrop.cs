@@ -60,7 +60,7 @@ namespace TD
             (_effect as ShiftingBackdropEffectWrapper).Layer2Texture = texture2;
             (_effect as ShiftingBackdropEffectWrapper).Layer3Texture = texture3;
 
-            _vertexDeclaration = new VertexDeclaration(TDGame.Instance.GraphicsDevice, VertexPositionColor.VertexElements);
+            _vertexDeclaration = VertexPositionColor.VertexDeclaration;
         }
 
         public override void Update(ref TimeSpan time, ref TimeSpan elapsedTime)

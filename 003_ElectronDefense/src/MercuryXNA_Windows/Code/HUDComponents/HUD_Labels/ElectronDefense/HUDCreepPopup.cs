@@ -31,7 +31,7 @@ namespace TD
         private Vector2 _previousPosition;
         private HUDLabelInteger _targetBank;
 
-        Color _color_DarkLightBlue = new Microsoft.Xna.Framework.Graphics.Color(106, 168, 207);
+        Color _color_DarkLightBlue = new Microsoft.Xna.Framework.Color(106, 168, 207);
 
         #endregion Fields
 
