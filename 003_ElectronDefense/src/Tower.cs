@@ -118,7 +118,7 @@ namespace TD
             {
                 ModelType modelType = (_shape as TowerShape).ModelType;
 
-                if (modelType == ModelType.None)
+                if (modelType == ModelType.Nothing)
                 {
                     modelType = ModelType.Base3Leg;
                 }

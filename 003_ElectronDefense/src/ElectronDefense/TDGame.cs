@@ -394,7 +394,7 @@ namespace TD
 				if( (GameType != GameType.EternalNormal) && 
 					(_gameLevel >= Levels.LevelCount( GameType )) )
 				{
-					if (GameType == GameType.Campaign)
+					if (GameType == GameType.CampaignNormal)
 					{
 						if (screen is TitleScreen)
 						{
@@ -456,7 +456,7 @@ namespace TD
 
 				(nextScreen as LevelLoadScreen).Message = levelInfo.LevelName;
 
-				if (GameType == TD.GameType.Campaign)
+				if (GameType == TD.GameType.CampaignNormal)
 				{
 					Instance.Player.LastPlayedCampaignLevel = Instance.GameLevel;
 				}

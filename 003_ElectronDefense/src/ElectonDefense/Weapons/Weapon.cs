@@ -8,7 +8,7 @@ namespace TD
 {
     public class Weapon : BasicSceneItem, IUpgrade
     {
-        private StringableValue<int> _cost;
+        private StringableValue<int> _cost = new StringableValue<int>();
         private Tower _tower;
         private ITargetable _currentTarget;
         private float _damage;

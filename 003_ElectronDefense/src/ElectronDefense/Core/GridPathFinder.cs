@@ -85,7 +85,7 @@ namespace TD
                 if (_position == _wayPoint && !_pathFinder.Complete)
                 {
                     _pathFinder.GetNextWaypoint(out row, out column);
-                    GridTile tile = _grid.GetGridTile(column, row);
+                    GridTile tile = (GridTile)_grid.GetGridTile(column, row);
                     _wayPoint.X = tile._worldPosition.X;
                     _wayPoint.Y = tile._worldPosition.Y;
                     _wayPoint.Z = tile._worldPosition.Z;
@@ -115,7 +115,7 @@ namespace TD
 
             foreach (PathNode node in _pathFinder._path)
             {
-                GridTile tile = _grid.GetGridTile(node.Y, node.X);
+                GridTile tile = (GridTile)_grid.GetGridTile(node.Y, node.X);
                 Vector3 end = new Vector3();
                 end.X = tile._worldPosition.X;
                 end.Y = tile._worldPosition.Y;
@@ -127,12 +127,12 @@ namespace TD
 
         public bool PathBlocked(ref Vector3 startLocation, ref Vector3 endLocation)
         {
-            GridTile startTile = _grid.WorldToGrid(ref startLocation);
+            GridTile startTile = (GridTile)_grid.WorldToGrid(ref startLocation);
             if (!_grid.IsTileClear(startTile.Row, startTile.Column))
             {
                 return false;
             }
-            GridTile endTile = _grid.WorldToGrid(ref endLocation);
+            GridTile endTile = (GridTile)_grid.WorldToGrid(ref endLocation);
 
             Vector3 currentPosition = startTile._worldPosition;
             Vector3 distance = endTile._worldPosition;
@@ -146,10 +146,10 @@ namespace TD
                 currentPosition.X += distance.X;
                 currentPosition.Y += distance.Y;
                 currentPosition.Z += distance.Z;
-                GridTile gridTile = _grid.WorldToGrid(ref currentPosition);
+                GridTile gridTile = (GridTile)_grid.WorldToGrid(ref currentPosition);
                 if (gridTile.Equals(startTile))
                     continue;
-                startTile = _grid[gridTile.Y, gridTile.X];
+                startTile = (GridTile)_grid[gridTile.Y, gridTile.X];
 
                 if (startTile.Equals(endTile))
                     break;

@@ -30,6 +30,11 @@ namespace TD
     {
       Value = value;
     }
+
+    public static explicit operator T(StringableValue<T> value)
+    {
+      return value.Value;
+    }
   }
 
   public class StringableDigit

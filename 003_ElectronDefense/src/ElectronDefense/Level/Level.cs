@@ -294,9 +294,6 @@ namespace TD
 
         _levelProperties.Grid = newGrid;
 
-        List<SpawnTile> spawnTiles = newGrid.ValidSpawnTiles;
-        List<ExitTile> exitTiles = newGrid.ValidExitTiles;
-        List<CoinSpawnTile> coinSpawnTiles = newGrid.ValidCoinSpawnTiles;
       }
       #endregion
 
@@ -364,7 +361,7 @@ namespace TD
         }
       }
 
-      if (_levelProperties.BackdropType == BackdropType.Static)
+      if (_levelProperties.BackdropType == BackdropType.Shifting)
       {
         _backdropSceneItem = new HierarchicalSceneItem(_tdGame.Camera, new ShiftingBackdrop(_levelProperties.Backdrop));
         _backdropSceneItem.Center.X = 0.5f;

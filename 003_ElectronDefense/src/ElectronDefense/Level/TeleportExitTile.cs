@@ -174,7 +174,7 @@ namespace TD
       }
     }
 
-    protected DiscParticleEmitter _particleEmitter = null;
+    protected DiscParticleEmitter _particleEmitter;
 
     public TeleportExitTile()
       : base()
@@ -204,7 +204,7 @@ namespace TD
     {
       foreach (Cell cell in ValidTeleportEntranceLocations)
       {
-        GridTile tile = grid.GetGridTile(cell.Row, cell.Col);
+        GridTile tile = (GridTile)grid.GetGridTile(cell.Row, cell.Col);
         if (tile is TeleportEntranceTile == false)
           throw new Exception("Bad TeleportEntranceTile Location");
         ValidTeleportEntrances.Add(tile as TeleportEntranceTile);

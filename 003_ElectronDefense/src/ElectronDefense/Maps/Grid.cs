@@ -192,9 +192,9 @@ namespace TD
             Vector2 firstScreenCoord = new Vector2(0, 0);
             Vector2 secndScreenCoord = new Vector2(_gridTileSize, 0);
             Vector3 firstWorldCoord = default(Vector3);
-            ScreenToWorld(ref firstScreenCoord, ref firstWorldCoord);
+            ScreenToWorld(ref firstScreenCoord, out firstWorldCoord);
             Vector3 secndWorldCoord = default(Vector3);
-            ScreenToWorld(ref secndScreenCoord, ref secndWorldCoord);
+            ScreenToWorld(ref secndScreenCoord, out secndWorldCoord);
             float distanceToTileCenter;
             Vector3.Distance(ref firstWorldCoord, ref secndWorldCoord, out distanceToTileCenter);
 
@@ -203,7 +203,7 @@ namespace TD
 
             Vector2 startingScreenPosition = new Vector2(startX, startY);
             Vector3 startingWorldPosition = default(Vector3);
-            ScreenToWorld(ref startingScreenPosition, ref startingWorldPosition);
+            ScreenToWorld(ref startingScreenPosition, out startingWorldPosition);
 
             for (int row = 0; row < _height; row++)
             {
@@ -395,7 +395,7 @@ namespace TD
                     {
                         foreach (ExitTile exit in ExitTiles)
                         {
-                            if (TryFindPath(_pathFinder, spawn, exit, ref distance))
+                            if (TryFindPath(_pathFinder, spawn, exit, out distance))
                             {
                                 if (!_validExitTiles.ContainsKey(spawn))
                                     _validExitTiles.Add(spawn, new List<ExitTile>());
@@ -420,7 +420,7 @@ namespace TD
                     {
                         foreach (SpawnTile spawn in SpawnTiles)
                         {
-                            if (TryFindPath(_pathFinder, spawn, exit, ref distance))
+                            if (TryFindPath(_pathFinder, spawn, exit, out distance))
                             {
                                 if (!_validSpawnTiles.ContainsKey(exit))
                                     _validSpawnTiles.Add(exit, new List<SpawnTile>());

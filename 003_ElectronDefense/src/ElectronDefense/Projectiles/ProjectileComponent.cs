@@ -104,7 +104,7 @@ namespace TD
 		
 		public int AddProjectile(ref Projectile projectile)
 		{
-			Projectile p = null;
+			Projectile p;
 			projectile.Copy(out p);
 			
 			p.Active = true;

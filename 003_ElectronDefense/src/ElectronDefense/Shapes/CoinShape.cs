@@ -58,7 +58,7 @@ namespace TD
           _modelType = value;
           
           // Remove the ModelWrapper if there is no ModelType
-          if (_modelType == ModelType.None)
+          if (_modelType == ModelType.Nothing)
           {
             _modelWrapper = null;
           }

@@ -399,7 +399,7 @@ namespace TD
 					_totalTime += gameTime.ElapsedGameTime;
 
 					//if its time to spawn creeps, don't run game item updates
-					if (_level.State == LevelState.Defending)
+					if (_level.State == LevelState.Active)
 					{
 						if (_sendCreeps)
 						{
@@ -772,7 +772,7 @@ namespace TD
 				{
 					if (_inputMode == InputMode.Build &&
 						(gridTile.Tower == null ||
-						(gridTile.Tower is TowerBase && _level.AvailableTowers[_buildTowerIndex].TowerType != TowerType.Base)))
+						(gridTile.Tower is TowerBase && _level.AvailableTowers[_buildTowerIndex].TowerType != TowerType.Wall)))
 					{
 						//If trying to build on a block with coins, collect the coins instead
 						if (gridTile.Coin != null)
@@ -1039,7 +1039,7 @@ namespace TD
 			}
 
 			//We're not allowed to build on other bases
-			if (currentGridTile.Tower is TowerBase && _level.AvailableTowers[_buildTowerIndex].TowerType == TowerType.Base)
+			if (currentGridTile.Tower is TowerBase && _level.AvailableTowers[_buildTowerIndex].TowerType == TowerType.Wall)
 			{
 				_wasBlocked = true;
 				return false;

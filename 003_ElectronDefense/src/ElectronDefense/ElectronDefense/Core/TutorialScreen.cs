@@ -6,7 +6,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using TD.Core;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using NortaZo.Core;

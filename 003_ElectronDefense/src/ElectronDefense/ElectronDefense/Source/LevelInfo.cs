@@ -40,13 +40,13 @@ namespace TD
             TargetBank = 0;
         }
 
-        public LevelInfo(string levelName, int startingCash, int startingHealth, int targetBank)
+        public LevelInfo(string levelName = "", int score = 0, int highScore = 0, int payout = 0)
         {
             LevelName = levelName;
 
-            StartingCash = startingCash;
-            StartingHealth = startingHealth;
-            TargetBank = targetBank;
+            StartingCash = payout;
+            StartingHealth = 0;
+            TargetBank = score;
         }
 
         #endregion

@@ -180,6 +180,10 @@ namespace TD
         #endregion
 
         #region Create/Replicate Creep
+        public static Creep Create(CreepSpawn spawn, CreepType creepType, Grid grid)
+        {
+            return Create(spawn, creepType, grid, 1, 0, 0);
+        }
         public static Creep Create(CreepSpawn spawn, CreepType creepType, Grid grid, float health, int payout, int waveNumber)
         {
             Creep creep = null;
@@ -532,8 +536,8 @@ namespace TD
             if (Position == Target)
             {
                 // Check to see if we are on an entrance tile
-                GridTile temp = _grid.WorldToGrid(ref Target);
-                GridTile gridTile = _grid.GetGridTile(temp.Row, temp.Column);
+                GridTile temp = (GridTile)_grid.WorldToGrid(ref Target);
+                GridTile gridTile = (GridTile)_grid.GetGridTile(temp.Row, temp.Column);
                 if (gridTile is TeleportEntranceTile)
                 {
                     // Creep is on an entrance tile, pick a random exit tile and teleport to it
@@ -716,7 +720,7 @@ namespace TD
                     ExitTile exit = exits[_random.Next(0, exits.Count)];
                     exits.Remove(exit);
                     Vector3 calc = default(Vector3);
-                    if (_grid.TryFindPath(currentGridTile, exit, ref calc))
+                    if (_grid.TryFindPath(currentGridTile, exit, out calc))
                     {
                         this.Target = exit._worldPosition;
                         hasTarget = true;
@@ -731,7 +735,7 @@ namespace TD
                     TeleportEntranceTile exit = teleports[_random.Next(0, teleports.Count)];
                     teleports.Remove(exit);
                     Vector3 calc = default(Vector3);
-                    if (_grid.TryFindPath(currentGridTile, exit, ref calc))
+                    if (_grid.TryFindPath(currentGridTile, exit, out calc))
                     {
                         this.Target = exit._worldPosition;
                         hasTarget = true;

@@ -56,7 +56,7 @@ namespace TD
                         ModelWrapperPool.ReleaseModelWrapper(_modelWrapper, _modelType);
                     }
                     _modelType = value;
-                    if (_modelType == ModelType.None)
+                    if (_modelType == ModelType.Nothing)
                     {
                         _modelWrapper = null;
                         return;
@@ -85,7 +85,7 @@ namespace TD
                         ModelWrapperPool.ReleaseModelWrapper(_baseModelWrapper, _baseModelType);
                     }
                     _baseModelType = value;
-                    if (_baseModelType == ModelType.None)
+                    if (_baseModelType == ModelType.Nothing)
                     {
                         _baseModelWrapper = null;
                         return;

@@ -713,7 +713,7 @@ namespace TD
             // Get the model positioning
             float z = 0;
             Vector2 raw = new Vector2(_lowerBackgroundPosition.X + _lowerBackground.Width / 2, _lowerBackgroundPosition.Y + _lowerBackground.Height - 20);
-            this.Level.Grid.ScreenToWorld(ref raw, ref _towerPosition, ref z);
+            this.Level.Grid.ScreenToWorld(ref raw, out _towerPosition, out z);
             
             // Store the camera rotation for the model
             _towerRotation = _tdGame.Camera.Rotation;
@@ -1421,7 +1421,7 @@ namespace TD
                 if (SelectedTower == null)
                 {
                     GridTile gt = _level.Cursor.GridPosition as GridTile;
-                    if (gt != null && gt.Tower is TowerBase && next.TowerType != TowerType.None)
+                    if (gt != null && gt.Tower is TowerBase && next.TowerType != TowerType.Wall)
                     {
                         cost -= (_level.Cursor.GridPosition as GridTile).Tower.TotalCost;
                     }
@@ -1507,7 +1507,7 @@ namespace TD
             {
                 raw = _towerPositionNormal;
             }
-            _level.Grid.ScreenToWorld(ref raw, ref _towerPosition, ref z);
+            _level.Grid.ScreenToWorld(ref raw, out _towerPosition, out z);
             _tower.Position = _towerPosition;
 
             Vector3 newRotation = _tdGame.Camera.Rotation;

@@ -1,0 +1,6 @@
+namespace TD
+{
+    public interface ISupportSaveLoad : ISupportLoad, ISupportSave
+    {
+    }
+}
