@@ -713,7 +713,7 @@ namespace TD
                 List<ExitTile> exits = _grid.ActualExitTiles;
 
                 // First try normal exit tiles
-                GridTile currentGridTile = _grid.WorldToGrid(ref this.Position);
+                GridTile currentGridTile = (GridTile)_grid.WorldToGrid(ref this.Position);
                 while (hasTarget == false && exits.Count > 0)
                 {
                     // Pick a random exit and see if we can get there from here?
