@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Storage;
+using TD;
+using Xunit;
+
+[Collection("Game")]
+public class ProfileTests
+{
+    [Fact]
+    public void PlayerStatsAreSavedAndLoadedThroughStorage()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "ed-tests-" + Guid.NewGuid()));
+        StorageDevice device = Guide.EndShowStorageDeviceSelector(Guide.BeginShowStorageDeviceSelector(null, null));
+
+        using (StorageContainer container = device.OpenContainer("Electron Defense"))
+        {
+            SaveLoad<Player> saved = new SaveLoad<Player>("Player.dat");
+            saved.Load(container);
+            saved.Data.SetCurrentStats(GameType.CampaignNormal, 0);
+            saved.Data.Cash = 321;
+            saved.Data.Score = 40;
+            saved.Data.Medal = true;
+            saved.Data.UpdateLevelStats(GameType.CampaignNormal, 0);
+            saved.Save(container);
+
+            SaveLoad<Player> loaded = new SaveLoad<Player>("Player.dat");
+            loaded.Load(container);
+            PlayerStat stat = loaded.Data[GameType.CampaignNormal][0];
+
+            Assert.Equal(321, stat.Cash);
+            Assert.Equal(40, stat.Score);
+            Assert.True(stat.Medal);
+        }
+    }
+}
