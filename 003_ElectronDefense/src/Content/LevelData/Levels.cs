@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NortaZo.Core;
 using NortaZo.Graphics;
-using NortaZo.Graphics.AnimSys;
 using System.Collections.Generic;
 
 namespace TD

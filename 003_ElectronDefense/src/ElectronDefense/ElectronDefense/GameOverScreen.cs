@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using NortaZo.Core;
 using NortaZo.Graphics;
-using NortaZo.Graphics.PostProcessing;
 
 namespace TD
 {

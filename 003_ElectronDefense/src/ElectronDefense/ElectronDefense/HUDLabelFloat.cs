@@ -3,7 +3,6 @@ using NortaZo.Core;
 using NortaZo.Graphics;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using NortaZo.Graphics.PostProcessing;
 
 namespace TD
 {

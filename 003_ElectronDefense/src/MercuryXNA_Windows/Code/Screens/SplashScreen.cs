@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using NortaZo.Core;
 using NortaZo.Graphics;
-using NortaZo.Graphics.Controls;
 #endregion
 
 namespace TD

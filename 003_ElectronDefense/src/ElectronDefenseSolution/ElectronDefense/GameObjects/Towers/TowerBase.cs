@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NortaZo.Graphics;
 using T = TD.TowerType;
-using NortaZo.Graphics.AnimSys;
 using C = Microsoft.Xna.Framework.Color;
 
 namespace TD

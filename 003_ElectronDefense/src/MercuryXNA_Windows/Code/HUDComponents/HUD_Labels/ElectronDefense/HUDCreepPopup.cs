@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using NortaZo.Core;
 using NortaZo.Graphics;
-using NortaZo.Graphics.Controls;
 
 namespace TD
 {

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
-using NortaZo.Graphics.Controls;
 using NortaZo.Graphics;
 using NortaZo.Core;
 #endregion
