@@ -56,9 +56,10 @@ namespace TD
         private static List<string> GetLevelProperties(string contentPath)
         {
             var levelsBuffer = new List<string>();
-            var path = @"Content\" + contentPath;
+            var path = P.Combine("Content", contentPath.Replace('\\', P.DirectorySeparatorChar));
             var dir = new I.DirectoryInfo(path);
             var fileInfos = dir.GetFiles("*.xnb");
+            Array.Sort(fileInfos, (a, b) => string.CompareOrdinal(a.Name, b.Name));
             string name;
             foreach (var fileInfo in fileInfos)
             {
