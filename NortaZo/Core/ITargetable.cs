@@ -1,0 +1,9 @@
+using Microsoft.Xna.Framework;
+
+namespace NortaZo.Core
+{
+    public interface ITargetable
+    {
+        void GetPosition(out Vector3 position);
+    }
+}

@@ -1,0 +1,150 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace NortaZo.Core
+{
+    // All input goes through here. The keyboard stands in for the active player's pad through a key map
+    // (SetKeyMap): a mapped key held counts as its pad button held.
+    public static class XInputHelper
+    {
+        #region Fields
+
+        private static XInputGamePad _activeGamePad = new XInputGamePad();
+        private static Dictionary<Buttons, Keys> _keyMap = new Dictionary<Buttons, Keys>();
+
+        #endregion
+
+        #region Properties
+
+        public static XInputGamePad ActiveGamePad
+        {
+            get { return _activeGamePad; }
+        }
+
+        public static PlayerIndex? ActivePlayer { get; set; }
+
+        public static KeyboardState CurrentKeyState { get; private set; }
+
+        public static KeyboardState PreviousKeyState { get; private set; }
+
+        #endregion
+
+        #region Methods
+
+        // The key for each pad button and stick direction, in the order of TD.Settings' Player1* keys.
+        public static void SetKeyMap(Keys start, Keys back, Keys a, Keys b, Keys x, Keys y,
+            Keys leftStick, Keys leftStickLeft, Keys leftStickRight, Keys leftStickDown, Keys leftStickUp,
+            Keys rightStick, Keys rightStickLeft, Keys rightStickRight, Keys rightStickDown, Keys rightStickUp,
+            Keys left, Keys right, Keys down, Keys up,
+            Keys leftTrigger, Keys rightTrigger, Keys leftShoulder, Keys rightShoulder)
+        {
+            _keyMap[Buttons.Start] = start;
+            _keyMap[Buttons.Back] = back;
+            _keyMap[Buttons.A] = a;
+            _keyMap[Buttons.B] = b;
+            _keyMap[Buttons.X] = x;
+            _keyMap[Buttons.Y] = y;
+            _keyMap[Buttons.LeftStick] = leftStick;
+            _keyMap[Buttons.LeftThumbstickLeft] = leftStickLeft;
+            _keyMap[Buttons.LeftThumbstickRight] = leftStickRight;
+            _keyMap[Buttons.LeftThumbstickDown] = leftStickDown;
+            _keyMap[Buttons.LeftThumbstickUp] = leftStickUp;
+            _keyMap[Buttons.RightStick] = rightStick;
+            _keyMap[Buttons.RightThumbstickLeft] = rightStickLeft;
+            _keyMap[Buttons.RightThumbstickRight] = rightStickRight;
+            _keyMap[Buttons.RightThumbstickDown] = rightStickDown;
+            _keyMap[Buttons.RightThumbstickUp] = rightStickUp;
+            _keyMap[Buttons.DPadLeft] = left;
+            _keyMap[Buttons.DPadRight] = right;
+            _keyMap[Buttons.DPadDown] = down;
+            _keyMap[Buttons.DPadUp] = up;
+            _keyMap[Buttons.LeftTrigger] = leftTrigger;
+            _keyMap[Buttons.RightTrigger] = rightTrigger;
+            _keyMap[Buttons.LeftShoulder] = leftShoulder;
+            _keyMap[Buttons.RightShoulder] = rightShoulder;
+        }
+
+        // A pad's state, with the keyboard folded into player one's.
+        public static GamePadState GetState(PlayerIndex playerIndex)
+        {
+            GamePadState state = GamePad.GetState(playerIndex);
+            return playerIndex == PlayerIndex.One ? Combine(ref state, CurrentKeyState) : state;
+        }
+
+        public static void Update(Game game)
+        {
+            Update(Keyboard.GetState(), ActivePlayer.HasValue ? GamePad.GetState(ActivePlayer.Value) : new GamePadState());
+        }
+
+        internal static void Update(KeyboardState keyState, GamePadState padState)
+        {
+            PreviousKeyState = CurrentKeyState;
+            CurrentKeyState = keyState;
+            _activeGamePad.Update(Combine(ref padState, keyState));
+        }
+
+        private static bool IsDown(ref GamePadState pad, KeyboardState keys, Buttons button)
+        {
+            Keys key;
+            return pad.IsButtonDown(button) || (_keyMap.TryGetValue(button, out key) && keys.IsKeyDown(key));
+        }
+
+        private static float Axis(KeyboardState keys, float value, Buttons negative, Buttons positive)
+        {
+            Keys key;
+            if (_keyMap.TryGetValue(negative, out key) && keys.IsKeyDown(key))
+            {
+                value -= 1.0f;
+            }
+            if (_keyMap.TryGetValue(positive, out key) && keys.IsKeyDown(key))
+            {
+                value += 1.0f;
+            }
+            return MathHelper.Clamp(value, -1.0f, 1.0f);
+        }
+
+        private static GamePadState Combine(ref GamePadState pad, KeyboardState keys)
+        {
+            Buttons buttons = 0;
+            foreach (Buttons button in _buttons)
+            {
+                if (IsDown(ref pad, keys, button))
+                {
+                    buttons |= button;
+                }
+            }
+
+            Vector2 left = pad.ThumbSticks.Left;
+            left.X = Axis(keys, left.X, Buttons.LeftThumbstickLeft, Buttons.LeftThumbstickRight);
+            left.Y = Axis(keys, left.Y, Buttons.LeftThumbstickDown, Buttons.LeftThumbstickUp);
+            Vector2 right = pad.ThumbSticks.Right;
+            right.X = Axis(keys, right.X, Buttons.RightThumbstickLeft, Buttons.RightThumbstickRight);
+            right.Y = Axis(keys, right.Y, Buttons.RightThumbstickDown, Buttons.RightThumbstickUp);
+
+            float leftTrigger = (buttons & Buttons.LeftTrigger) != 0 ? 1.0f : pad.Triggers.Left;
+            float rightTrigger = (buttons & Buttons.RightTrigger) != 0 ? 1.0f : pad.Triggers.Right;
+
+            GamePadDPad dPad = new GamePadDPad(State(buttons, Buttons.DPadUp), State(buttons, Buttons.DPadDown),
+                State(buttons, Buttons.DPadLeft), State(buttons, Buttons.DPadRight));
+
+            return new GamePadState(new GamePadThumbSticks(left, right), new GamePadTriggers(leftTrigger, rightTrigger),
+                new GamePadButtons(buttons), dPad);
+        }
+
+        private static ButtonState State(Buttons buttons, Buttons button)
+        {
+            return (buttons & button) != 0 ? ButtonState.Pressed : ButtonState.Released;
+        }
+
+        private static readonly Buttons[] _buttons =
+        {
+            Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Start, Buttons.Back,
+            Buttons.LeftShoulder, Buttons.RightShoulder, Buttons.LeftStick, Buttons.RightStick,
+            Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight,
+            Buttons.LeftTrigger, Buttons.RightTrigger
+        };
+
+        #endregion
+    }
+}
