@@ -296,7 +296,7 @@ namespace TD
             v1.Y = Position.Y;
 
             Vector3 itemPosition = new Vector3();
-            item.GetPosition(ref itemPosition);
+            item.GetPosition(out itemPosition);
 
             Vector2 v2 = Vector2.Zero;
             v2.X = itemPosition.X;

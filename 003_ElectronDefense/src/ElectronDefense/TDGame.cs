@@ -187,6 +187,11 @@ namespace TD
 			_graphicsManager.Initialize( this );
 
 			_settings = Settings.Load("settings.xml");
+			XInputHelper.SetKeyMap(_settings.Player1Start, _settings.Player1Back, _settings.Player1A, _settings.Player1B, _settings.Player1X, _settings.Player1Y,
+				_settings.Player1ThumbstickLeft, _settings.Player1ThumbstickLeftXmin, _settings.Player1ThumbstickLeftXmax, _settings.Player1ThumbstickLeftYmin, _settings.Player1ThumbstickLeftYmax,
+				_settings.Player1ThumbstickRight, _settings.Player1ThumbstickRightXmin, _settings.Player1ThumbstickRightXmax, _settings.Player1ThumbstickRightYmin, _settings.Player1ThumbstickRightYmax,
+				_settings.Player1Left, _settings.Player1Right, _settings.Player1Down, _settings.Player1Up,
+				_settings.Player1LeftTrigger, _settings.Player1RightTrigger, _settings.Player1LeftShoulder, _settings.Player1RightShoulder);
 
 			Window.Title = _settings.WindowTitle;
 

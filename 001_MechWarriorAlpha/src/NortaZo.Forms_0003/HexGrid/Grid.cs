@@ -241,14 +241,15 @@ namespace NortaZo.HexGrid
         public void GridToScreen(GridTile gridCoordinate, out Vector2 screenCoordinate)
         {
             Viewport viewport = GraphicsManager.Instance.GraphicsDevice.Viewport;
-            this._camera.WorldToScreen(ref gridCoordinate._worldPosition, ref viewport, out screenCoordinate);
+            screenCoordinate = Vector2.Zero;
+            this._camera.WorldToScreen(ref gridCoordinate._worldPosition, ref viewport, ref screenCoordinate);
         }
 
         public GridTile WorldToGrid(ref Vector3 worldCoordinate)
         {
             Viewport viewport = GraphicsManager.Instance.GraphicsDevice.Viewport;
-            Vector2 screenPoint;
-            this._camera.WorldToScreen(ref worldCoordinate, ref viewport, out screenPoint);
+            Vector2 screenPoint = Vector2.Zero;
+            this._camera.WorldToScreen(ref worldCoordinate, ref viewport, ref screenPoint);
             GridTile gridScreenPoint = this.ScreenToGrid(ref screenPoint);
             return gridScreenPoint;
         }

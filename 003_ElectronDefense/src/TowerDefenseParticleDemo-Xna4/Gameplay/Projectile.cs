@@ -129,7 +129,7 @@ namespace TD
                 if (_target != null)
                 {
                     Vector3 targetPos = Vector3.Zero;
-                    _target.GetPosition(ref targetPos);
+                    _target.GetPosition(out targetPos);
                     Vector3.Subtract(ref targetPos, ref Position, out Velocity);
                     Velocity.Normalize();
                     Vector3.Multiply(ref Velocity, _weapon.ProjectileVelocity, out Velocity);
@@ -245,7 +245,7 @@ namespace TD
             Vector3.Subtract(ref Position, ref _initialPosition, out deltaInitial);
 
             Vector3 targetPosition = Vector3.Zero;
-            item.GetPosition(ref targetPosition);
+            item.GetPosition(out targetPosition);
             Vector3 deltaTarget;
             Vector3.Subtract(ref Position, ref targetPosition, out deltaTarget);
             if (deltaInitial.Length() > deltaTarget.Length())

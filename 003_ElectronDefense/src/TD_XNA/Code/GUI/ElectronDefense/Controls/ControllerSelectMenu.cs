@@ -24,7 +24,7 @@ namespace TD
         {
             for (PlayerIndex p = PlayerIndex.One; p <= PlayerIndex.Four; p++)
             {
-                GamePadState gamePadState = GamePad.GetState(p);
+                GamePadState gamePadState = XInputHelper.GetState(p);
 
                 // The first controller pressing Start or A becomes the active player.
                 if (gamePadState.Buttons.Start == ButtonState.Pressed || gamePadState.Buttons.A == ButtonState.Pressed)
