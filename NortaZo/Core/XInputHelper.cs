@@ -12,6 +12,7 @@ namespace NortaZo.Core
 
         private static XInputGamePad _activeGamePad = new XInputGamePad();
         private static Dictionary<Buttons, Keys> _keyMap = new Dictionary<Buttons, Keys>();
+        private const float TriggerThreshold = 30.0f / 255.0f;
 
         #endregion
 
@@ -84,23 +85,16 @@ namespace NortaZo.Core
             _activeGamePad.Update(Combine(ref padState, keyState));
         }
 
-        private static bool IsDown(ref GamePadState pad, KeyboardState keys, Buttons button)
+        private static bool IsKeyDown(KeyboardState keys, Buttons button)
         {
             Keys key;
-            return pad.IsButtonDown(button) || (_keyMap.TryGetValue(button, out key) && keys.IsKeyDown(key));
+            return _keyMap.TryGetValue(button, out key) && keys.IsKeyDown(key);
         }
 
         private static float Axis(KeyboardState keys, float value, Buttons negative, Buttons positive)
         {
-            Keys key;
-            if (_keyMap.TryGetValue(negative, out key) && keys.IsKeyDown(key))
-            {
-                value -= 1.0f;
-            }
-            if (_keyMap.TryGetValue(positive, out key) && keys.IsKeyDown(key))
-            {
-                value += 1.0f;
-            }
+            value -= IsKeyDown(keys, negative) ? 1.0f : 0.0f;
+            value += IsKeyDown(keys, positive) ? 1.0f : 0.0f;
             return MathHelper.Clamp(value, -1.0f, 1.0f);
         }
 
@@ -109,7 +103,7 @@ namespace NortaZo.Core
             Buttons buttons = 0;
             foreach (Buttons button in _buttons)
             {
-                if (IsDown(ref pad, keys, button))
+                if (pad.IsButtonDown(button) || IsKeyDown(keys, button))
                 {
                     buttons |= button;
                 }
@@ -122,8 +116,17 @@ namespace NortaZo.Core
             right.X = Axis(keys, right.X, Buttons.RightThumbstickLeft, Buttons.RightThumbstickRight);
             right.Y = Axis(keys, right.Y, Buttons.RightThumbstickDown, Buttons.RightThumbstickUp);
 
-            float leftTrigger = (buttons & Buttons.LeftTrigger) != 0 ? 1.0f : pad.Triggers.Left;
-            float rightTrigger = (buttons & Buttons.RightTrigger) != 0 ? 1.0f : pad.Triggers.Right;
+            // A trigger counts as pressed past XInput's trigger threshold.
+            float leftTrigger = IsKeyDown(keys, Buttons.LeftTrigger) ? 1.0f : pad.Triggers.Left;
+            float rightTrigger = IsKeyDown(keys, Buttons.RightTrigger) ? 1.0f : pad.Triggers.Right;
+            if (leftTrigger > TriggerThreshold)
+            {
+                buttons |= Buttons.LeftTrigger;
+            }
+            if (rightTrigger > TriggerThreshold)
+            {
+                buttons |= Buttons.RightTrigger;
+            }
 
             GamePadDPad dPad = new GamePadDPad(State(buttons, Buttons.DPadUp), State(buttons, Buttons.DPadDown),
                 State(buttons, Buttons.DPadLeft), State(buttons, Buttons.DPadRight));
@@ -141,8 +144,7 @@ namespace NortaZo.Core
         {
             Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Start, Buttons.Back,
             Buttons.LeftShoulder, Buttons.RightShoulder, Buttons.LeftStick, Buttons.RightStick,
-            Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight,
-            Buttons.LeftTrigger, Buttons.RightTrigger
+            Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight
         };
 
         #endregion
