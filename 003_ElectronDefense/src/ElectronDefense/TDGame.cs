@@ -318,7 +318,7 @@ namespace TD
 				(screen is TutorialScreen ))
 			{
 				( _shader.Effect as ISupportFade ).Duration = TimeSpan.FromMilliseconds(1000);
-				( _shader.Effect as ISupportFade ).Direction = FadeDirection.Out;
+				( _shader.Effect as ISupportFade ).Direction = NortaZo.Graphics.FadeDirection.FadeOut;
 				( _shader.Effect as ISupportFullScene ).Activate();
 			}
 
@@ -350,7 +350,7 @@ namespace TD
 				if (screen.ScreenState == ScreenState.Active)
 				{
 					(_shader.Effect as ISupportFade).Duration = TimeSpan.FromMilliseconds(1000);
-					(_shader.Effect as ISupportFade).Direction = FadeDirection.In;
+					(_shader.Effect as ISupportFade).Direction = NortaZo.Graphics.FadeDirection.FadeIn;
 					(_shader.Effect as ISupportFullScene).Activate();
 				}
 			}

@@ -98,7 +98,7 @@ namespace TD
       
       _fader.Update(gameTime);
       
-      if (_fader.FadeState == FaderState.FadingIn && _fader.StateJustChanged)
+      if (_fader.FadeState == FadeState.FadingIn && _fader.StateJustChanged)
       {
         if (_credits.Count > 0)
         {

@@ -48,6 +48,7 @@ namespace TD
 		bool		_showMouseCursor;
 
 		// Menus
+		ControllerSelectMenu		_controllerSelectMenu;
 		StandardMenu				_mainMenu;
 		StandardMenu				_gameTypesMenu;
 

@@ -123,7 +123,7 @@ namespace TD
         {
             base.Update(ref time, ref elapsedTime);
 
-            if (Fading != MenuFadeState.None || AlphaColor.W <= 0f)
+            if (Fading != Fading.None || AlphaColor.W <= 0f)
             {
                 return;
             }

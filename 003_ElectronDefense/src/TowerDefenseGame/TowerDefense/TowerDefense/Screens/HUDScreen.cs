@@ -980,7 +980,7 @@ namespace TD
             {
                 _clockFader.Update(gameTime);
 
-                if (_clockFader.StateJustChanged && _clockFader.FadeState == FadeState.In)
+                if (_clockFader.StateJustChanged && _clockFader.FadeState == FadeState.FadingIn)
                 {
                     if (_clock == _clockLabelWaiting)
                     {

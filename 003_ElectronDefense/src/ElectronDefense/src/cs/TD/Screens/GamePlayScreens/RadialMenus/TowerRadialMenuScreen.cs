@@ -57,6 +57,22 @@ namespace TD
         Color _lockedColor;
         #endregion
 
+        public TowerRadialMenuScreen(GameScreen parentScreen, GameCursor cursor, List<TowerInfo> availableTowers)
+            : base(TDGame.Instance.Camera)
+        {
+            _parent = parentScreen;
+            _cursor = cursor;
+            IsPopup = true;
+
+            _iconPositions = new Vector2[7];
+            _highlights = new Texture2D[7];
+            _towerIcons = new Texture2D[7];
+            _lockedTowers = new List<bool>(new bool[7]);
+            _lockedColor = Color.DimGray;
+
+            AvailableTowers = availableTowers;
+        }
+
         /// <summary>
         /// Gets whether the menu is showing.
         /// </summary>
