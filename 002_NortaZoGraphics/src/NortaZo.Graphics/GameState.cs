@@ -27,7 +27,6 @@ namespace NortaZo.Graphics
         Reset,
         Closed,
         Active,
-        ActiveNeedsRemoved,
         TransitioningOff
     }
 }

@@ -378,7 +378,7 @@ namespace TD
 			{
 				nextScreen = new LevelEditScreen();
 			}
-			else if( screen.GameState == GameState.ConfirmLevel )
+			else if( screen.GameState == GameState.ConfirmLevel || screen.GameState == GameState.Loading || screen.GameState == GameState.TransitioningOff || screen.GameState == GameState.RestartLevel || screen.GameState == GameState.Reset )
 			{
 				if( !Player.SafeAreaDefined )
 				{
@@ -391,7 +391,7 @@ namespace TD
 					nextScreen = LoadLevel(screen);
 				}
 			}
-			else if( screen.GameState == GameState.NextLevel )
+			else if( screen.GameState == GameState.NextLevel || screen.GameState == GameState.Credits || screen.GameState == GameState.Confirmed )
 			{
 				// Move to next level, play next level info, load next level
 				_gameLevel = _gameLevel + 1;
@@ -420,7 +420,7 @@ namespace TD
 					nextScreen = LoadLevel(screen);
 				}
 			}
-			else if( screen.GameState == GameState.LevelQuit )
+			else if( screen.GameState == GameState.LevelQuit || screen.GameState == GameState.ActiveIntro || screen.GameState == GameState.MainMenu || screen.GameState == GameState.Back || screen.GameState == GameState.Exiting || screen.GameState == GameState.Menu )
 			{
 				nextScreen = new TitleScreen();
 			}

@@ -850,6 +850,7 @@ namespace TD
 											break;
 
 										case "Credits":
+											TDGame.Instance.GameType = GameType.CampaignNormal;
 											TDGame.Instance.GameLevel = 30; // Start at the end of the game.
 											GameState = NortaZo.Graphics.GameState.Credits;
 											break;

@@ -207,7 +207,7 @@ namespace TD
             // Allow the user to quit using the back button, pressing the A button on the last page, or the B button.
             if (XInputHelper.ActiveGamePad.BPressed || XInputHelper.ActiveGamePad.BackPressed || (XInputHelper.ActiveGamePad.APressed == true && _currentPage == _lastPage))
             {
-                GameState = GameState.ActiveNeedsRemoved;
+                GameState = GameState.Completed;
 
                 if (Fade == true)
                     FadeOut();
