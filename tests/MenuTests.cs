@@ -7,8 +7,10 @@ using Xunit;
 
 namespace Tests
 {
-    // Menu navigation as StandardMenu drives it and SpinboxMenu scrolling, with keys (settings.xml map:
-    // W/S up/down, A/D left/right, Enter = A, Escape = B) fed through XInputHelper.
+    // Menu navigation as StandardMenu drives it and SpinboxMenu scrolling, with keys fed through XInputHelper
+    // under the game's own key map (settings.xml: W/S up/down, A/D left/right, Enter = A, Escape = B).
+    // In the Game collection: the booted game sets that map, and tests that drive XInputHelper run one at a time.
+    [Collection("Game")]
     public class MenuTests
     {
         static TimeSpan _time = TimeSpan.Zero;
@@ -17,7 +19,7 @@ namespace Tests
         // One frame: the keys held now reach XInputHelper, then the menu updates.
         static void Frame(Menu menu, params Keys[] keys)
         {
-            XInputHelper.Update(new KeyboardState(keys));
+            XInputHelper.Update(new KeyboardState(keys), new GamePadState());
             menu.Update(ref _time, ref _frame);
         }
 
