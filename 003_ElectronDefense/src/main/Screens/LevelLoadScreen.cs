@@ -308,13 +308,14 @@ namespace TD
                     _loadThread.Start();
                 }
 
-                lock (GraphicsManager.Instance.Content)
+                if (Monitor.TryEnter(GraphicsManager.Instance.Content)) try
                 {
                     if (_inGameScreen != null && _minimumTime <= TimeSpan.Zero)
                     {
                         GameState = GameState.TransitioningOff;
                     }
                 }
+                finally { Monitor.Exit(GraphicsManager.Instance.Content); }
             }
 
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
@@ -348,7 +349,7 @@ namespace TD
 
             SpriteBatch spriteBatch;
 
-            lock (GraphicsManager.Instance.Content)
+            if (Monitor.TryEnter(GraphicsManager.Instance.Content)) try
             {
                 if (_timerStrip.IsDisposed)
                 {
@@ -378,6 +379,7 @@ namespace TD
             
                 base.Draw(gameTime);
             }
+            finally { Monitor.Exit(GraphicsManager.Instance.Content); }
         }
 
         private void LoadScreen()
