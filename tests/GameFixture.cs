@@ -2,6 +2,8 @@ using System;
 using Microsoft.Xna.Framework;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // Boots the game once (TDGame is internal): a GraphicsDevice, content and settings.xml are needed, so run under Xvfb.
 public class GameFixture : IDisposable
 {
