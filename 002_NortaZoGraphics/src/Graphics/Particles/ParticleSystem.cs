@@ -125,7 +125,7 @@ namespace NortaZo.Graphics
                 return;
             }
 
-            if (_effect == null)
+            if (_effect == null || _effect.IsDisposed)
             {
                 LoadContent();
             }
