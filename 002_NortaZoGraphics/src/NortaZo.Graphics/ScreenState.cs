@@ -5,7 +5,6 @@ namespace NortaZo.Graphics
         TransitionOn,
         Active,
         TransitionOff,
-        Hidden,
-        Running,
+        Hidden
     }
 }
