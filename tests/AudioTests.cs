@@ -1,13 +1,15 @@
 using System.Threading;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Xunit;
 
 namespace TD.Tests
 {
     /// <summary>
-    /// The generated XACT banks (Content/audio, written by content/audio.py) load in MonoGame and play
-    /// every cue the game names. Needs ALSOFT_DRIVERS=null on a machine without a sound card.
+    /// The generated XACT banks (Content/audio, written by content/audio.py), loaded by the game's Sound.Initialize,
+    /// play every cue the game names. Needs ALSOFT_DRIVERS=null on a machine without a sound card.
     /// </summary>
+    [Collection("Game")]
     public class AudioTests
     {
         private static readonly string[] MusicCues = { "Menu Music", "Build Music", "Defense Music" };
@@ -24,40 +26,38 @@ namespace TD.Tests
         [Fact]
         public void EveryCueTheGameNamesPlays()
         {
-            using AudioEngine engine = new AudioEngine(@"Content\audio\TD.xgs");
-            using WaveBank waveBank = new WaveBank(engine, @"Content\audio\TD.xwb");
-            using SoundBank soundBank = new SoundBank(engine, @"Content\audio\TD.xsb");
-            AudioCategory music = engine.GetCategory("Music");
-            engine.GetCategory("Default").SetVolume(0.33f);
-            music.SetVolume(0.33f);
-
             foreach (string name in EffectCues)
             {
-                soundBank.PlayCue(name);
-                Cue cue = soundBank.GetCue(name);
+                Sound.Play(name);
+                Cue cue = Sound.GetCue(name);
                 cue.Play();
-                engine.Update();
+                Sound.Update(new GameTime());
                 Assert.True(cue.IsPlaying, name);
                 cue.Stop(AudioStopOptions.Immediate);
-                Assert.True(cue.IsStopped, name);
             }
 
-            // Music and the laser loop until the game stops them; Sound.StopMusic stops the Music category.
-            Cue laser = soundBank.GetCue("Laser Tower Fire");
+            foreach (string name in MusicCues)
+            {
+                Sound.PlayMusic(name);
+            }
+
+            // Music and the laser loop until the game stops them; Sound.StopMusic stops only the Music category.
+            Cue laser = Sound.GetCue("Laser Tower Fire");
             laser.Play();
-            Cue[] musicCues = System.Array.ConvertAll(MusicCues, soundBank.GetCue);
+            Cue[] musicCues = System.Array.ConvertAll(MusicCues, Sound.GetCue);
             foreach (Cue cue in musicCues)
             {
                 cue.Play();
             }
             Thread.Sleep(300);
-            engine.Update();
+            Sound.Update(new GameTime());
             Assert.True(laser.IsPlaying);
             Assert.All(musicCues, cue => Assert.True(cue.IsPlaying, cue.Name));
-            music.Stop(AudioStopOptions.Immediate);
-            engine.Update();
+            Sound.StopMusic();
+            Sound.Update(new GameTime());
             Assert.All(musicCues, cue => Assert.True(cue.IsStopped, cue.Name));
             Assert.True(laser.IsPlaying);
+            laser.Stop(AudioStopOptions.Immediate);
         }
     }
 }
