@@ -12,7 +12,7 @@ using Xunit;
 // Screen routing through TDGame: a screen's GameState changes in a frame, ScreenManager reports it, TDGame closes all
 // screens and Screen_Closed adds the next. Frames run in real time (RunOneFrame), so each transition takes its seconds.
 [Collection("Game")]
-public class ScreenFlowTests
+public class ScreenFlowTests : IDisposable
 {
     // Sets a state in its update on itself and on the screen under it, as the pause, game-over and summary screens do.
     class StateSetter : GameScreen
@@ -36,19 +36,32 @@ public class ScreenFlowTests
     static TDGame Game => TDGame.Instance;
     static ScreenManager Manager => Game.Components.OfType<ScreenManager>().Single();
 
-    // A clean screen list, and player one claimed as Press Start does, with the profile in a temporary folder.
-    public ScreenFlowTests()
+    static void RemoveScreens()
     {
         foreach (GameScreen screen in Manager.Screens.ToArray())
         {
             Manager.RemoveScreen(screen);
         }
+    }
+
+    // A clean screen list, and player one claimed as Press Start does, with the profile in a temporary folder.
+    public ScreenFlowTests()
+    {
+        RemoveScreens();
         if (!Game.ActivePlayer.HasValue)
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "ed-tests-" + Guid.NewGuid()));
             Game.ActivePlayer = PlayerIndex.One;
             RunUntil(() => !Game.PlayerWrapper.IsLoading);
         }
+    }
+
+    // Content unloaded, as the level loader leaves it: a closed game disposes its level's LevelProperties, which the
+    // content cache still hands out until the next unload.
+    public void Dispose()
+    {
+        RemoveScreens();
+        GraphicsManager.Instance.Content.Unload();
     }
 
     // One pass of MonoGame's run loop less the SDL events: RunOneFrame leaves out the work other threads queue for
