@@ -5,6 +5,6 @@ namespace NortaZo.Graphics
         TransitionOn,
         Active,
         TransitionOff,
-        Hidden
+        Hidden,
     }
 }
