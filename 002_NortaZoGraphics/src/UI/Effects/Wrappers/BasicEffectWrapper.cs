@@ -88,10 +88,10 @@ namespace NortaZo.Graphics
 
         public virtual void Update(ref Matrix world, Camera camera)
         {
-            _basicEffect.World = world;
-            _basicEffect.View = camera.View;
-            _basicEffect.Projection = camera.Projection;
-            _basicEffect.CommitChanges();
+            BasicEffect.World = world;
+            BasicEffect.View = camera.View;
+            BasicEffect.Projection = camera.Projection;
+            BasicEffect.CommitChanges();
         }
 
         protected virtual void Dispose(bool all)
