@@ -93,6 +93,16 @@ namespace TD
 			set { _gameType = value; }
 		}
 
+		// The level file of the level editor (started as "edit FILE"), which it saves (S) and loads (L).
+		string _levelEditFile;
+		public string LevelEditFile
+		{
+			[DebuggerStepThrough]
+			get { return _levelEditFile; }
+			[DebuggerStepThrough]
+			set { _levelEditFile = value; }
+		}
+
 		ArcBallCamera _camera;
 		public ArcBallCamera Camera
 		{

@@ -121,7 +121,7 @@ namespace TD
             }
             else
             {
-                GameState = GameState.ActiveIntro;
+                GameState = TDGame.Instance.LevelEditFile != null ? GameState.PickLevel : GameState.ActiveIntro;
             }
         }
         public override void Draw(GameTime gameTime)
