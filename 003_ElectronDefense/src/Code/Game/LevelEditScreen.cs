@@ -12,8 +12,9 @@ namespace TD
     {
         private Level _level;
         private List<ParticleSystem> _particleSystems = new List<ParticleSystem>();
-        private GamePadState _previousGamePadState = TDGame.Instance.GamePadState;
+        private GamePadState _previousGamePadState = XInputHelper.ActiveGamePad.State;
         private KeyboardState _previousKeyboardState = Keyboard.GetState();
+        private MouseState _previousMouseState = Mouse.GetState();
         private bool _subFormShown = false;
         private SpriteFont _hudFont;
         private bool _drawTeleportLines = true;
@@ -41,6 +42,9 @@ namespace TD
 
             // lift the camera up for the level edit screen
             TDGame.Instance.Camera.OrbitUp(-0.6f);
+
+            // tiles are drawn with the mouse
+            TDGame.Instance.IsMouseVisible = true;
         }
 
         public override void ExitScreen(bool disposeWhenRemoving)
@@ -48,6 +52,7 @@ namespace TD
             base.ExitScreen(disposeWhenRemoving);
 
             TDGame.Instance.Camera.Reset();
+            TDGame.Instance.IsMouseVisible = false;
         }
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
@@ -56,6 +61,11 @@ namespace TD
             TimeSpan totalTime = gameTime.TotalGameTime;
             TimeSpan elapsedTime = gameTime.ElapsedGameTime;
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+
+            if (IsActive)
+            {
+                HandleInput(ref state);
+            }
 
             // update level
             _level.Update(ref totalTime, ref elapsedTime);
@@ -71,6 +81,169 @@ namespace TD
             }
 
             GameState = state;
+        }
+
+        private bool KeyPressed(KeyboardState keyboardState, Keys key)
+        {
+            return keyboardState.IsKeyDown(key) && _previousKeyboardState.IsKeyUp(key);
+        }
+
+        private void HandleInput(ref GameState state)
+        {
+            KeyboardState keyboardState = Keyboard.GetState();
+            GamePadState gamePadState = XInputHelper.ActiveGamePad.State;
+            MouseState mouseState = Mouse.GetState();
+            bool escape = KeyPressed(keyboardState, Keys.Escape) ||
+                (gamePadState.IsButtonDown(Buttons.B) && _previousGamePadState.IsButtonUp(Buttons.B));
+
+            if (TDGame.Instance.Paused)
+            {
+                // ESC unpauses
+                if (escape)
+                {
+                    TDGame.Instance.Paused = false;
+                }
+            }
+            else if (escape)
+            {
+                state = GameState.LevelQuit;
+            }
+            else
+            {
+                if (KeyPressed(keyboardState, Keys.N))
+                {
+                    // a new level with a default grid, laid out under the unlifted camera as the first one
+                    TDGame.Instance.ResetCamera();
+                    ShowLevel(new Level(new LevelProperties(new Grid(Grid.DefaultGridWidth, Grid.DefaultGridHeight, true)), null));
+                }
+                if (KeyPressed(keyboardState, Keys.L))
+                {
+                    ShowLevel(Level.Load(TDGame.Instance.LevelEditFile));
+                }
+                if (KeyPressed(keyboardState, Keys.S))
+                {
+                    Level.Save(_level, TDGame.Instance.LevelEditFile);
+                }
+                if (KeyPressed(keyboardState, Keys.P))
+                {
+                    // the properties form is not part of the editor: the editor pauses
+                    TDGame.Instance.Paused = true;
+                }
+                if (KeyPressed(keyboardState, Keys.T))
+                {
+                    _drawTeleportLines = !_drawTeleportLines;
+                }
+
+                // 1-6 pick the tile type
+                for (int i = 0; i < 6; ++i)
+                {
+                    if (KeyPressed(keyboardState, Keys.D1 + i))
+                    {
+                        _buildTileType = (BuildTileType)i;
+                        _startingTeleport = true;
+                        _selectedTeleportEntrance = null;
+                    }
+                }
+
+                // the cursor follows the mouse over the grid
+                Vector2 mousePosition = new Vector2(mouseState.X, mouseState.Y);
+                NortaZo.HexGrid.GridTile tile = _level.Grid.ScreenToGrid(ref mousePosition);
+                if (mouseState.X != _previousMouseState.X || mouseState.Y != _previousMouseState.Y)
+                {
+                    _level.Cursor.GridPosition = tile;
+                }
+
+                bool leftClick = mouseState.LeftButton == ButtonState.Pressed && _previousMouseState.LeftButton == ButtonState.Released;
+                bool rightClick = mouseState.RightButton == ButtonState.Pressed && _previousMouseState.RightButton == ButtonState.Released;
+                if (rightClick && _buildTileType == BuildTileType.Teleport && !_startingTeleport)
+                {
+                    // cancel the teleport being linked
+                    _startingTeleport = true;
+                    _selectedTeleportEntrance = null;
+                }
+                else if (rightClick && !tile.IsEmpty)
+                {
+                    PlaceTile(tile, new EmptyTile(tile.Row, tile.Column));
+                }
+                else if (leftClick && !tile.IsEmpty && _buildTileType == BuildTileType.Teleport)
+                {
+                    PlaceTeleport(tile);
+                }
+                else if (leftClick && !tile.IsEmpty)
+                {
+                    PlaceTile(tile, CreateTile(tile.Row, tile.Column));
+                }
+            }
+
+            _previousKeyboardState = keyboardState;
+            _previousGamePadState = gamePadState;
+            _previousMouseState = mouseState;
+        }
+
+        private void ShowLevel(Level level)
+        {
+            _level.Dispose();
+            _level = level;
+            _startingTeleport = true;
+            _selectedTeleportEntrance = null;
+
+            // lift the camera up for the level edit screen
+            TDGame.Instance.Camera.OrbitUp(-0.6f);
+        }
+
+        private GridTile CreateTile(int row, int column)
+        {
+            switch (_buildTileType)
+            {
+                case BuildTileType.Grid:
+                    return new GridTile(row, column);
+                case BuildTileType.Spawn:
+                    return new SpawnTile(row, column);
+                case BuildTileType.Exit:
+                    return new ExitTile(row, column);
+                case BuildTileType.NoBuild:
+                    return new NoBuildTile(row, column);
+                default:
+                    return new EmptyTile(row, column);
+            }
+        }
+
+        private GridTile PlaceTile(NortaZo.HexGrid.GridTile tile, GridTile newTile)
+        {
+            Vector3 position = tile._worldPosition;
+            newTile.SetWorldPosition(ref position);
+            _level.Grid[tile.Row, tile.Column] = newTile;
+            _level.Cursor.GridPosition = newTile;
+            return newTile;
+        }
+
+        // first click: add or select a teleport entrance; second: add or select a teleport exit, and link the two
+        private void PlaceTeleport(NortaZo.HexGrid.GridTile tile)
+        {
+            if (_startingTeleport)
+            {
+                _selectedTeleportEntrance = tile as TeleportEntranceTile;
+                if (_selectedTeleportEntrance == null)
+                {
+                    _selectedTeleportEntrance = (TeleportEntranceTile)PlaceTile(tile, new TeleportEntranceTile(tile.Row, tile.Column));
+                }
+                _startingTeleport = false;
+            }
+            else if (!(tile is TeleportEntranceTile))
+            {
+                TeleportExitTile exit = tile as TeleportExitTile;
+                if (exit == null)
+                {
+                    exit = (TeleportExitTile)PlaceTile(tile, new TeleportExitTile(tile.Row, tile.Column));
+                }
+                if (!_selectedTeleportEntrance.ValidTeleportExits.Contains(exit))
+                {
+                    _selectedTeleportEntrance.ValidTeleportExits.Add(exit);
+                    exit.ValidTeleportEntrances.Add(_selectedTeleportEntrance);
+                }
+                _startingTeleport = true;
+                _selectedTeleportEntrance = null;
+            }
         }
 
         public override void Draw(GameTime gameTime)
@@ -141,7 +314,7 @@ namespace TD
                 if (_startingTeleport)
                 {
                     GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "Click to Add or Select a Teleport Entrance",
-                        new Vector2(0, Grid.DefaultGridHeight * 24), Color.WhiteSmoke);
+                        new Vector2(0, y + 32), Color.WhiteSmoke);
                 }
                 else
                 {
@@ -152,7 +325,7 @@ namespace TD
                     GraphicsManager.Instance.LineBatch.DrawLine(ref start, ref end, ref color);
 
                     GraphicsManager.Instance.SpriteBatch.DrawString(_hudFont, "Click to Add or Select a Teleport Exit",
-                        new Vector2(0, Grid.DefaultGridHeight * 24), Color.WhiteSmoke);
+                        new Vector2(0, y + 32), Color.WhiteSmoke);
                 }
             }
 
