@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
@@ -13,6 +16,14 @@ namespace NortaZo.Core
         private static XInputGamePad _activeGamePad = new XInputGamePad();
         private static Dictionary<Buttons, Keys> _keyMap = new Dictionary<Buttons, Keys>();
         private const float TriggerThreshold = 30.0f / 255.0f;
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private delegate int SdlEventWatch(IntPtr userData, IntPtr sdlEvent);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private delegate void SdlAddEventWatch(SdlEventWatch watch, IntPtr userData);
+        private const int SdlMouseButtonDown = 0x401;
+        private static SdlEventWatch _mouseWatch;
+        private static int _mouseButtonsDown;
 
         #endregion
 
@@ -133,6 +144,39 @@ namespace NortaZo.Core
 
             return new GamePadState(new GamePadThumbSticks(left, right), new GamePadTriggers(leftTrigger, rightTrigger),
                 new GamePadButtons(buttons), dPad);
+        }
+
+        // The mouse, with a button that went down since the last call counted as pressed, so that a click which begins
+        // and ends between two frames is seen too (MonoGame reads only the buttons held at the moment it asks).
+        public static MouseState GetMouseState()
+        {
+            if (_mouseWatch == null)
+            {
+                // SDL_AddEventWatch, from the SDL library MonoGame has loaded: SDL calls the watch on each event it queues.
+                _mouseWatch = WatchMouseButtons;
+                IntPtr sdl = (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary").GetValue(null);
+                Marshal.GetDelegateForFunctionPointer<SdlAddEventWatch>(NativeLibrary.GetExport(sdl, "SDL_AddEventWatch"))(_mouseWatch, IntPtr.Zero);
+            }
+
+            MouseState state = Mouse.GetState();
+            int down = Interlocked.Exchange(ref _mouseButtonsDown, 0);
+            return new MouseState(state.X, state.Y, state.ScrollWheelValue, Pressed(state.LeftButton, down, 1),
+                Pressed(state.MiddleButton, down, 2), Pressed(state.RightButton, down, 3), state.XButton1, state.XButton2);
+        }
+
+        private static ButtonState Pressed(ButtonState held, int down, int sdlButton)
+        {
+            return (down & (1 << sdlButton)) != 0 ? ButtonState.Pressed : held;
+        }
+
+        // An SDL_MouseButtonEvent: its type first, its button (1 left, 2 middle, 3 right) at byte 16.
+        private static int WatchMouseButtons(IntPtr userData, IntPtr sdlEvent)
+        {
+            if (Marshal.ReadInt32(sdlEvent) == SdlMouseButtonDown)
+            {
+                _mouseButtonsDown |= 1 << Marshal.ReadByte(sdlEvent, 16);
+            }
+            return 1;
         }
 
         private static ButtonState State(Buttons buttons, Buttons button)

@@ -14,7 +14,7 @@ namespace TD
         private List<ParticleSystem> _particleSystems = new List<ParticleSystem>();
         private GamePadState _previousGamePadState = XInputHelper.ActiveGamePad.State;
         private KeyboardState _previousKeyboardState = Keyboard.GetState();
-        private MouseState _previousMouseState = Mouse.GetState();
+        private MouseState _previousMouseState = XInputHelper.GetMouseState();
         private bool _subFormShown = false;
         private SpriteFont _hudFont;
         private bool _drawTeleportLines = true;
@@ -92,7 +92,7 @@ namespace TD
         {
             KeyboardState keyboardState = Keyboard.GetState();
             GamePadState gamePadState = XInputHelper.ActiveGamePad.State;
-            MouseState mouseState = Mouse.GetState();
+            MouseState mouseState = XInputHelper.GetMouseState();
             bool escape = KeyPressed(keyboardState, Keys.Escape) ||
                 (gamePadState.IsButtonDown(Buttons.B) && _previousGamePadState.IsButtonUp(Buttons.B));
 
