@@ -327,7 +327,7 @@ namespace TD
             }
 
             //allow input only if on top
-            if( ScreenState == ScreenState.Active )
+            if( IsActive )
             {
                 HandleInput();
             }

@@ -197,16 +197,18 @@ namespace TD
         {
             if (XInputHelper.ActiveGamePad.APressed)
             {
-                // Raise the accepted event, then exit the message box.
+                // Raise the accepted event, then exit the message box and take the press (the screens under it update next).
                 OnAccepted(_tdGame.ActivePlayer.Value);
 
                 ExitScreen(false);
+                XInputHelper.Update(_tdGame);
             }
             else if (XInputHelper.ActiveGamePad.BPressed)
             {
-                // Raise the cancelled event, then exit the message box.
+                // Raise the cancelled event, then exit the message box and take the press (the screens under it update next).
                 OnCancelled(_tdGame.ActivePlayer.Value);
                 ExitScreen(false);
+                XInputHelper.Update(_tdGame);
             }
         }
 
