@@ -64,8 +64,10 @@ public class MessageBoxTests : IDisposable
         Assert.Single(Manager.Screens);
         Assert.Equal(lastPlayedLevel, Game.Player.LastPlayedCampaignLevel);
 
+        // The box opens again with its Yes and No buttons.
         Press(Keys.Enter);
-        Settled<MessageBoxScreen>();
+        MessageBoxScreen box = Settled<MessageBoxScreen>();
+        Assert.Equal(1f, ((Menu)typeof(MessageBoxScreen).GetField("_standardMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box)).AlphaColor.W);
         Press(Keys.Escape);
         Settled<OptionsScreen>();
         Press(Keys.Escape);

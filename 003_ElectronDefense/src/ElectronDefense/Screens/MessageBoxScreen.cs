@@ -184,7 +184,7 @@ namespace TD
             _standardMenu.Update(ref totalTimeSpan, ref elapsedTimeSpan);
 
             // if we (the message box) are exiting and the menu isn't in fade out, start the fade out
-            if (ScreenState == ScreenState.TransitionOff && _standardMenu.Fading != Fading.Out)
+            if (IsExiting && _standardMenu.Fading != Fading.Out)
                 _standardMenu.FadeOut();
 
             // if we're the active screen, handle our own input
