@@ -152,6 +152,7 @@ public class MessageBoxTests : IDisposable
     {
         Game.Player.ShowTips = true;
         InGameScreen game = LoadLevel(GameType.Trial, 0);
+        // The level data holds no tips yet: one is put in as HUDScreen makes one from a level's Popups.
         var popups = (List<HUDPopup>)typeof(HUDScreen).GetField("_popups", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.HUD);
         popups.Insert(0, new HUDPopup(new HUDPopupInfo { Speed = -1, Text = "tip" }, Microsoft.Xna.Framework.Vector2.Zero, PopupDirection.None));
         Wait(TimeSpan.FromSeconds(3));
@@ -177,6 +178,7 @@ public class MessageBoxTests : IDisposable
         Settled<MessageBoxScreen>();
         Press(Keys.Escape);
 
+        // The title's Escape quits the game (Game.Exit sets _shouldExit) when it sees the box's press too.
         Assert.Same(title, Settled<TitleScreen>());
         Assert.False((bool)typeof(Microsoft.Xna.Framework.Game).GetField("_shouldExit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game));
         Press(Keys.Enter);
