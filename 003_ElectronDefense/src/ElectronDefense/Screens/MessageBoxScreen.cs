@@ -184,7 +184,7 @@ namespace TD
             _standardMenu.Update(ref totalTimeSpan, ref elapsedTimeSpan);
 
             // if we (the message box) are exiting and the menu isn't in fade out, start the fade out
-            if (ScreenState == ScreenState.TransitionOff && _standardMenu.Fading != Fading.Out)
+            if (IsExiting && _standardMenu.Fading != Fading.Out)
                 _standardMenu.FadeOut();
 
             // if we're the active screen, handle our own input
@@ -197,16 +197,18 @@ namespace TD
         {
             if (XInputHelper.ActiveGamePad.APressed)
             {
-                // Raise the accepted event, then exit the message box.
+                // Raise the accepted event, then exit the message box and take the press (the screens under it update next).
                 OnAccepted(_tdGame.ActivePlayer.Value);
 
                 ExitScreen(false);
+                XInputHelper.Update(_tdGame);
             }
             else if (XInputHelper.ActiveGamePad.BPressed)
             {
-                // Raise the cancelled event, then exit the message box.
+                // Raise the cancelled event, then exit the message box and take the press (the screens under it update next).
                 OnCancelled(_tdGame.ActivePlayer.Value);
                 ExitScreen(false);
+                XInputHelper.Update(_tdGame);
             }
         }
 
