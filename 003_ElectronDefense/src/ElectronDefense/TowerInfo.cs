@@ -7,7 +7,7 @@ namespace TD
         private StringableValue<int> _cost = new StringableValue<int>();
         private TowerType _towerType;
         private float _damage;
-        private float _rateOfFire;
+        private float _dps;
         private string _name;
         private ModelType _modelType;
         private float _range;
@@ -15,7 +15,7 @@ namespace TD
         private int _maxLevel;
         private string _special = string.Empty;
         private string _specialValue = string.Empty;
-        private string _power;
+        private string _power = string.Empty;
 
         public StringableValue<int> Cost
         {
@@ -34,12 +34,12 @@ namespace TD
 
         public float DPS
         {
-            get { return _damage / _rateOfFire; }
+            get { return _dps; }
         }
 
         public float BaseDPS
         {
-            get { return _damage / _rateOfFire; }
+            get { return _dps; }
         }
 
         public string Name
@@ -97,17 +97,17 @@ namespace TD
         {
         }
 
-        public TowerInfo(TowerType type, int cost, int damage, float rateOfFire, string name, ModelType modelType, float range, int level, int maxLevel)
-            : this(type, cost, damage, rateOfFire, name, modelType, range, level, maxLevel, string.Empty, string.Empty)
+        public TowerInfo(TowerType type, int cost, int damage, float dps, string name, ModelType modelType, float range, int level, int maxLevel)
+            : this(type, cost, damage, dps, name, modelType, range, level, maxLevel, string.Empty, string.Empty)
         {
         }
 
-        public TowerInfo(TowerType type, int cost, int damage, float rateOfFire, string name, ModelType modelType, float range, int level, int maxLevel, string special, string specialValue)
+        public TowerInfo(TowerType type, int cost, int damage, float dps, string name, ModelType modelType, float range, int level, int maxLevel, string special, string specialValue)
         {
             _towerType = type;
             _cost.Value = cost;
             _damage = damage;
-            _rateOfFire = rateOfFire;
+            _dps = dps;
             _name = name;
             _modelType = modelType;
             _range = range;

@@ -18,7 +18,7 @@ namespace TD
         private float _rateOfFire;
         private string _special;
         private string _specialValue;
-        private string _power;
+        private string _power = string.Empty;
         private TimeSpan _timeToUpgrade;
         private int _upgradeLevel;
 
