@@ -65,7 +65,7 @@ namespace Tests
         [Fact]
         public void KeysActAsThePadAndPressesAreRisingEdges()
         {
-            TD.Settings s = new TD.Settings();
+            TD.Settings s = TD.Settings.Load("settings.xml");
             XInputHelper.SetKeyMap(s.Player1Start, s.Player1Back, s.Player1A, s.Player1B, s.Player1X, s.Player1Y,
                 s.Player1ThumbstickLeft, s.Player1ThumbstickLeftXmin, s.Player1ThumbstickLeftXmax, s.Player1ThumbstickLeftYmin, s.Player1ThumbstickLeftYmax,
                 s.Player1ThumbstickRight, s.Player1ThumbstickRightXmin, s.Player1ThumbstickRightXmax, s.Player1ThumbstickRightYmin, s.Player1ThumbstickRightYmax,
