@@ -95,9 +95,13 @@ TEXTURES = {
     'textures/screenshots/campaign_1': (320, 180, (96, 96, 96, 255)),
 }
 
-for name in ('grid_normal', 'grid_highlighted', 'grid_no_build', 'grid_exit', 'grid_entrance', 'grid_boosted',
-             'grid_cursor', 'grid_cursor_bg', 'grid_cursor_offgrid'):
-    TEXTURES['Textures/Grid/' + name] = (64, 64, (255, 255, 255, 128))
+# Grid tiles: one flat tint each, so tile kinds and the cursor (tinted yellow by its effect) tell apart.
+for name, rgba in (('grid_normal', (96, 112, 144, 140)), ('grid_highlighted', (224, 224, 255, 200)),
+                   ('grid_no_build', (150, 40, 40, 170)), ('grid_exit', (255, 120, 40, 200)),
+                   ('grid_entrance', (60, 200, 90, 200)), ('grid_boosted', (170, 80, 255, 180)),
+                   ('grid_cursor', WHITE), ('grid_cursor_bg', (255, 255, 255, 200)),
+                   ('grid_cursor_offgrid', (255, 255, 255, 80))):
+    TEXTURES['Textures/Grid/' + name] = (64, 64, rgba)
 
 for i in range(1, 8):
     TEXTURES['textures/credits/credits_%02d' % i] = (600, 300, GREY)
