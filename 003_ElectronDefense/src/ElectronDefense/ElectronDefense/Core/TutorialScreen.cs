@@ -800,7 +800,7 @@ namespace TD
                 }
                 else if (XInputHelper.ActiveGamePad.APressed)
                 {
-                    if (CurrentAction == TutorialAction.None)
+                    if (CurrentAction == TutorialAction.Continue)
                     {
                         TryCurrentStep();
                     }
@@ -808,7 +808,7 @@ namespace TD
                     {
                         GameState = GameState.Menu;
                     }
-                    else if (_inputMode == InputMode.Nothing && CurrentAction == TutorialAction.BuildTower &&
+                    else if (_inputMode == InputMode.Build && CurrentAction == TutorialAction.BuildTower &&
                              ((Cursor.GridPosition as GridTile).Tower == null ||
                               ((Cursor.GridPosition as GridTile).Tower is TowerBase && Level.AvailableTowers[_buildTowerIndex].TowerType != TowerType.Wall)))
                     {
