@@ -43,6 +43,8 @@ namespace TD.Content
                 wave.SpawnCount = 5 + 2 * i;
                 wave.CreepType = i == 2 ? CreepType.BossNormal : CreepType.Normal;
                 wave.TimeBetweenSpawns = TimeSpan.FromSeconds(1.5);
+                if (gameType == GameType.Tutorial)
+                    wave.TimeBeforeStart = TimeSpan.FromSeconds(-1); // no countdown: the tutorial's steps send each wave
                 properties.CreepWaves.Add(wave);
             }
 
