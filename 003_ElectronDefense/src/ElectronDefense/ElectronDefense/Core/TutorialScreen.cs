@@ -851,7 +851,7 @@ namespace TD
 
             if (CurrentStep != null)
             {
-                GraphicsManager.Instance.SpriteBatch.Begin();
+                GraphicsManager.Instance.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
                 CurrentStep.Popup.Render();
                 GraphicsManager.Instance.SpriteBatch.End();
             }
