@@ -32,16 +32,20 @@ namespace TD.Content
 
         static void Write(string fileName, GameType gameType, TowerType[] towers)
         {
-            LevelProperties properties = new LevelProperties(CreateGrid());
+            // The tutorial's board has a row less, so that its tower bases (rows 0-4 of column 1, rows 2-6 of column 3)
+            // close the bottom and then the top and the creeps snake through them; its fourth wave is never sent (no
+            // step sends it), so the level is not over before the tutorial's last tip.
+            LevelProperties properties = new LevelProperties(CreateGrid(gameType == GameType.Tutorial ? Height - 1 : Height));
             properties.GameType = gameType;
             properties.CreepMultiplier = 1;
             properties.AvailableTowerNames.AddRange(towers);
-            for (int i = 0; i < 3; ++i)
+            int waves = gameType == GameType.Tutorial ? 4 : 3;
+            for (int i = 0; i < waves; ++i)
             {
                 CreepWave wave = new CreepWave();
                 wave.WaveNumber = i + 1;
                 wave.SpawnCount = 5 + 2 * i;
-                wave.CreepType = i == 2 ? CreepType.BossNormal : CreepType.Normal;
+                wave.CreepType = i == waves - 1 ? CreepType.BossNormal : CreepType.Normal;
                 wave.TimeBetweenSpawns = TimeSpan.FromSeconds(1.5);
                 if (gameType == GameType.Tutorial)
                     wave.TimeBeforeStart = TimeSpan.FromSeconds(-1); // no countdown: the tutorial's steps send each wave
@@ -70,15 +74,15 @@ namespace TD.Content
             }
         }
 
-        static Grid CreateGrid()
+        static Grid CreateGrid(int rows)
         {
             Grid grid = (Grid)RuntimeHelpers.GetUninitializedObject(typeof(Grid));
             FieldInfo width = typeof(NortaZo.HexGrid.Grid).GetField("_width", BindingFlags.Instance | BindingFlags.NonPublic);
             FieldInfo height = typeof(NortaZo.HexGrid.Grid).GetField("_height", BindingFlags.Instance | BindingFlags.NonPublic);
             width.SetValue(grid, Width);
-            height.SetValue(grid, Height);
-            grid._layout = new NortaZo.HexGrid.GridTile[Height, Width];
-            for (int row = 0; row < Height; ++row)
+            height.SetValue(grid, rows);
+            grid._layout = new NortaZo.HexGrid.GridTile[rows, Width];
+            for (int row = 0; row < rows; ++row)
             {
                 for (int col = 0; col < Width; ++col)
                 {
