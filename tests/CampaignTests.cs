@@ -1,0 +1,188 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using NortaZo.Graphics;
+using TD;
+using Xunit;
+using static GameDriver;
+
+// Campaign and Eternal, chosen at the title (TitleScreen's menus, keys through XInputHelper) and played through TDGame's
+// routing. Both are locked while Guide.IsTrialMode answers unpaid, as the program always runs: each test that plays them
+// sets the stand-in to purchased for itself, and Dispose sets it back.
+[Collection("Game")]
+public class CampaignTests : IDisposable
+{
+    static readonly TimeSpan MenuFade = TimeSpan.FromSeconds(1.1); // a menu fades out, the next one in, half a second each
+
+    public CampaignTests()
+    {
+        GameDriver.Reset();
+        Game.Player.Reset();
+        Game.Player.SafeAreaDefined = true;
+        Game.Player.SafeAreaLeft = Game.SafeArea.Left;
+        Game.Player.SafeAreaRight = Game.SafeArea.Right;
+        Game.Player.SafeAreaTop = Game.SafeArea.Top;
+        Game.Player.SafeAreaBottom = Game.SafeArea.Bottom;
+    }
+
+    public void Dispose()
+    {
+        Guide.IsTrialMode = true;
+        GameDriver.Close();
+    }
+
+    static T Field<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+    }
+
+    static TitleScreen.WindowType Window(TitleScreen title)
+    {
+        return Field<TitleScreen.WindowType>(title, "_currentWindow");
+    }
+
+    // The title with player one claimed opens on its main menu.
+    static TitleScreen OpenTitle()
+    {
+        TitleScreen title = (TitleScreen)Open(new TitleScreen());
+        Wait(MenuFade);
+        return title;
+    }
+
+    // Each key pressed in turn, then the menu it leads to faded in.
+    static void Choose(params Keys[] keys)
+    {
+        foreach (Keys key in keys)
+        {
+            Press(key);
+        }
+        Wait(MenuFade);
+    }
+
+    // The level the title's choice loads, once its game screen takes input.
+    static InGameScreen Loaded(TitleScreen title)
+    {
+        Assert.IsType<LevelLoadScreen>(Next(title));
+        RunUntil(() => Manager.Screens.OfType<InGameScreen>().Any());
+        InGameScreen game = Manager.Screens.OfType<InGameScreen>().Single();
+        while (game.ScreenState != ScreenState.Active)
+        {
+            Step(TimeSpan.FromMilliseconds(100));
+        }
+        return game;
+    }
+
+    // As the program runs: Campaign and Eternal are shown locked beside the trial level, and Purchase Game buys nothing.
+    [Fact]
+    public void UnpaidTrialKeepsCampaignAndEternalLockedAndPurchaseCompletesNothing()
+    {
+        Assert.True(Guide.IsTrialMode);
+        TitleScreen title = OpenTitle();
+        StandardMenu main = Field<StandardMenu>(title, "_mainMenu");
+        Assert.Equal(new[] { "Play", "Instructions", "Options", "Purchase Game", "Credits", "Quit Game" }, main.Items.Select(item => item.Name));
+        Press(Keys.S);
+        Press(Keys.S);
+        Press(Keys.S);
+        Assert.Equal("Purchase Game", main.HighlightedItem.Name);
+        Choose(Keys.Enter);
+        Assert.True(Guide.IsTrialMode);
+        Assert.Equal(TitleScreen.WindowType.Main, Window(title));
+        Assert.Contains(main.Items, item => item.Name == "Purchase Game");
+
+        Press(Keys.W);
+        Press(Keys.W);
+        Press(Keys.W);
+        Choose(Keys.Enter);
+        Assert.Equal(TitleScreen.WindowType.GameTypes, Window(title));
+        StandardMenu gameTypes = Field<StandardMenu>(title, "_gameTypesMenu");
+        Assert.Equal(new[] { "Trial Level", "Campaign", "Eternal", "Tutorial" }, gameTypes.Items.Select(item => item.Name));
+        Assert.Equal(new[] { false, true, true, false }, gameTypes.Items.Select(item => item.IsDisabled));
+        foreach (string locked in new[] { "Campaign", "Eternal" })
+        {
+            Press(Keys.S);
+            Choose(Keys.Enter);
+            Assert.Equal(locked, gameTypes.HighlightedItem.Name);
+            Assert.Equal(TitleScreen.WindowType.GameTypes, Window(title));
+            Assert.Equal(GameState.None, title.GameState);
+        }
+    }
+
+    [Fact]
+    public void CampaignPickShowsEachLevelsPopupLocksLevelsPastTheFirstUnfinishedAndLoadsThePickWithCarriedCash()
+    {
+        Guide.IsTrialMode = false;
+        Game.Player[GameType.CampaignNormal].Add(new PlayerStat { Cash = 300, Medal = true });
+        Game.Player.LastPlayedCampaignLevel = 1;
+        TitleScreen title = OpenTitle();
+        Choose(Keys.Enter);
+        Assert.Equal(TitleScreen.WindowType.GameTypes, Window(title));
+        Choose(Keys.Enter);
+        Assert.Equal(TitleScreen.WindowType.Campaign, Window(title));
+
+        SpinboxMenu campaign = Field<SpinboxMenu>(title, "_campaignMenu");
+        Assert.Equal(Enumerable.Range(1, 30).Select(n => n.ToString()), campaign.Items.Select(item => item.Name));
+        Assert.Equal(1, campaign.ActiveIndex);
+        Assert.True(campaign.Items[1].Popup.Visible);
+        Assert.Equal(new[] { false, false, true, true }, campaign.Items.Take(4).Select(item => item.IsDisabled));
+        Assert.NotNull(campaign.Items[0].TagTexture);
+        Assert.Null(campaign.Items[1].TagTexture);
+
+        // Level 1: its medal; level 2: lives 10 + 1 bonus (level 1's medal), cash 200 + 300 banked against a target of
+        // level 1's target bank + 200; level 3: still shown, locked.
+        string[] popup = { "_levelName", "_levelLives", "_lives", "_totalLives", "_levelCash", "_bankedCash", "_totalCash", "_targetCash" };
+        Assert.NotNull(Field<object>(campaign.Items[0].Popup, "_medal"));
+        Assert.Equal(new[] { "Narrow Escape", "10", "1", "11", "200", "300", "500", "200" }, popup.Select(name => Field<string>(campaign.Items[1].Popup, name)));
+        Assert.Null(Field<object>(campaign.Items[1].Popup, "_medal"));
+        Assert.Equal("Amaze Me", Field<string>(campaign.Items[2].Popup, "_levelName"));
+
+        Press(Keys.D);
+        Press(Keys.Enter);
+        Wait(MenuFade);
+        Assert.Equal(2, campaign.ActiveIndex);
+        Assert.True(campaign.Items[2].Popup.Visible);
+        Assert.Equal(TitleScreen.WindowType.Campaign, Window(title));
+        Press(Keys.A);
+        Press(Keys.Enter);
+        InGameScreen game = Loaded(title);
+        Assert.Equal(GameType.CampaignNormal, Game.GameType);
+        Assert.Equal(2, game.Level.LevelNumber);
+        Assert.Equal(500, game.Player.Cash);
+        Assert.Equal(11, game.Player.Health);
+        Assert.Equal(1, Game.Player.LastPlayedCampaignLevel);
+    }
+
+    [Fact]
+    public void EternalPickListsOnePastTheLastFinishedAndLoadsTheLevelGridGeneratorBuildsFromItsSeed()
+    {
+        Guide.IsTrialMode = false;
+        Game.Player[GameType.EternalNormal].Add(new PlayerStat());
+        Game.Player[GameType.EternalNormal].Add(new PlayerStat());
+        LevelProperties expected = Levels.GenerateLevel(2);
+        TitleScreen title = OpenTitle();
+        Choose(Keys.Enter);
+        Choose(Keys.S, Keys.Enter);
+        Assert.Equal(TitleScreen.WindowType.Eternal, Window(title));
+        SpinboxMenu eternal = Field<SpinboxMenu>(title, "_eternalMenu");
+        Assert.Equal(new[] { "Eternal 1", "Eternal 2", "Eternal 3" }, eternal.Items.Select(item => item.Name));
+
+        Press(Keys.S);
+        Press(Keys.S);
+        Press(Keys.Enter);
+        InGameScreen game = Loaded(title);
+        Assert.Equal(GameType.EternalNormal, Game.GameType);
+        Assert.Equal(3, game.Level.LevelNumber);
+        Assert.Equal(Enum.GetValues<TowerType>(), game.Level.AvailableTowers.Select(tower => tower.TowerType).Order());
+        Assert.Equal((int)(Level.GetStartingCash(3, 0) * 2.25f), game.Player.Cash);
+        Assert.Equal(expected.CreepWaves.Select(wave => wave.CreepType), game.Level.LevelProperties.CreepWaves.Select(wave => wave.CreepType));
+        Assert.Equal(Tiles(expected.Grid), Tiles(game.Level.Grid));
+    }
+
+    // The kinds of the grid's tiles row by row, missing ones left out (the level crops its grid to the tiles it has).
+    static string[] Tiles(Grid grid)
+    {
+        return Enumerable.Range(0, grid.Height).SelectMany(row => Enumerable.Range(0, grid.Width).Select(col => grid[row, col]))
+            .Where(tile => !tile.IsMissing).Select(tile => tile.GetType().Name).ToArray();
+    }
+}
