@@ -720,7 +720,7 @@ namespace TD
 
 			// These levels haven't been played yet
 			Color greyColor = new Color(18, 41, 57);
-			for (int i = campaign.Count + 1; i < _campaignMenu.Items.Count; ++i)
+			for (int i = Math.Min(campaign.Count + 1, Levels.LevelCount(GameType.CampaignNormal)); i < _campaignMenu.Items.Count; ++i)
 			{
 				LevelInfo lastLevel = levelInfo;
 				Levels.GetLevelInfo(GameType.CampaignNormal, i, out levelInfo);
