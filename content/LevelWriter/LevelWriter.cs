@@ -41,7 +41,7 @@ namespace TD.Content
                 CreepWave wave = new CreepWave();
                 wave.WaveNumber = i + 1;
                 wave.SpawnCount = 5 + 2 * i;
-                wave.CreepType = i == 2 ? CreepType.BossNormal : CreepType.Normal;
+                wave.CreepType = i == 2 && gameType != GameType.CampaignNormal ? CreepType.BossNormal : CreepType.Normal;
                 wave.TimeBetweenSpawns = TimeSpan.FromSeconds(1.5);
                 properties.CreepWaves.Add(wave);
             }
