@@ -75,6 +75,59 @@ public class CampaignTests : IDisposable
         return game;
     }
 
+    // The cursor steered to a tile with the move keys, as GridCursor reads them: across columns, then across rows.
+    static void MoveTo(InGameScreen game, int row, int column)
+    {
+        for (int i = 0; i < 300; i++)
+        {
+            NortaZo.HexGrid.GridTile at = game.Cursor.GridPosition;
+            if (at.Column != column)
+                Step(at.Column < column ? Game.Settings.Player1ThumbstickLeftXmax : Game.Settings.Player1ThumbstickLeftXmin);
+            else if (at.Row != row)
+                Step(at.Row < row ? Game.Settings.Player1ThumbstickLeftYmin : Game.Settings.Player1ThumbstickLeftYmax);
+            else
+                break;
+        }
+        Step();
+    }
+
+    // Guns (tower 2) built through the game's own build input (the tower's key, the cursor steered to a tile, A) on both
+    // sides of the creeps' way, before each wave while the cash lasts; each wave sent early (the send-wave key) once the
+    // board is clear, and the game's time stepped until the level is won.
+    static void Win(InGameScreen game)
+    {
+        var guns = Enumerable.Range(1, 10).SelectMany(column => new[] { (Row: 3, Column: column), (Row: 7, Column: column) }).GetEnumerator();
+        while (game.Level.State != LevelState.Complete)
+        {
+            Assert.True(game.Level.State == LevelState.Active || game.Level.State == LevelState.Completing, game.Level.State.ToString());
+            if (game.CreepSpawn.SpawnedCreeps.Count == 0 && !game.CreepSpawn.FinishedSpawning)
+            {
+                while (game.Player.Cash >= (int)GunTower.TowerInfo.Cost && guns.MoveNext())
+                {
+                    Press(Keys.D2);
+                    MoveTo(game, guns.Current.Row, guns.Current.Column);
+                    Press(Keys.Enter);
+                }
+                Press(Keys.Space);
+            }
+            Step(TimeSpan.FromMilliseconds(100));
+        }
+    }
+
+    // The values of the summary's lines with this text.
+    static string[] SummaryLine(LevelSummaryScreen summary, string text)
+    {
+        return Field<System.Collections.IList>(summary, "_summaryTexts").Cast<object>()
+            .Where(line => Field<string>(line, "_text") == text).Select(line => Field<string>(line, "_value")).ToArray();
+    }
+
+    // The kinds of the grid's tiles row by row, missing ones left out (the level crops its grid to the tiles it has).
+    static string[] Tiles(Grid grid)
+    {
+        return Enumerable.Range(0, grid.Height).SelectMany(row => Enumerable.Range(0, grid.Width).Select(col => grid[row, col]))
+            .Where(tile => !tile.IsMissing).Select(tile => tile.GetType().Name).ToArray();
+    }
+
     // As the program runs: Campaign and Eternal are shown locked beside the trial level, and Purchase Game buys nothing.
     [Fact]
     public void UnpaidTrialKeepsCampaignAndEternalLockedAndPurchaseCompletesNothing()
@@ -155,6 +208,70 @@ public class CampaignTests : IDisposable
     }
 
     [Fact]
+    public void WonCampaignLevelsSaveTheirSummaryAndLeadOnToTheVictoryCreditsThenThePickShowsMedalsAndUnlocks()
+    {
+        Guide.IsTrialMode = false;
+        TitleScreen title = OpenTitle();
+        Choose(Keys.Enter);
+        Choose(Keys.Enter);
+        SpinboxMenu campaign = Field<SpinboxMenu>(title, "_campaignMenu");
+        Assert.Equal(new[] { false, true }, campaign.Items.Take(2).Select(item => item.IsDisabled));
+        Press(Keys.Enter);
+
+        GameScreen previous = title;
+        int banked = 0;
+        for (int level = 1; level <= Levels.LevelCount(GameType.CampaignNormal); level++)
+        {
+            InGameScreen game = Loaded(previous);
+            Assert.Equal(level, game.Level.LevelNumber);
+            Assert.Equal(10 + level - 1, game.Player.Health); // a bonus life for each medal so far
+            Levels.GetLevelInfo(GameType.CampaignNormal, level - 1, out LevelInfo info);
+            Assert.Equal(banked + info.StartingCash, game.Player.Cash);
+            Win(game);
+            RunUntil(() => Manager.Screens.OfType<LevelSummaryScreen>().Any());
+            LevelSummaryScreen summary = Manager.Screens.OfType<LevelSummaryScreen>().Single();
+            int cash = game.Player.Cash;
+            int bonus = int.Parse(SummaryLine(summary, "Early Wave Bonus").Single());
+            Assert.True(bonus > 0);
+            Assert.Matches(@"^\d\d:\d\d$", SummaryLine(summary, "Total Time").Single());
+            Assert.Equal("Yes (+1 life)", SummaryLine(summary, "Flawless Victory Medal").Single());
+            Assert.Equal("+" + level, SummaryLine(summary, "Total Bonus Lives").Single());
+            Assert.Equal((cash + bonus).ToString(), SummaryLine(summary, "Banked Cash").Single());
+            Assert.Equal("Good", SummaryLine(summary, "").Single()); // the chance of success on the next mission: banked vs target
+
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+            previous = game;
+            RunUntil(() => !Game.PlayerWrapper.IsSaving);
+            PlayerStat saved = Game.Player[GameType.CampaignNormal][level - 1];
+            Assert.Equal(cash + bonus, saved.Cash);
+            Assert.True(saved.Medal);
+            banked = saved.Cash;
+        }
+        using (StorageContainer container = Guide.EndShowStorageDeviceSelector(Guide.BeginShowStorageDeviceSelector(null, null)).OpenContainer("Electron Defense"))
+        {
+            SaveLoad<Player> profile = new SaveLoad<Player>("Player.dat");
+            profile.Load(container);
+            Assert.Equal(Game.Player[GameType.CampaignNormal].Select(stat => (stat.Cash, stat.Medal)), profile.Data[GameType.CampaignNormal].Select(stat => (stat.Cash, stat.Medal)));
+        }
+
+        CreditsScreen credits = Assert.IsType<CreditsScreen>(Next(previous));
+        Assert.True(Field<bool>(credits, "_showVictory"));
+        while (credits.GameState != GameState.Exiting)
+        {
+            Step(TimeSpan.FromMilliseconds(100));
+        }
+        title = Assert.IsType<TitleScreen>(Next(credits));
+        Wait(MenuFade);
+        Choose(Keys.Enter);
+        Choose(Keys.Enter);
+        campaign = Field<SpinboxMenu>(title, "_campaignMenu");
+        Assert.Equal(2, campaign.ActiveIndex);
+        Assert.Equal(new[] { false, false, false, true }, campaign.Items.Take(4).Select(item => item.IsDisabled));
+        Assert.All(campaign.Items.Take(3), item => Assert.NotNull(item.TagTexture));
+    }
+
+    [Fact]
     public void EternalPickListsOnePastTheLastFinishedAndLoadsGridGeneratorsLevelForItsSeedWhoseSummaryLeadsToTheNext()
     {
         Guide.IsTrialMode = false;
@@ -199,105 +316,5 @@ public class CampaignTests : IDisposable
         Assert.Equal(4, next.Level.LevelNumber);
         Assert.Equal(3, Game.Player[GameType.EternalNormal].Count);
         Assert.Equal((int)(Level.GetStartingCash(4, 0) * 2.25f), next.Player.Cash); // the summary banks no eternal cash
-    }
-
-    // Guns built through the game's own build input (tower 2, the cursor on a tile, A) on both sides of the creeps' way,
-    // then each wave sent early (the send-wave key) and the game's time stepped until the level is won.
-    static void Win(InGameScreen game)
-    {
-        foreach (int column in new[] { 1, 3, 5, 7, 9 })
-        {
-            foreach (int row in new[] { 3, 7 })
-            {
-                Press(Keys.D2);
-                game.Level.Cursor.GridPosition = (GridTile)game.Level.Grid[row, column];
-                Wait(TimeSpan.FromSeconds(0.6)); // the build check keeps its answer for a tile half a second
-                Press(Keys.Enter);
-            }
-        }
-        while (game.Level.State != LevelState.Complete)
-        {
-            Assert.True(game.Level.State == LevelState.Active || game.Level.State == LevelState.Completing, game.Level.State.ToString());
-            Press(Keys.Space);
-            Step(TimeSpan.FromMilliseconds(100));
-        }
-    }
-
-    static string[] SummaryLine(LevelSummaryScreen summary, string text)
-    {
-        return Field<System.Collections.IList>(summary, "_summaryTexts").Cast<object>()
-            .Where(line => Field<string>(line, "_text") == text).Select(line => Field<string>(line, "_value")).ToArray();
-    }
-
-    [Fact]
-    public void WonCampaignLevelsSaveTheirSummaryAndLeadOnToTheVictoryCreditsThenThePickShowsMedalsAndUnlocks()
-    {
-        Guide.IsTrialMode = false;
-        TitleScreen title = OpenTitle();
-        Choose(Keys.Enter);
-        Choose(Keys.Enter);
-        SpinboxMenu campaign = Field<SpinboxMenu>(title, "_campaignMenu");
-        Assert.Equal(new[] { false, true }, campaign.Items.Take(2).Select(item => item.IsDisabled));
-        Press(Keys.Enter);
-
-        GameScreen previous = title;
-        int banked = 0;
-        for (int level = 1; level <= Levels.LevelCount(GameType.CampaignNormal); level++)
-        {
-            InGameScreen game = Loaded(previous);
-            Assert.Equal(level, game.Level.LevelNumber);
-            Assert.Equal(10 + level - 1, game.Player.Health); // a bonus life for each medal so far
-            Levels.GetLevelInfo(GameType.CampaignNormal, level - 1, out LevelInfo info);
-            Assert.Equal(banked + info.StartingCash, game.Player.Cash);
-            Win(game);
-            RunUntil(() => Manager.Screens.OfType<LevelSummaryScreen>().Any());
-            LevelSummaryScreen summary = Manager.Screens.OfType<LevelSummaryScreen>().Single();
-            int cash = game.Player.Cash;
-            int bonus = int.Parse(SummaryLine(summary, "Early Wave Bonus").Single());
-            Assert.True(bonus > 0);
-            Assert.Matches(@"^\d\d:\d\d$", SummaryLine(summary, "Total Time").Single());
-            Assert.Equal("Yes (+1 life)", SummaryLine(summary, "Flawless Victory Medal").Single());
-            Assert.Equal("+" + level, SummaryLine(summary, "Total Bonus Lives").Single());
-            Assert.Equal((cash + bonus).ToString(), SummaryLine(summary, "Banked Cash").Single());
-            Assert.Equal("Good", SummaryLine(summary, "").Single()); // the chance of success on the next mission: banked vs target
-
-
-            Press(Keys.Enter);
-            Press(Keys.Enter);
-            previous = game;
-            RunUntil(() => !Game.PlayerWrapper.IsSaving);
-            PlayerStat saved = Game.Player[GameType.CampaignNormal][level - 1];
-            Assert.Equal(cash + bonus, saved.Cash);
-            Assert.True(saved.Medal);
-            banked = saved.Cash;
-        }
-        using (StorageContainer container = Guide.EndShowStorageDeviceSelector(Guide.BeginShowStorageDeviceSelector(null, null)).OpenContainer("Electron Defense"))
-        {
-            SaveLoad<Player> profile = new SaveLoad<Player>("Player.dat");
-            profile.Load(container);
-            Assert.Equal(Game.Player[GameType.CampaignNormal].Select(stat => (stat.Cash, stat.Medal)), profile.Data[GameType.CampaignNormal].Select(stat => (stat.Cash, stat.Medal)));
-        }
-
-        CreditsScreen credits = Assert.IsType<CreditsScreen>(Next(previous));
-        Assert.True(Field<bool>(credits, "_showVictory"));
-        while (credits.GameState != GameState.Exiting)
-        {
-            Step(TimeSpan.FromMilliseconds(100));
-        }
-        title = Assert.IsType<TitleScreen>(Next(credits));
-        Wait(MenuFade);
-        Choose(Keys.Enter);
-        Choose(Keys.Enter);
-        campaign = Field<SpinboxMenu>(title, "_campaignMenu");
-        Assert.Equal(2, campaign.ActiveIndex);
-        Assert.Equal(new[] { false, false, false, true }, campaign.Items.Take(4).Select(item => item.IsDisabled));
-        Assert.All(campaign.Items.Take(3), item => Assert.NotNull(item.TagTexture));
-    }
-
-    // The kinds of the grid's tiles row by row, missing ones left out (the level crops its grid to the tiles it has).
-    static string[] Tiles(Grid grid)
-    {
-        return Enumerable.Range(0, grid.Height).SelectMany(row => Enumerable.Range(0, grid.Width).Select(col => grid[row, col]))
-            .Where(tile => !tile.IsMissing).Select(tile => tile.GetType().Name).ToArray();
     }
 }
