@@ -97,7 +97,7 @@ namespace TD
         {
             base.Update(ref time, ref elapsedTime);
 
-            if (_pulseState == PulseState.Off)
+            if (_pulseState == PulseState.Off && _particleSystem != null)
             {
                 Vector3 pos = Vector3.Zero;
                 pos.X = Position.X;

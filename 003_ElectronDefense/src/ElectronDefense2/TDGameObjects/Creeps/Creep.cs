@@ -286,10 +286,10 @@ namespace TD
         private bool _exploding;
         private int _waveNumber;
         public Vector3 Target;              
-        protected float _speed;
+        protected float _speed = 5f;
         private TimeSpan _burningTime;
         private TimeSpan _frozenTime;
-        private float _speedModifier;
+        private float _speedModifier = 1f;
         private bool _hasBeenSplit;
         private int _payout;
         private CreepType _creepType;
