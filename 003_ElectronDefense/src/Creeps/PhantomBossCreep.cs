@@ -56,6 +56,7 @@ namespace TD
         public PhantomBossCreep(CreepSpawn spawn, GridTile spawnTile, GridTile exitTile, Grid grid, float health, int payout)
             : base(spawn, spawnTile, exitTile, grid, health * _bossHealthMultiplier, payout, BossParticleSystem, DeathParticleSystem)
         {
+            CreepType = CreepType.BossPhantom;
             Vector3.Multiply(ref Scale, 2, out Scale);
         }
     }

@@ -104,12 +104,14 @@ namespace TD
         public PhantomCreep(CreepSpawn spawn, GridTile spawnTile, GridTile exitTile, Grid grid, float health, int payout)
             : base(spawn, spawnTile, exitTile, grid, health, payout, 1, ParticleSystem, DeathParticleSystem)
         {
+            CreepType = CreepType.Phantom;
             _trailParticlesPerSecond = 40f;
         }
 
         protected PhantomCreep(CreepSpawn spawn, GridTile spawnTile, GridTile exitTile, Grid grid, float health, int payout, ParticleSystem particleSystem, ParticleSystem deathParticleSystem)
             : base(spawn, spawnTile, exitTile, grid, health, payout, 1, particleSystem, deathParticleSystem)
         {
+            CreepType = CreepType.Phantom;
             _trailParticlesPerSecond = 40f;
         }
 
