@@ -39,10 +39,10 @@ namespace TD
                 SaveMainFile(container);
                 SaveBackupFile(container);
                 NeedsToSave = false;
-                if (Saved != null)
-                {
-                    Saved(this, null);
-                }
+            }
+            if (Saved != null)
+            {
+                Saved(this, null);
             }
         }
         #endregion
