@@ -50,7 +50,7 @@ TEXTURES = {
     'textures/HUD/hud_send_wave_buttons': (120, 33, GREY),
     'textures/HUD/hud_popup_bg_left': (40, 120, PANEL),
     'textures/HUD/hud_popup_bg_right': (40, 120, PANEL),
-    'textures/HUD/hud_popup_bg_tip': (40, 40, PANEL),
+    'textures/HUD/hud_popup_bg_tip': (560, 200, PANEL),
     'textures/HUD/hud_popup_clear': (120, 24, GREY),
     'textures/HUD/hud_popup_continue': (120, 24, GREY),
     'textures/HUD/hud_popup_hide_continue': (120, 24, GREY),

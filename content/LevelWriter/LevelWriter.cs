@@ -9,9 +9,10 @@ namespace TD.Content
     /// <summary>
     /// Writes the placeholder level files (Content/LevelData/{Tutorial,Trial,Campaign}/*.xnb) with the game's own
     /// LevelProperties.Serialize, in the XNB container that LevelPropertiesReader reads. Every level is the same
-    /// plain board: spawn tiles on the left edge, exit tiles on the right edge, three waves; the game fills in
-    /// cash, health, payouts and backdrop from its own formulas. Tiles and grid are made without running the
-    /// game (their constructors reach for TDGame.Instance), so only the fields that Serialize reads are set.
+    /// plain board: spawn tiles on the left edge, exit tiles on the right edge, three waves (and on the trial
+    /// level two tips); the game fills in cash, health, payouts and backdrop from its own formulas. Tiles and grid
+    /// are made without running the game (their constructors reach for TDGame.Instance), so only the fields that
+    /// Serialize reads are set.
     /// Usage: LevelWriter &lt;OutDir&gt;/Content
     /// </summary>
     static class LevelWriter
@@ -44,6 +45,12 @@ namespace TD.Content
                 wave.CreepType = i == 2 ? CreepType.BossNormal : CreepType.Normal;
                 wave.TimeBetweenSpawns = TimeSpan.FromSeconds(1.5);
                 properties.CreepWaves.Add(wave);
+            }
+            if (gameType == GameType.Trial)
+            {
+                // Level tips: centred (negative speed), shown until Enter dismisses them
+                properties.Popups.Add(new HUDPopupInfo { Speed = -1, Title = "Trial Level", Text = "Build towers where the electrons pass.|Space sends the next wave." });
+                properties.Popups.Add(new HUDPopupInfo { Speed = -1, Title = "Coins", Text = "Coins appear on free tiles.|Enter on a coin collects it." });
             }
 
             MemoryStream payload = new MemoryStream();
