@@ -60,6 +60,8 @@ static class GameDriver
             Game.ActivePlayer = PlayerIndex.One;
             RunUntil(() => !Game.PlayerWrapper.IsLoading);
         }
+        // A level's tips hold back all other in-game input until dismissed; a test of them turns them on.
+        Game.Player.ShowTips = false;
     }
 
     // Content unloaded, as the level loader leaves it: a closed game disposes its level's LevelProperties, which the
