@@ -317,4 +317,22 @@ public class CampaignTests : IDisposable
         Assert.Equal(3, Game.Player[GameType.EternalNormal].Count);
         Assert.Equal((int)(Level.GetStartingCash(4, 0) * 2.25f), next.Player.Cash); // the summary banks no eternal cash
     }
+
+    // Options' Reset Player Data (main menu > Options, up to its last item, A, Yes) reloads the title's picks from the
+    // emptied profile: no medal tags, levels past the first locked again, one eternal level.
+    [Fact]
+    public void ResetPlayerDataLeavesThePicksAsForANewPlayer()
+    {
+        Game.Player[GameType.CampaignNormal].Add(new PlayerStat { Medal = true });
+        Game.Player[GameType.EternalNormal].Add(new PlayerStat());
+        TitleScreen title = OpenTitle();
+        Choose(Keys.S, Keys.S, Keys.Enter);
+        Choose(Keys.W, Keys.Enter);
+        Choose(Keys.Enter);
+
+        SpinboxMenu campaign = Field<SpinboxMenu>(title, "_campaignMenu");
+        Assert.All(campaign.Items, item => Assert.Null(item.TagTexture));
+        Assert.True(campaign.Items[1].IsDisabled);
+        Assert.Equal(new[] { "Eternal 1" }, Field<SpinboxMenu>(title, "_eternalMenu").Items.Select(item => item.Name));
+    }
 }

@@ -695,10 +695,7 @@ namespace TD
 			Levels.GetLevelInfo(GameType.CampaignNormal, 0, out levelInfo);
 			bool medal = (campaign.Count > 0 ? campaign[0].Medal : false);
 			_campaignMenu.Items[0].Popup = new CampaignMenuPopup(labelPosition, 1, ref levelInfo, 0, 0, 0, medal);
-			if (medal)
-			{
-				(_campaignMenu.Items[0] as MenuItem).SetTag(medalTexture, ref medalOffset);
-			}
+			(_campaignMenu.Items[0] as MenuItem).SetTag(medal ? medalTexture : null, ref medalOffset);
 
 			// Set up level information
 			for (int i = 1; i < Math.Min(campaign.Count + 1, Levels.LevelCount(GameType.CampaignNormal)); ++i)
@@ -709,10 +706,7 @@ namespace TD
 				int healthBonus = campaign[i - 1].Cash;
 				int extraHealth = TDGame.Instance.Player.GetAdditionalHealth(GameType.CampaignNormal, i);
 				_campaignMenu.Items[i].Popup = new CampaignMenuPopup(labelPosition, i + 1, ref levelInfo, lastLevel.TargetBank, healthBonus, extraHealth, medal);
-				if (medal)
-				{
-					(_campaignMenu.Items[i] as MenuItem).SetTag(medalTexture, ref medalOffset);
-				}
+				(_campaignMenu.Items[i] as MenuItem).SetTag(medal ? medalTexture : null, ref medalOffset);
 			}
 			
 			//Go to the next playable campaign level
@@ -727,6 +721,7 @@ namespace TD
 				_campaignMenu.Items[i].Popup = new CampaignMenuPopup(labelPosition, i + 1, ref levelInfo, lastLevel.TargetBank, 0, 0, false);
 				_campaignMenu.Items[i].IsDisabled = true;
 				_campaignMenu.Items[i].TextColor = greyColor;
+				(_campaignMenu.Items[i] as MenuItem).SetTag(null, ref medalOffset);
 			}
 
 			// Set up eternal levels
@@ -735,6 +730,7 @@ namespace TD
 			Colors.TitleTextColor(out outline);
 			Color highlight;
 			Colors.TitleHighlightTextColor(out highlight);
+			_eternalMenu.Items.Clear();
 			for (int i = 0; i <= campaign.Count; ++i)
 			{
 				int tLevel = i + 1;
