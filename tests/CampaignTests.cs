@@ -75,22 +75,6 @@ public class CampaignTests : IDisposable
         return game;
     }
 
-    // The cursor steered to a tile with the move keys, as GridCursor reads them: across columns, then across rows.
-    static void MoveTo(InGameScreen game, int row, int column)
-    {
-        for (int i = 0; i < 300; i++)
-        {
-            NortaZo.HexGrid.GridTile at = game.Cursor.GridPosition;
-            if (at.Column != column)
-                Step(at.Column < column ? Game.Settings.Player1ThumbstickLeftXmax : Game.Settings.Player1ThumbstickLeftXmin);
-            else if (at.Row != row)
-                Step(at.Row < row ? Game.Settings.Player1ThumbstickLeftYmin : Game.Settings.Player1ThumbstickLeftYmax);
-            else
-                break;
-        }
-        Step();
-    }
-
     // Guns (tower 2) built through the game's own build input (the tower's key, the cursor steered to a tile, A) on both
     // sides of the creeps' way, before each wave while the cash lasts; each wave sent early (the send-wave key) once the
     // board is clear, and the game's time stepped until the level is won.

@@ -184,4 +184,28 @@ static class GameDriver
         }
         return game;
     }
+
+    // The cursor steered to a tile with the move keys (settings.xml's left stick), as GridCursor reads them: across
+    // columns, then across rows.
+    public static GridTile MoveTo(InGameScreen game, int row, int column)
+    {
+        for (int i = 0; i < 300; i++)
+        {
+            NortaZo.HexGrid.GridTile at = game.Cursor.GridPosition;
+            if (at.Column != column)
+                Step(at.Column < column ? Game.Settings.Player1ThumbstickLeftXmax : Game.Settings.Player1ThumbstickLeftXmin);
+            else if (at.Row != row)
+                Step(at.Row < row ? Game.Settings.Player1ThumbstickLeftYmin : Game.Settings.Player1ThumbstickLeftYmax);
+            else
+                break;
+        }
+        Step();
+        Assert.Equal(new Point(column, row), new Point(game.Cursor.GridPosition.Column, game.Cursor.GridPosition.Row));
+        return (GridTile)game.Cursor.GridPosition;
+    }
+
+    public static GridTile MoveTo(InGameScreen game, NortaZo.HexGrid.GridTile tile)
+    {
+        return MoveTo(game, tile.Row, tile.Column);
+    }
 }

@@ -22,24 +22,6 @@ public class InGameBuildTests : IDisposable
         GameDriver.Close();
     }
 
-    // The cursor steered to a tile with the move keys, as GridCursor reads them: across columns, then across rows.
-    static GridTile MoveTo(InGameScreen game, int row, int column)
-    {
-        for (int i = 0; i < 300; i++)
-        {
-            NortaZo.HexGrid.GridTile at = game.Cursor.GridPosition;
-            if (at.Column != column)
-                Step(at.Column < column ? Map.Player1ThumbstickLeftXmax : Map.Player1ThumbstickLeftXmin);
-            else if (at.Row != row)
-                Step(at.Row < row ? Map.Player1ThumbstickLeftYmin : Map.Player1ThumbstickLeftYmax);
-            else
-                break;
-        }
-        Step();
-        Assert.Equal(new Point(column, row), new Point(game.Cursor.GridPosition.Column, game.Cursor.GridPosition.Row));
-        return (GridTile)game.Cursor.GridPosition;
-    }
-
     static void StepUntilActive(Tower tower)
     {
         for (int i = 0; i < 600 && tower.State != TowerState.Active; i++)

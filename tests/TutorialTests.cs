@@ -24,21 +24,6 @@ public class TutorialTests : IDisposable
         GameDriver.Close();
     }
 
-    // The cursor steered with the left stick until it stands on the tile.
-    static void MoveTo(InGameScreen game, NortaZo.HexGrid.GridTile tile)
-    {
-        for (int i = 0; i < 300 && game.Cursor.GridPosition != tile; i++)
-        {
-            NortaZo.HexGrid.GridTile at = game.Cursor.GridPosition;
-            if (at.Column != tile.Column)
-                Step(at.Column < tile.Column ? Map.Player1ThumbstickLeftXmax : Map.Player1ThumbstickLeftXmin);
-            else
-                Step(at.Row < tile.Row ? Map.Player1ThumbstickLeftYmin : Map.Player1ThumbstickLeftYmax);
-        }
-        Step();
-        Assert.Same(tile, game.Cursor.GridPosition);
-    }
-
     // Until the current step waits for its action (its tip's delay and the last tip's fade run out).
     static TutorialAction NextAction(TutorialScreen tutorial)
     {
