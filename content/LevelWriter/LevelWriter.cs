@@ -9,10 +9,10 @@ namespace TD.Content
     /// <summary>
     /// Writes the placeholder level files (Content/LevelData/{Tutorial,Trial,Campaign}/*.xnb) with the game's own
     /// LevelProperties.Serialize, in the XNB container that LevelPropertiesReader reads. Every level is the same
-    /// plain board: spawn tiles on the left edge, exit tiles on the right edge, three waves (and on the trial
-    /// level two tips); the game fills in cash, health, payouts and backdrop from its own formulas. Tiles and grid
-    /// are made without running the game (their constructors reach for TDGame.Instance), so only the fields that
-    /// Serialize reads are set.
+    /// plain board: spawn tiles on the left edge, exit tiles on the right edge, three waves (the tutorial a row less
+    /// and four waves, the trial level two tips); the game fills in cash, health, payouts and backdrop from its own
+    /// formulas. Tiles and grid are made without running the game (their constructors reach for TDGame.Instance), so
+    /// only the fields that Serialize reads are set.
     /// Usage: LevelWriter &lt;OutDir&gt;/Content
     /// </summary>
     static class LevelWriter
