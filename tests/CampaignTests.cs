@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
@@ -21,22 +20,13 @@ public class CampaignTests : IDisposable
     {
         GameDriver.Reset();
         Game.Player.Reset();
-        Game.Player.SafeAreaDefined = true;
-        Game.Player.SafeAreaLeft = Game.SafeArea.Left;
-        Game.Player.SafeAreaRight = Game.SafeArea.Right;
-        Game.Player.SafeAreaTop = Game.SafeArea.Top;
-        Game.Player.SafeAreaBottom = Game.SafeArea.Bottom;
+        Calibrate();
     }
 
     public void Dispose()
     {
         Guide.IsTrialMode = true;
         GameDriver.Close();
-    }
-
-    static T Field<T>(object owner, string name)
-    {
-        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
     }
 
     static TitleScreen.WindowType Window(TitleScreen title)
@@ -66,13 +56,7 @@ public class CampaignTests : IDisposable
     static InGameScreen Loaded(GameScreen previous)
     {
         Assert.IsType<LevelLoadScreen>(Next(previous));
-        RunUntil(() => Manager.Screens.OfType<InGameScreen>().Any());
-        InGameScreen game = Manager.Screens.OfType<InGameScreen>().Single();
-        while (game.ScreenState != ScreenState.Active)
-        {
-            Step(TimeSpan.FromMilliseconds(100));
-        }
-        return game;
+        return GameDriver.Loaded();
     }
 
     // Guns (tower 2) built through the game's own build input (the tower's key, the cursor steered to a tile, A) on both

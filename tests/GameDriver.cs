@@ -165,17 +165,28 @@ static class GameDriver
         return Leave(Open(new TitleScreen()), GameState.Loading);
     }
 
-    // A level chosen at the title (GameState.Loading), calibrated to the title-safe area (the in-game camera backs off
-    // until the grid fits inside it), loaded by the level loader: the InGameScreen (or TutorialScreen) that TDGame
-    // opens, once it takes input.
-    public static InGameScreen LoadLevel(GameType gameType, int gameLevel)
+    // Calibrated to the title-safe area (the in-game camera backs off until the grid fits inside it), so that a chosen
+    // level loads without the calibration screen.
+    public static void Calibrate()
     {
         Game.Player.SafeAreaDefined = true;
         Game.Player.SafeAreaLeft = Game.SafeArea.Left;
         Game.Player.SafeAreaRight = Game.SafeArea.Right;
         Game.Player.SafeAreaTop = Game.SafeArea.Top;
         Game.Player.SafeAreaBottom = Game.SafeArea.Bottom;
+    }
+
+    // A level chosen at the title (GameState.Loading), loaded by the level loader.
+    public static InGameScreen LoadLevel(GameType gameType, int gameLevel)
+    {
+        Calibrate();
         TitleLoading(gameType, gameLevel);
+        return Loaded();
+    }
+
+    // The InGameScreen (or TutorialScreen) that TDGame opens once the level loader is done, when it takes input.
+    public static InGameScreen Loaded()
+    {
         RunUntil(() => Manager.Screens.OfType<InGameScreen>().Any());
         InGameScreen game = Manager.Screens.OfType<InGameScreen>().Single();
         while (game.ScreenState != ScreenState.Active)
@@ -202,6 +213,12 @@ static class GameDriver
         Step();
         Assert.Equal(new Point(column, row), new Point(game.Cursor.GridPosition.Column, game.Cursor.GridPosition.Row));
         return (GridTile)game.Cursor.GridPosition;
+    }
+
+    // A private field of the object's own class.
+    public static T Field<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
     }
 
     public static GridTile MoveTo(InGameScreen game, NortaZo.HexGrid.GridTile tile)

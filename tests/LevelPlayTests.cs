@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
@@ -73,11 +72,6 @@ public class LevelPlayTests : IDisposable
     static GridTile TileOf(InGameScreen game, Creep creep)
     {
         return (GridTile)game.Grid.WorldToGrid(ref creep.Position);
-    }
-
-    static T Field<T>(object item, string name)
-    {
-        return (T)item.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(item);
     }
 
     [Fact]
