@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -61,14 +62,16 @@ public class CampaignTests : IDisposable
 
     // Guns (tower 2) built through the game's own build input (the tower's key, the cursor steered to a tile, A) on both
     // sides of the creeps' way, before each wave while the cash lasts; each wave sent early (the send-wave key) once the
-    // board is clear, and the game's time stepped until the level is won.
+    // last has spawned all its creeps and the board is clear (between two of its spawns the board can be clear too, and
+    // a wave sent then doubles the creeps on the guns), and the game's time stepped until the level is won.
     static void Win(InGameScreen game)
     {
         var guns = Enumerable.Range(1, 10).SelectMany(column => new[] { (Row: 3, Column: column), (Row: 7, Column: column) }).GetEnumerator();
+        List<CreepWave> spawning = Field<List<CreepWave>>(game.CreepSpawn, "_spawning");
         while (game.Level.State != LevelState.Complete)
         {
             Assert.True(game.Level.State == LevelState.Active || game.Level.State == LevelState.Completing, game.Level.State.ToString());
-            if (game.CreepSpawn.SpawnedCreeps.Count == 0 && !game.CreepSpawn.FinishedSpawning)
+            if (game.CreepSpawn.SpawnedCreeps.Count == 0 && spawning.Count == 0 && !game.CreepSpawn.FinishedSpawning)
             {
                 while (game.Player.Cash >= (int)GunTower.TowerInfo.Cost && guns.MoveNext())
                 {

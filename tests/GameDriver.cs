@@ -145,11 +145,12 @@ static class GameDriver
         return screen;
     }
 
-    // The screen TDGame puts in place of this one once it has closed.
+    // The screen TDGame puts in place of this one once it has closed: the first that is not closing itself (a popup that
+    // closes with it, as game over or the level summary, is removed a frame or more after it).
     public static GameScreen Next(GameScreen screen)
     {
-        RunUntil(() => !Manager.Screens.Contains(screen) && Manager.Screens.Count > 0);
-        return Manager.Screens[0];
+        RunUntil(() => !Manager.Screens.Contains(screen) && Manager.Screens.Any(s => !s.IsExiting));
+        return Manager.Screens.First(s => !s.IsExiting);
     }
 
     public static GameScreen Leave(GameScreen screen, GameState state)

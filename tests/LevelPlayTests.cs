@@ -148,6 +148,7 @@ public class LevelPlayTests : IDisposable
     }
 
     // Each tower beside the creeps' way (rows 4-6) acts on the creeps in its range; a boost tower on the gun beside it.
+    // The teleport tower sends a creep out, or by chance misfires on it (drained, then exploded).
     [Theory]
     [InlineData(TowerType.Gun)]
     [InlineData(TowerType.Laser)]
@@ -164,7 +165,7 @@ public class LevelPlayTests : IDisposable
         {
             TowerType.Freeze => creep => creep.IsFrozen && creep.FrozenTime > TimeSpan.Zero,
             TowerType.Burn => creep => creep.IsBurning && creep.Health < creep.InitialHealth,
-            TowerType.Teleport => creep => creep.State == CreepState.TeleportingOut,
+            TowerType.Teleport => creep => creep.State == CreepState.TeleportingOut || creep.Health < creep.InitialHealth,
             _ => creep => creep.Health < creep.InitialHealth,
         };
 
