@@ -324,7 +324,9 @@ public class LevelPlayTests : IDisposable
             RunUntil(() => !Game.PlayerWrapper.IsSaving);
         }
 
-        foreach ((int row, int column) in new[] { (3, 3), (3, 5), (3, 7), (7, 3), (7, 5), (7, 7), (3, 9) })
+        // Lasers on the outer rows of the creeps' way (4 and 6), so that every creep walks between them: on rows 3 and 7
+        // a boss on the far row was in range of one side only and came within four tiles of the exits.
+        foreach ((int row, int column) in new[] { (4, 2), (6, 2), (4, 4), (6, 4), (4, 6), (6, 6), (4, 8) })
         {
             Build(game, TowerType.Laser, row, column);
         }
