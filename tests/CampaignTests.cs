@@ -61,11 +61,9 @@ public class CampaignTests : IDisposable
     }
 
     // Guns (tower 2) built through the game's own build input (the tower's key, the cursor steered to a tile, A) on the
-    // outer rows of the creeps' way (rows 4 and 6, from the spawns on), so that every creep walks between them and in
-    // range of all (on rows 3 and 7 a creep on the far row was in range of one side only, and level 1's five guns let
-    // one through now and then), before each wave while the cash lasts; each wave sent early (the send-wave key) once
-    // the last has spawned all its creeps and the board is clear (between two of its spawns the board can be clear too,
-    // and a wave sent then doubles the creeps on the guns), and the game's time stepped until the level is won.
+    // outer rows of the creeps' way (4 and 6), so that every creep walks between them in range of both sides, before each
+    // wave while the cash lasts; each wave sent early (the send-wave key) once the last has spawned all its creeps and
+    // the board is clear (it can be clear between two spawns too), and the game's time stepped until the level is won.
     static void Win(InGameScreen game)
     {
         var guns = Enumerable.Range(1, 10).SelectMany(column => new[] { (Row: 4, Column: column), (Row: 6, Column: column) }).GetEnumerator();

@@ -325,7 +325,7 @@ public class LevelPlayTests : IDisposable
         }
 
         // Lasers on the outer rows of the creeps' way (4 and 6), so that every creep walks between them: on rows 3 and 7
-        // a boss on the far row was in range of one side only and came within four tiles of the exits.
+        // a boss on the far row was in range of one side only and got to column 8, three tiles from the exits.
         foreach ((int row, int column) in new[] { (4, 2), (6, 2), (4, 4), (6, 4), (4, 6), (6, 6), (4, 8) })
         {
             Build(game, TowerType.Laser, row, column);
