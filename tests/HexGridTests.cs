@@ -78,6 +78,28 @@ namespace Tests
         }
 
         [Fact]
+        public void PathIsTheShortestAroundAWall()
+        {
+            var grid = new TestGrid(5, 5);
+            for (int row = 1; row < 4; row++)
+            {
+                grid[row, 2].IsClear = false;
+            }
+
+            // over the top of the wall in five steps; heading straight for the exit went round the bottom in seven
+            Assert.Equal(5, grid.Route(grid[0, 4], grid[3, 0]).Count);
+        }
+
+        [Fact]
+        public void TileLookupKeepsRowAndColumnOnTheGrid()
+        {
+            var grid = new TestGrid(5, 5);
+
+            Assert.Same(grid[0, 2], grid.GetGridTile(-1, 2));
+            Assert.Same(grid[4, 0], grid.GetGridTile(7, -3));
+        }
+
+        [Fact]
         public void NoPathWhenTheExitIsWalledOff()
         {
             var grid = new TestGrid(5, 5);

@@ -206,9 +206,7 @@ namespace NortaZo.HexGrid
             GridTile square = (GridTile)ci.Invoke(_args);
             square.IsMissing = this.IsMissing;
             square.IsClear = this.IsClear;
-            square._worldPosition.X = this._worldPosition.X;
-            square._worldPosition.Y = this._worldPosition.Y;
-            square._worldPosition.Z = this._worldPosition.Z;
+            square.SetWorldPosition(ref this._worldPosition);
             square.Row = this.Row;
             square.Column = this.Column;
             return square;

@@ -128,8 +128,9 @@ namespace NortaZo.HexGrid
                                 //if the tile is not yet open, open it...
                                 if (!newFromNode.IsOpen)
                                 {
-                                    //calculate the remaining cost to guess how far away it is (estimate it)
-                                    int costToDest = 10 * (Math.Abs(destination.X - newFromX) + Math.Abs(destination.Y - newFromY));
+                                    //calculate the remaining cost to guess how far away it is (estimate it: the hex steps, odd rows shifted right)
+                                    int dq = (destination.X - destination.Y / 2) - (newFromX - newFromY / 2), dr = destination.Y - newFromY;
+                                    int costToDest = 10 * (Math.Abs(dq) + Math.Abs(dr) + Math.Abs(dq + dr)) / 2;
                                     //add it to the list of open nodes
                                     _openList.Add(newFromNode);
                                     //mark it as an open node

@@ -82,7 +82,9 @@ namespace NortaZo.HexGrid
 
         public int CompareTo(PathNode that)
         {
-            int c = this._dot.CompareTo(that._dot);
+            int c = this._totalCost.CompareTo(that._totalCost);
+            if (c == 0)
+                c = this._dot.CompareTo(that._dot);
             return c;
         }
 

@@ -117,8 +117,8 @@ namespace NortaZo.HexGrid
 
         public GridTile GetGridTile(int row, int col)
         {
-            row = row < _height - 1 ? row : _height - 1;
-            col = col < _width - 1 ? col : _width - 1;
+            row = MathHelper.Clamp(row, 0, _height - 1);
+            col = MathHelper.Clamp(col, 0, _width - 1);
             return _layout[row, col];
         }
 
