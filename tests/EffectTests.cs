@@ -86,5 +86,32 @@ namespace Tests
             particles.AddParticle(ref position, ref velocity);
             particles.Render();
         }
+
+        [Fact]
+        public void ABatchDisposedLeavesTheSharedVertexDeclarations()
+        {
+            new CustomEffectTriangleBatch(_game).Dispose();
+            new LineBatch(_game, new Camera()).Dispose();
+            new TriangleBatch(_game, new Camera()).Dispose();
+
+            Assert.False(VertexPositionColorTexture.VertexDeclaration.IsDisposed);
+            Assert.False(VertexPositionColor.VertexDeclaration.IsDisposed);
+        }
+
+        [Fact]
+        public void NoiseReleasesTheTextureItReplaces()
+        {
+            var noise = new NoiseEffectWrapper();
+            Matrix world = Matrix.Identity;
+            NoiseEffectWrapper.ElapsedGameTime = TimeSpan.FromMilliseconds(100); // past the 55 ms between textures
+            noise.Update(ref world, new Camera());
+            Texture2D first = noise.Effect.Parameters["NoiseTexture"].GetValueTexture2D();
+
+            noise.Update(ref world, new Camera());
+
+            Assert.NotSame(first, noise.Effect.Parameters["NoiseTexture"].GetValueTexture2D());
+            Assert.True(first.IsDisposed);
+            noise.Dispose();
+        }
     }
 }

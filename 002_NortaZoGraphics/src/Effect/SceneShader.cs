@@ -151,6 +151,7 @@ namespace NortaZo.Graphics
             {
                 if (_effect != null)
                 {
+                    _effect.Dispose();
                     _effect = null;
                 }
 

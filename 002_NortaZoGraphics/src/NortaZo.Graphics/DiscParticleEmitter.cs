@@ -26,7 +26,7 @@ namespace NortaZo.Graphics
         public void Update(ref TimeSpan elapsedTime, ref Vector3 origin, float radius)
         {
             float seconds = (float)elapsedTime.TotalSeconds;
-            if (seconds > 0)
+            if (seconds > 0 && _timeBetweenParticles > 0)
             {
                 float t = _timeLeftOver + seconds;
                 float stdt = -_timeLeftOver;

@@ -128,9 +128,9 @@ namespace NortaZo.Graphics
 
         protected override void Dispose(bool all)
         {
-            Count--;
             if (!_isDisposed)
             {
+                Count--;
                 _ambientColor = null;
                 _surfaceColor = null;
                 _edgeColor = null;

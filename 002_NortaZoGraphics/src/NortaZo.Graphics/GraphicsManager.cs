@@ -32,6 +32,7 @@ namespace NortaZo.Graphics
 
         private Game _game;
         private GraphicsDeviceManager _graphicsDeviceManager;
+        private IGraphicsDeviceService _graphicsDeviceService;
         public Core.Camera Camera;
         private ContentManager _contentManager;
         private const string CONTENT_PATH = "Content";
@@ -41,7 +42,7 @@ namespace NortaZo.Graphics
             [DebuggerStepThrough]
             get
             {
-                return _game.GraphicsDevice;
+                return _graphicsDeviceService != null ? _graphicsDeviceService.GraphicsDevice : _game.GraphicsDevice;
             }
         }
 
@@ -149,15 +150,11 @@ namespace NortaZo.Graphics
         public void Initialize(Game game, IGraphicsDeviceService graphicsDeviceService, IServiceProvider serviceProvider)
         {
             _game = game;
+            _graphicsDeviceService = graphicsDeviceService;
 
             _preferredWindowWidth = FIXED_DRAWING_WIDTH;
             _preferredWindowHeight = FIXED_DRAWING_HEIGHT;
 
-            _graphicsDeviceManager = new GraphicsDeviceManager(_game);
-            _graphicsDeviceManager.PreferredBackBufferWidth = _preferredWindowWidth;
-            _graphicsDeviceManager.PreferredBackBufferHeight = _preferredWindowHeight;
-            _graphicsDeviceManager.MinimumVertexShaderProfile = ShaderProfile.VS_1_1;
-            _graphicsDeviceManager.MinimumPixelShaderProfile = ShaderProfile.PS_2_0;
             _contentManager = new ContentManager(serviceProvider, CONTENT_PATH);
         }
 

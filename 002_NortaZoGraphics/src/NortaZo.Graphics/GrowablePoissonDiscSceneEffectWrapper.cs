@@ -7,7 +7,7 @@ namespace NortaZo.Graphics
 {
     public class GrowablePoissonDiscSceneEffectWrapper : EffectWrapper, ISupportFullScene, ISupportFade
     {
-        public bool IsActive { get { return _current >= TimeSpan.Zero; } }
+        public bool IsActive { get { return _current > TimeSpan.Zero; } }
 
         #region ISupportFade Members
 

@@ -62,7 +62,7 @@ namespace NortaZo.Graphics
             _effect.World = Matrix.Identity;
             _effect.View = _camera.View;
             _effect.Projection = camera.Projection;
-            _vertexDeclaration = VertexPositionColor.VertexDeclaration;
+            _vertexDeclaration = new VertexDeclaration(VertexPositionColor.VertexDeclaration.GetVertexElements());
             vertices = new VertexPositionColor[maxVertexCount];
         }
 

@@ -25,7 +25,7 @@ namespace NortaZo.Graphics
         public void Update(ref TimeSpan elapsedTime, ref Vector3 newPosition)
         {
             float seconds = (float)elapsedTime.TotalSeconds;
-            if (seconds > 0)
+            if (seconds > 0 && _timeBetweenParticles > 0)
             {
                 Vector3 velocity;
                 Vector3.Subtract(ref newPosition, ref this.Position, out velocity);

@@ -66,7 +66,7 @@ namespace NortaZo.Graphics
         {
             if (!_isDisposed)
             {
-                if (_effect != null)
+                if (all && _effect != null)
                 {
                     if (!_effect.IsDisposed)
                     {

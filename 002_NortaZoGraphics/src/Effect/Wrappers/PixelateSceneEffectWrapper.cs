@@ -27,7 +27,7 @@ namespace NortaZo.Graphics
          *---------------------------------*/
         public bool IsActive
         {
-            get { return (_current >= TimeSpan.Zero); }
+            get { return (_current > TimeSpan.Zero); }
         }
 
         public FadeDirection Direction

@@ -162,6 +162,8 @@ namespace NortaZo.Graphics
 
                 Texture2D newNoiseTexture = new Texture2D(GraphicsManager.Instance.GraphicsDevice, texDim, texDim, true, SurfaceFormat.Alpha8);
                 newNoiseTexture.SetData<byte>(bytes);
+                if (NoiseTexture != null)
+                    NoiseTexture.Dispose();
                 NoiseTexture = newNoiseTexture;
             }
         }

@@ -29,7 +29,7 @@ namespace NortaZo.Graphics
         {
             get
             {
-                return (_current >= TimeSpan.Zero);
+                return (_current > TimeSpan.Zero);
             }
         }
 

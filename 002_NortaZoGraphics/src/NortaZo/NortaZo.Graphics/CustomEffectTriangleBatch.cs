@@ -52,7 +52,7 @@ namespace NortaZo.Graphics
         public CustomEffectTriangleBatch(Game game)
         {
             _graphicsDevice = GraphicsManager.Instance.GraphicsDevice;
-            _vertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
+            _vertexDeclaration = new VertexDeclaration(VertexPositionColorTexture.VertexDeclaration.GetVertexElements());
             _vertices = new VertexPositionColorTexture[_maxVertexCount];
         }
 

@@ -37,7 +37,7 @@ namespace NortaZo.Graphics
             _graphicsDevice = GraphicsManager.Instance.GraphicsDevice;
             if (_graphicsDevice == null) throw new ArgumentNullException("graphicsDevice");
 
-            _vertexDeclaration = VertexPositionColor.VertexDeclaration;
+            _vertexDeclaration = new VertexDeclaration(VertexPositionColor.VertexDeclaration.GetVertexElements());
             _vertices = new VertexPositionColor[MaxVertexCount];
 
             _effect = new BasicEffect(_graphicsDevice);

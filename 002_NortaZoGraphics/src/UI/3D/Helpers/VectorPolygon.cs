@@ -29,6 +29,11 @@ namespace NortaZo.Graphics
         public static void CreateHexagon(ref Vector2 center, float radius,
             float startingAngle, ref VectorPolygon hex)
         {
+            if (hex.Points == null || hex.Points.GetLength(0) != 6)
+            {
+                hex = new VectorPolygon(6);
+            }
+
             startingAngle = MathHelper.Pi*startingAngle/180f;
 
             var angleStep = MathHelper.Pi/3f;

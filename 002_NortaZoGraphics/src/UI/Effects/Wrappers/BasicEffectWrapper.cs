@@ -98,7 +98,7 @@ namespace NortaZo.Graphics
         {
             if (!_isDisposed)
             {
-                if (_clone && _basicEffect != null)
+                if (all && _clone && _basicEffect != null)
                 {
                     if (!_basicEffect.IsDisposed)
                     {
