@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -58,6 +60,22 @@ namespace TD.Tests
             Assert.All(musicCues, cue => Assert.True(cue.IsStopped, cue.Name));
             Assert.True(laser.IsPlaying);
             laser.Stop(AudioStopOptions.Immediate);
+        }
+
+        // Sound.Stop stops the cue that Sound.Play started (the laser loops until stopped).
+        [Fact]
+        public void StopStopsTheCuePlayStarted()
+        {
+            var engine = (AudioEngine)typeof(Sound).GetField("_engine", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var active = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
+
+            Sound.Play("Laser Tower Fire");
+            Sound.Update(new GameTime());
+            Assert.Contains(active, cue => cue.Name == "Laser Tower Fire" && cue.IsPlaying);
+
+            Sound.Stop("Laser Tower Fire");
+            Sound.Update(new GameTime());
+            Assert.DoesNotContain(active, cue => cue.Name == "Laser Tower Fire" && cue.IsPlaying);
         }
     }
 }

@@ -172,6 +172,37 @@ public class LevelEditorTests : IDisposable
         Assert.Equal(new[] { "18,16 EmptyTile", "18,18 TeleportExitTile", "18,20 TeleportEntranceTile" }, Board(EditedLevel(editor).Grid));
     }
 
+    // L before any save leaves the board; teleport tiles without links save: an exit whose entrance was erased, loaded
+    // again, and an entrance not yet linked while the link lines are hidden (T).
+    [Fact]
+    public void UnlinkedTeleportTilesSaveAndLoadWaitsForASavedFile()
+    {
+        LevelEditScreen editor = OpenEditor();
+        Press(Keys.L);
+        Press(Keys.D5);
+        Click(editor, 18, 16);
+        Click(editor, 18, 18);
+        Click(editor, 18, 16, Right);
+        Press(Keys.S);
+        Press(Keys.L);
+        Press(Keys.T);
+        Click(editor, 18, 20);
+        Press(Keys.S);
+
+        Assert.Equal(new[] { "18,16 EmptyTile", "18,18 TeleportExitTile", "18,20 TeleportEntranceTile" }, Board(Level.Load(_file).Grid));
+    }
+
+    [Fact]
+    public void SimpleCursorFollowsTheMouse()
+    {
+        SetMouse(new Vector2(200, 120), 0);
+        SimpleCursor cursor = new SimpleCursor();
+        TimeSpan time = TimeSpan.Zero;
+
+        cursor.Update(ref time, ref time);
+        Assert.Equal(new Vector2(200, 120), cursor.MousePosition);
+    }
+
     [Fact]
     public void PropertiesPauseTheEditorUntilEscapeThenEscapeLeavesForTheTitle()
     {

@@ -239,6 +239,53 @@ public class LevelPlayTests : IDisposable
         Assert.Equal(cash + coin.Value, game.Player.Cash);
     }
 
+    // Every tile a coin may take has a tower on it: no coin, and the spawn goes on.
+    [Fact]
+    public void NoCoinAppearsWhileTowersStandOnEveryCoinTile()
+    {
+        InGameScreen game = LoadLevel(GameType.Trial, 0);
+        Tower wall = Build(game, TowerType.Wall, 0, 5);
+        foreach (GridTile tile in game.Grid.ValidCoinSpawnTiles)
+        {
+            tile.Tower = wall;
+        }
+
+        Assert.True(System.Threading.Tasks.Task.Run(() => game.CoinSpawn.Spawn()).Wait(TimeSpan.FromSeconds(5)));
+        Assert.Empty(game.CoinSpawn.Coins);
+    }
+
+    // More build time taken off than a tower takes: it still builds out (the boost tower boosts the gun beside it).
+    [Fact]
+    public void TowerWithAllItsBuildTimeTakenOffStillBuildsOut()
+    {
+        InGameScreen game = LoadLevel(GameType.Trial, 0);
+        Tower gun = Build(game, TowerType.Gun, 5, 4);
+        Send();
+        GridTile tile = (GridTile)game.Grid[5, 3];
+        TimeSpan buildTimeReduction = TimeSpan.FromSeconds(5);
+        tile.Tower = Tower.Create(TowerType.Boost, game.CreepSpawn, tile, game.Grid, ref buildTimeReduction);
+        game.Level.TowerCollection.Add(tile.Tower);
+
+        Play(1);
+        Assert.Equal(TowerState.Active, tile.Tower.State);
+        Assert.Equal(1, gun.Boost);
+    }
+
+    // The HUD clock's fader starts on and stays on for its on time (3 s) before it fades out in 300 ms.
+    [Fact]
+    public void FaderStartedOnStaysOnForItsOnTime()
+    {
+        Fader fader = new Fader(TimeSpan.FromSeconds(3), TimeSpan.Zero, TimeSpan.FromMilliseconds(300), Microsoft.Xna.Framework.Color.White, true, true);
+        TimeSpan second = TimeSpan.FromSeconds(1);
+        fader.Update(ref second);
+        fader.Update(ref second);
+        Assert.Equal(FadeState.On, fader.FadeState);
+
+        fader.Update(ref second);
+        fader.Update(ref second);
+        Assert.Equal(FadeState.FadingOut, fader.FadeState);
+    }
+
     // The wave count, the clock (Waiting, then the seconds to the next wave) and the Current Wave / Next Wave panels,
     // which Back hides and shows again.
     [Fact]
@@ -308,6 +355,17 @@ public class LevelPlayTests : IDisposable
             saved.Load(container);
             Assert.False(saved.Data.ShowTips);
         }
+    }
+
+    // A popup whose info names no background gets the tip's; text set anew is laid out again in its lines.
+    [Fact]
+    public void PopupLaysOutNewTextAndHasABackgroundWhereNoneIsNamed()
+    {
+        HUDPopup popup = new HUDPopup(new HUDPopupInfo { Text = "old", Background = "" }, Microsoft.Xna.Framework.Vector2.Zero, PopupDirection.None);
+        Assert.NotNull(Field<Microsoft.Xna.Framework.Graphics.Texture2D>(popup, "_background"));
+
+        popup.SetText("Title", "new|lines");
+        Assert.Equal(new[] { "new", "lines" }, Field<List<string>>(popup, "_wrappedText"));
     }
 
     // All waves cleared with no creep left: the summary; Enter shows all its lines, Enter again saves and goes on, past

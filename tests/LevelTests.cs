@@ -46,4 +46,41 @@ public class LevelTests
         Assert.All(grid.SpawnTiles, spawn => Assert.True(grid.HasValidExitTile(spawn)));
         Assert.All(grid.ExitTiles, exit => Assert.True(grid.HasValidSpawnTile(exit)));
     }
+
+    // A tile put in place of another through the grid's indexer, as the level editor puts them: the spawn and exit lists
+    // and the routes between them follow.
+    [Fact]
+    public void TilesPutInPlaceOfOthersUpdateTheSpawnsExitsAndRoutes()
+    {
+        Grid grid = new Level(Levels.GetLevel(GameType.Trial, 0), new Player()).Grid;
+        SpawnTile spawn = grid.ActualSpawnTiles[0];
+        ExitTile exit = grid.ActualExitTiles[0];
+        Assert.NotEmpty(grid.GetValidExitTiles(spawn));
+
+        ExitTile newExit = Put(grid, new ExitTile(2, 8));
+        Assert.Contains(newExit, grid.GetValidExitTiles(spawn));
+
+        Put(grid, new GridTile(spawn.Row, spawn.Column));
+        Put(grid, new GridTile(exit.Row, exit.Column));
+        Assert.DoesNotContain(spawn, grid.SpawnTiles);
+        Assert.DoesNotContain(exit, grid.ExitTiles);
+    }
+
+    static T Put<T>(Grid grid, T tile) where T : GridTile
+    {
+        tile.SetWorldPosition(ref grid[tile.Row, tile.Column]._worldPosition);
+        grid[tile.Row, tile.Column] = tile;
+        return tile;
+    }
+
+    // The health of a wave's creeps grows with the level (the multiplier) and the wave number, less the wave rush's
+    // share as the level nears 50: (10 - 10/15) * 10 + (1 - 10/91) * 10 * 10.
+    [Fact]
+    public void CreepHealthTakesTheWaveRushAsAFraction()
+    {
+        CreepWave wave = new CreepWave { WaveNumber = 10 };
+        wave.Multiplier = 10;
+
+        Assert.Equal(182, wave.CreepHealth);
+    }
 }

@@ -86,6 +86,9 @@ namespace Tests
             Frame(menu, Keys.W);
             Assert.Equal(2, menu.ActiveIndex);
             Frame(menu);
+            Frame(menu, Keys.W);
+            Assert.Equal(2, menu.ActiveIndex);
+            Frame(menu);
             Frame(menu, Keys.Enter);
             Assert.Null(menu.SelectedItem);
 
@@ -110,6 +113,21 @@ namespace Tests
             }
             Frame(menu, Keys.Escape);
             Assert.True(menu.GoBack);
+        }
+
+        // The title's shifting background moves straight to each destination, a diagonal one too, then on to the next.
+        [Fact]
+        public void ShiftingBackgroundReachesADiagonalMoveAndGoesOn()
+        {
+            Vector2 position = Vector2.Zero, move = new Vector2(-4, 4);
+            var background = new ShiftingBackground(ref position, 2, ref move, null);
+            TimeSpan time = TimeSpan.Zero, step = TimeSpan.FromSeconds(0.1);
+            for (int i = 0; i < 40; i++)
+            {
+                background.Update(ref time, ref step);
+            }
+
+            Assert.True(background.Position.X < -4 && background.Position.Y > 4);
         }
 
         [Fact]

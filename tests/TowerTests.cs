@@ -30,6 +30,21 @@ public class TowerTests
         Assert.Equal(1, tower.Refund(1f));
     }
 
+    // The ring's particle system is optional (the constructor takes none): a weapon without it pulses.
+    [Fact]
+    public void RadialPulseWeaponWithoutRingParticlesPulses()
+    {
+        TowerPool.InitializeFreezeTowers(100, 1);
+        RadialPulseWeapon weapon = new RadialPulseWeapon(TowerPool.GetTower(TowerType.Freeze), "Freeze Tower", 1, 25, 0, 0.5f, 6.5f,
+            FreezeTower.FreezeTowerL1ParticleSystem, null);
+        Vector3 position = Vector3.Zero;
+        weapon.Initialize(ref position);
+        TimeSpan time = TimeSpan.Zero, elapsed = TimeSpan.FromMilliseconds(100);
+
+        weapon.Update(ref time, ref elapsed);
+        weapon.Update(ref time, ref elapsed);
+    }
+
     [Fact]
     public void CreepTeleporterDeliversCreepToTheExit()
     {

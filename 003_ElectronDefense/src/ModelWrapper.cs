@@ -223,7 +223,7 @@ namespace TD
         #region Dispose Stuff
         protected virtual void Dispose(Boolean all)
         {
-            if (!_isDisposed)
+            if (!_isDisposed && all)
             {
                 Reset();
             }

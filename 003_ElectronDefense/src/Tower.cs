@@ -618,7 +618,7 @@ namespace TD
         {
             if (_state == TowerState.Active)
             {
-                _buildTimer = _originalBuildTime = CreepSpawn.IsWaitingToSpawn ? new TimeSpan(0, 0, 0, 0, 500) : _initialBuildTime - buildTimeReduction;
+                _buildTimer = _originalBuildTime = CreepSpawn.IsWaitingToSpawn ? new TimeSpan(0, 0, 0, 0, 500) : (_initialBuildTime > buildTimeReduction ? _initialBuildTime - buildTimeReduction : TimeSpan.Zero);
 
                 if (_buildTimer >= TimeSpan.Zero)
                 {

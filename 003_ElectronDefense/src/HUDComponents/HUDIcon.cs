@@ -31,7 +31,7 @@ namespace TD
 
         public override void Draw(SpriteBatch spriteBatch)
         {
-            spriteBatch.Draw(_texture, Position, Color);
+            spriteBatch.Draw(_texture, Position, null, Color, 0f, Vector2.Zero, Scale, SpriteEffects.None, 0f);
         }
     }
 }

@@ -85,16 +85,17 @@ namespace TD
         {
             float deltaX = _destination.X - _startPosition.X;
             float deltaY = _destination.Y - _startPosition.Y;
+            float distance = (float)Math.Sqrt(deltaX * deltaX + deltaY * deltaY);
 
-            float moveX = (deltaX / _speed)*(float)elapsedTime.TotalSeconds;
-            if (deltaY != 0)
+            float moveX = (deltaX * _speed)*(float)elapsedTime.TotalSeconds;
+            if (distance != 0)
             {
-                moveX *= (deltaX / deltaY);
+                moveX /= distance;
             }
-            float moveY = (deltaY / _speed)*(float)elapsedTime.TotalSeconds;
-            if (deltaX != 0)
+            float moveY = (deltaY * _speed)*(float)elapsedTime.TotalSeconds;
+            if (distance != 0)
             {
-                moveY *= (deltaY / deltaX);
+                moveY /= distance;
             }
 
             this.Position.X += moveX;

@@ -607,7 +607,7 @@ namespace TD
                 ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 3/4);
             }
 
-            float alpha = TransitionAlpha == 255 ? ((float)TransitionAlpha/255) : _menu.AlphaColor.W;
+            float alpha = TransitionAlpha == 255 ? _menu.AlphaColor.W : ((float)TransitionAlpha/255);
             Color selectColor = new Color(Color.White, alpha);
             Color deselectColor = new Color(Color.Gray, alpha);
             Color textcolor = new Color(new Color(_textColor), alpha);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 
@@ -14,6 +15,7 @@ namespace TD
         private static AudioEngine _engine = null;
         private static WaveBank _wavebank = null;
         private static SoundBank _soundbank = null;
+        private static Dictionary<string, Cue> _playedCues = new Dictionary<string, Cue>();
 
         private static AudioCategory _musicCategory = default;
         private static AudioCategory _effectsCategory = default;
@@ -134,7 +136,9 @@ namespace TD
         /// <param name="cueName">The name of the cue to play.</param>
         public static void Play(string cueName)
         {
-            _soundbank.PlayCue(cueName);
+            Cue cue = _soundbank.GetCue(cueName);
+            cue.Play();
+            _playedCues[cueName] = cue;
         }
 
         /// <summary>
@@ -144,7 +148,7 @@ namespace TD
         public static void PlayMusic(string cueName)
         {
             Sound.StopMusic();
-            _soundbank.PlayCue(cueName);
+            Sound.Play(cueName);
         }
 
         /// <summary>
@@ -153,9 +157,9 @@ namespace TD
         /// <param name="cueName">The name of the cue to stop.</param>
         public static void Stop(string cueName)
         {
-            Cue cue = _soundbank.GetCue(cueName);
+            Cue cue;
 
-            if ( cue.IsPlaying )
+            if ( _playedCues.TryGetValue(cueName, out cue) && cue.IsPlaying )
             {
                 cue.Stop(AudioStopOptions.Immediate);
             }

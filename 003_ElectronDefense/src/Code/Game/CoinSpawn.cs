@@ -218,6 +218,10 @@ namespace TD
 
             GridTile tile = GetSuitableGridTile();
 
+            if (tile == null)
+
+                return;
+
 
 
             if (_coin == null)
@@ -282,7 +286,7 @@ namespace TD
 
 
 
-            while (gridTile == null)
+            while (gridTile == null && _grid.ValidCoinSpawnTiles.Exists(t => t.Tower == null))
 
             {
 

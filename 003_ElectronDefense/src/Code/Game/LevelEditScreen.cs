@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Input;
 using NortaZo.Graphics;
 using NortaZo.Core;
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -116,7 +117,7 @@ namespace TD
                     TDGame.Instance.ResetCamera();
                     ShowLevel(new Level(new LevelProperties(new Grid(Grid.DefaultGridWidth, Grid.DefaultGridHeight, true)), null));
                 }
-                if (KeyPressed(keyboardState, Keys.L))
+                if (KeyPressed(keyboardState, Keys.L) && File.Exists(TDGame.Instance.LevelEditFile))
                 {
                     ShowLevel(Level.Load(TDGame.Instance.LevelEditFile));
                 }

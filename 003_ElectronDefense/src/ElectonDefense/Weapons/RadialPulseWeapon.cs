@@ -115,7 +115,8 @@ namespace TD
 
                 Sound.Play(_pulseSoundName);
 
-                _ringParticleEmitter.Update(ref Position, _ringParticleCount);
+                if (_ringParticleSystem != null)
+                    _ringParticleEmitter.Update(ref Position, _ringParticleCount);
             }
         }
     }

@@ -90,7 +90,7 @@ namespace TD
             _onTime = onTime;
             _offTime = offTime;
             _fadeTime = fadeTime;
-            _currentTime = _fadeTime;
+            _currentTime = startOn ? _onTime : _fadeTime;
             _currentState = startOn ? FadeState.On : FadeState.FadingIn;
             _currentAlpha = startOn ? 1 : 0;
             _repeat = repeat;

@@ -250,6 +250,7 @@ namespace TD
             {
                 _fireSound.Stop(AudioStopOptions.Immediate);
                 _fireSound.Dispose();
+                _fireSound = null;
             }
         }
 

@@ -347,7 +347,7 @@ namespace TD
         }
 
         if (_levelProperties.TimeBetweenWaves == TimeSpan.Zero)
-          _levelProperties.TimeBetweenWaves = new TimeSpan(0, 0, Math.Max(15, 45 + (intLevelNumber / 4)));
+          _levelProperties.TimeBetweenWaves = new TimeSpan(0, 0, Math.Max(15, 45 - (intLevelNumber / 4)));
 
         if (string.IsNullOrEmpty(_levelProperties.Backdrop))
         {
@@ -424,8 +424,15 @@ namespace TD
     {
       FileStream fs = new FileStream(fileName, FileMode.Open);
       BinaryReader binaryReader = new BinaryReader(fs);
-      LevelProperties levelProperties = LevelProperties.Deserialize(binaryReader);
-      binaryReader.Close();
+      LevelProperties levelProperties;
+      try
+      {
+        levelProperties = LevelProperties.Deserialize(binaryReader);
+      }
+      finally
+      {
+        binaryReader.Close();
+      }
 
       Level level = new Level(levelProperties, null);
       return level;

@@ -60,7 +60,7 @@ namespace TD
     private static void SerializeV1(TeleportExitTile tile, BinaryWriter writer)
     {
       SpawnTile.Serialize(tile, writer);
-      writer.Write(tile._validTeleportEntrances.Count);
+      writer.Write(tile.ValidTeleportEntrances.Count);
       for (int i = 0; i < tile._validTeleportEntrances.Count; ++i)
       {
         writer.Write(tile._validTeleportEntrances[i].Row);

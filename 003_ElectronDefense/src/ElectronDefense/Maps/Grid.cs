@@ -277,15 +277,19 @@ namespace TD
                         _exitTiles.Clear();
                 }
 
-                if (value is SpawnTile && _spawnTiles != null)
+                if ((value is SpawnTile || originalTile is SpawnTile) && _spawnTiles != null)
                     _spawnTiles.Clear();
-                if (value is ExitTile && _exitTiles != null)
+                if ((value is ExitTile || originalTile is ExitTile) && _exitTiles != null)
                     _exitTiles.Clear();
 
-                if (value is TeleportExitTile && _teleportExitTiles != null)
+                if ((value is TeleportExitTile || originalTile is TeleportExitTile) && _teleportExitTiles != null)
                     _teleportExitTiles.Clear();
                 if (value is TeleportEntranceTile && _teleportEntranceTiles != null)
                     _teleportEntranceTiles.Clear();
+
+                _validExitTiles = null;
+                _validSpawnTiles = null;
+                _validCoinSpawnTiles = null;
 
                 _layout[row, col] = value;
             }

@@ -386,7 +386,7 @@ namespace TD {
 
                 method(player, reader);
             }
-            catch {
+            catch(IndexOutOfRangeException) {
                 FileStream stream = new FileStream((reader.BaseStream as FileStream).Name, FileMode.Open, FileAccess.Read);
                 BinaryReader reader2 = new BinaryReader(stream);
 

@@ -1377,6 +1377,11 @@ namespace TD
 			if (!_isDisposed)
 			{
 				// Don't leave any dangling references
+				if (_controllerSelectMenu != null)
+				{
+					_controllerSelectMenu.Dispose();
+					_controllerSelectMenu = null;
+				}
 				if(_mainMenu != null)
 				{
 					_mainMenu.Dispose();
@@ -1402,6 +1407,11 @@ namespace TD
 					_puzzleMenu.Dispose();
 					_puzzleMenu = null;
 				}
+				if (_instructionsMenu != null)
+				{
+					_instructionsMenu.Dispose();
+					_instructionsMenu = null;
+				}
 				if (_loadSaveScreen != null)
 				{
 					_loadSaveScreen = null;
@@ -1410,6 +1420,11 @@ namespace TD
 				{
 					_hexBackground.Dispose();
 					_hexBackground = null;
+				}
+				if (_hexBackgroundBlur != null)
+				{
+					_hexBackgroundBlur.Dispose();
+					_hexBackgroundBlur = null;
 				}
 				if (_backgroundOverlay != null)
 				{

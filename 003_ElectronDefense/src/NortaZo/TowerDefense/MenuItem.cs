@@ -292,6 +292,7 @@ namespace TD
                 // Set the alpha color to be the alpha value adjusted 0-"255"
                 _alphaColor = new Color(_alphaColor, (byte)(_alpha * 255));
                 _textColor = new Color(_textColor, _alphaColor.A);
+                _hightlightTextColor = new Color(_hightlightTextColor, _alphaColor.A);
                 _overlayAlphaColor = new Color(_overlayAlphaColor, _alphaColor.A);
             }
         }

@@ -836,7 +836,7 @@ namespace TD
 		protected void InputNextWave(TimeSpan gameTime)
 		{
 			_sendCreeps = true;
-			if (_gameProgress == GameProgress.Building)
+			if (_gameProgress == GameProgress.Building || _gameProgress == GameProgress.CreepEnd)
 			{
 				_gameProgress = GameProgress.CreepStart;
 				_musicFadeDuration = new TimeSpan(0, 0, 1);

@@ -366,10 +366,10 @@ namespace TD
                             // exit tile near them.
                             NortaZo.HexGrid.GridTile adjTile;
                             grid.GetGridTile(row2, col2, out adjTile);
-                            if (!tile.IsMissing)
+                            if (!adjTile.IsMissing)
                             {
-                                isValid |= CheckAdjacentTilesForType(grid, row, col, typeof(SpawnTile));
-                                isValid |= CheckAdjacentTilesForType(grid, row, col, typeof(ExitTile));
+                                isValid |= CheckAdjacentTilesForType(grid, row2, col2, typeof(SpawnTile));
+                                isValid |= CheckAdjacentTilesForType(grid, row2, col2, typeof(ExitTile));
                             }
                         }
 

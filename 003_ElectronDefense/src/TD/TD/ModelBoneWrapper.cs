@@ -131,6 +131,7 @@ namespace TD
             }
             if (_modelBone != null)
             {
+                _modelBone.Transform = _originalModelBoneTransform;
                 _modelBone = null;
             }
             if (_effect != null)

@@ -274,7 +274,7 @@ namespace TD
                     creepMultiplier = 20 + ((_multiplier - 20) / 2);
                 }
 
-                double waveRush = (1.0 - (_multiplier / (101 - _multiplier))) * waveMultiplier * creepMultiplier;
+                double waveRush = (1.0 - (_multiplier / (101.0 - _multiplier))) * waveMultiplier * creepMultiplier;
                 _creepHealth = (int)((10.0 - (_multiplier / 15.0)) * _multiplier + waveRush);
             }
 

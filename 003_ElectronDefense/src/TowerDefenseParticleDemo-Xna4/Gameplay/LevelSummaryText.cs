@@ -167,6 +167,7 @@ namespace TD
                     _scrollIndex = Math.Min(_value.Length, (int)(_elapsedSeconds / _scrollSpeed));
                     if (_scrollIndex >= _value.Length)
                     {
+                        _elapsedSeconds = 0;
                         _scrollState = ScrollState.WaitingToFinish;
                     }
                 }

@@ -290,6 +290,11 @@ namespace TD
                 }
             }
 
+            if (_background == null)
+            {
+                _background = GraphicsManager.Instance.Content.Load<Texture2D>(_offScreenDirection == PopupDirection.None ? "textures\\HUD\\hud_popup_bg_tip" : "textures\\HUD\\hud_popup_bg_left");
+            }
+
             if (_clear == null)
             {
                 _clear = GraphicsManager.Instance.Content.Load<Texture2D>("textures\\HUD\\hud_popup_clear");
@@ -420,6 +425,16 @@ namespace TD
         {
             _title = title;
             _text = text;
+
+            // Lay the new lines out again, keeping where the popup is and how far it has faded
+            Vector2 position = _position;
+            float alpha = _alpha;
+            _wrappedText.Clear();
+            LoadContent();
+            _position = position;
+            _alpha = alpha;
+            _contentOffset.Y += _yTextOffset;
+            PositionText();
         }
         
         public void SetClearTexture(Texture2D clearImage)

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using NortaZo.Core;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using NortaZo.Graphics;
 using NortaZo.HexGrid;
 
@@ -81,6 +82,9 @@ namespace TD
 
         public override void Update(ref TimeSpan time, ref TimeSpan elapsedTime)
         {
+            MouseState mouseState = Mouse.GetState();
+            _mouseX = mouseState.X;
+            _mouseY = mouseState.Y;
             base.Update(ref time, ref elapsedTime);
         }
 

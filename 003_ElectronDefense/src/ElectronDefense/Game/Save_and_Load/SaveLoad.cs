@@ -77,15 +77,20 @@ namespace TD
             }
             else
             {
+                bool loaded = false;
                 try
                 {
                     LoadFromMainFile(fullPath);
+                    loaded = true;
                     _fileLoadTimestamp = File.GetLastWriteTime(fullPath);
                     SaveBackupFile(container);
                 }
                 catch (Exception)
                 {
-                    TryLoadingBackupFile(container, fullPath, fullBackupPath);
+                    if (!loaded)
+                    {
+                        TryLoadingBackupFile(container, fullPath, fullBackupPath);
+                    }
                 }
             }
 
@@ -104,15 +109,20 @@ namespace TD
         {
             if (File.Exists(fullBackupPath))
             {
+                bool loaded = false;
                 try
                 {
                     LoadFromBackupFile(fullBackupPath);
+                    loaded = true;
                     _fileLoadTimestamp = File.GetLastWriteTime(fullBackupPath);
                     SaveMainFile(container);
                 }
                 catch
                 {
-                    Data = new T();
+                    if (!loaded)
+                    {
+                        Data = new T();
+                    }
                 }
             }
             else
@@ -159,9 +169,15 @@ namespace TD
         {
             FileStream stream = new FileStream(fullPath, FileMode.Create, FileAccess.ReadWrite);
             BinaryWriter writer = new BinaryWriter(stream);
-            Data.Save(writer);
-            writer.Flush();
-            writer.Close();
+            try
+            {
+                Data.Save(writer);
+                writer.Flush();
+            }
+            finally
+            {
+                writer.Close();
+            }
         }
 
         private void LoadFromMainFile(String fullPath)
@@ -179,11 +195,16 @@ namespace TD
             FileStream stream = new FileStream(fullPath, FileMode.Open, FileAccess.Read);
             BinaryReader reader = new BinaryReader(stream);
 
-            T data = new T();
-            data.Load(reader);
-            Data = data;
-
-            reader.Close();
+            try
+            {
+                T data = new T();
+                data.Load(reader);
+                Data = data;
+            }
+            finally
+            {
+                reader.Close();
+            }
         }
 
         #endregion

@@ -687,7 +687,7 @@ namespace TD
             Vector3 endHealth = Vector3.Zero;
             endHealth.X = end.X + ((start.X - end.X) / (float)_initialHealth * (float)_health);
             endHealth.Y = -2.0f;
-            endHealth.Z = this.Position.Z;
+            endHealth.Z = 0;
 
             Vector3.Transform(ref start, ref _tdGame.Camera.Billboard, out start);
             Vector3.Add(ref Position, ref start, out start);

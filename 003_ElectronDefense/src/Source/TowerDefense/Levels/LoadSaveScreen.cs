@@ -100,7 +100,7 @@ namespace TD
         private static void SerializeV1(TeleportEntranceTile tile, System.IO.BinaryWriter writer)
         {
             ExitTile.Serialize(tile, writer);
-            writer.Write(tile._validTeleportExits.Count);
+            writer.Write(tile.ValidTeleportExits.Count);
             for (Int32 i = 0; i < tile._validTeleportExits.Count; i++)
             {
                 writer.Write(tile._validTeleportExits[i].Row);
@@ -416,7 +416,7 @@ namespace TD
 					break;
 			}
 			
-			_positionRect = new Rectangle((int)_position.X, (int)_position.Y, 26, 23);
+			_positionRect = new Rectangle((int)_position.X, (int)_position.Y, (int)timerSize.X, (int)timerSize.Y);
 		}
 
 		public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)

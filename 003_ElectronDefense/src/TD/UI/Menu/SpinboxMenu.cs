@@ -254,11 +254,11 @@ namespace TD
         {
             base.Render();
 
-            if (PreviousArrow != null && _firstVisibleIndex > 0)
+            if (Visible && PreviousArrow != null && _firstVisibleIndex > 0)
             {
                 PreviousArrow.Render(AlphaColor.W);
             }
-            if (NextArrow != null && _firstVisibleIndex + _visibleItems < Items.Count)
+            if (Visible && NextArrow != null && _firstVisibleIndex + _visibleItems < Items.Count)
             {
                 NextArrow.Render(AlphaColor.W);
             }

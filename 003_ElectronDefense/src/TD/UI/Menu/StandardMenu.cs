@@ -179,7 +179,7 @@ namespace TD
                     (MenuOrientation == MenuOrientation.Horizontal && (XInputHelper.ActiveGamePad.LeftPressed || XInputHelper.ActiveGamePad.ThumbStickLeftX < 0))
                     ))
                 {
-                    if (CanMove && (ActiveIndex > 0 || _scrollAround))
+                    if (CanMove && (ActiveIndex > 0 || _scrollAround) && !Items[(ActiveIndex + Items.Count - 1) % Items.Count].Locked)
                     {
                         Items[ActiveIndex].Deselect();
                         ActiveIndex--;

@@ -1239,6 +1239,10 @@ namespace TD
                 if (SelectedTower.TowerType == TowerType.Gun || SelectedTower.TowerType == TowerType.Laser ||
                     SelectedTower.TowerType == TowerType.Burn)
                 {
+                    if (_rangeLabel.Number > 0)
+                    {
+                        towerInfoIndex++;
+                    }
                     UpdateBoostedInfo(towerInfoIndex);
                 }
             }
@@ -1339,7 +1343,7 @@ namespace TD
 
         private float HandleStateSelling(float totalSeconds)
         {
-            if (_damageLabel.Number != (float)SelectedTower.UpgradeTimeRemaining.TotalSeconds)
+            if (_damageLabel.Number != (float)SelectedTower.SellTimeRemaining.TotalSeconds)
             {
                 _damageLabel.Label.Value = SELLING;
                 _damageLabel.Number = (float)SelectedTower.SellTimeRemaining.TotalSeconds;

@@ -256,7 +256,7 @@ namespace TD
 
                     if (_incomingPagePosition.X >= _pagePosition.X)
                     {
-                        _outgoingPagePosition.X = _pagePosition.X;
+                        _outgoingPagePosition = _pagePosition;
 
                         _transitionDirection = 0;
 
@@ -278,7 +278,7 @@ namespace TD
 
                     if (_incomingPagePosition.X <= _pagePosition.X)
                     {
-                        _outgoingPagePosition.X = _pagePosition.X;
+                        _outgoingPagePosition = _pagePosition;
 
                         _transitionDirection = 0;
 
@@ -299,11 +299,13 @@ namespace TD
                     {
                         _incomingPagePosition.X = _leftPageX;
                         _pagePosition = new Vector2(_centerX - _pages[_currentPage - 1].Width / 2, _centerY - _pages[_currentPage - 1].Height / 2);
+                        _incomingPagePosition.Y = _pagePosition.Y;
                     }
                     else if (_transitionDirection > 0)
                     {
                         _incomingPagePosition.X = _rightPageX;
                         _pagePosition = new Vector2(_centerX - _pages[_currentPage + 1].Width / 2, _centerY - _pages[_currentPage + 1].Height / 2);
+                        _incomingPagePosition.Y = _pagePosition.Y;
                     }
                 }
             }
