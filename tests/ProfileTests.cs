@@ -8,13 +8,18 @@ using Xunit;
 [Collection("Game")]
 public class ProfileTests
 {
-    [Fact]
-    public void PlayerStatsAreSavedAndLoadedThroughStorage()
+    // The profile's storage container, in a folder of its own.
+    static StorageContainer NewContainer()
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "ed-tests-" + Guid.NewGuid()));
         StorageDevice device = Guide.EndShowStorageDeviceSelector(Guide.BeginShowStorageDeviceSelector(null, null));
+        return device.OpenContainer("Electron Defense");
+    }
 
-        using (StorageContainer container = device.OpenContainer("Electron Defense"))
+    [Fact]
+    public void PlayerStatsAreSavedAndLoadedThroughStorage()
+    {
+        using (StorageContainer container = NewContainer())
         {
             SaveLoad<Player> saved = new SaveLoad<Player>("Player.dat");
             saved.Load(container);
@@ -40,10 +45,7 @@ public class ProfileTests
     [Fact]
     public void BackupStandsInForAMainFileThatCannotBeReadOrWritten()
     {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "ed-tests-" + Guid.NewGuid()));
-        StorageDevice device = Guide.EndShowStorageDeviceSelector(Guide.BeginShowStorageDeviceSelector(null, null));
-
-        using (StorageContainer container = device.OpenContainer("Electron Defense"))
+        using (StorageContainer container = NewContainer())
         {
             SaveLoad<Player> saved = new SaveLoad<Player>("Player.dat");
             saved.Load(container);

@@ -618,7 +618,7 @@ namespace TD
         {
             if (_state == TowerState.Active)
             {
-                _buildTimer = _originalBuildTime = CreepSpawn.IsWaitingToSpawn ? new TimeSpan(0, 0, 0, 0, 500) : (_initialBuildTime > buildTimeReduction ? _initialBuildTime - buildTimeReduction : TimeSpan.Zero);
+                _buildTimer = _originalBuildTime = CreepSpawn.IsWaitingToSpawn ? new TimeSpan(0, 0, 0, 0, 500) : _initialBuildTime - buildTimeReduction;
 
                 if (_buildTimer >= TimeSpan.Zero)
                 {
@@ -627,7 +627,9 @@ namespace TD
                 }
                 else
                 {
-                    _state = TowerState.Active;
+                    // built at once: the next update builds the tower out
+                    _buildTimer = _originalBuildTime = TimeSpan.Zero;
+                    _state = TowerState.Building;
                 }
             }
         }

@@ -148,7 +148,7 @@ namespace TD
         public static void PlayMusic(string cueName)
         {
             Sound.StopMusic();
-            Sound.Play(cueName);
+            _soundbank.PlayCue(cueName);
         }
 
         /// <summary>
