@@ -541,9 +541,9 @@ namespace TD
                 if (gridTile is TeleportEntranceTile)
                 {
                     // Creep is on an entrance tile, pick a random exit tile and teleport to it
-                    TeleportEntranceTile temp2 = (TeleportEntranceTile)gridTile;
-                    TeleportExitTile teleportTile = temp2.ValidTeleportExits[_random.Next(0, temp2.ValidTeleportExits.Count)];
-                    Vector3 outPosition = temp2._worldPosition;
+                    TeleportEntranceTile entranceTile = (TeleportEntranceTile)gridTile;
+                    TeleportExitTile teleportTile = entranceTile.ValidTeleportExits[_random.Next(0, entranceTile.ValidTeleportExits.Count)];
+                    Vector3 outPosition = entranceTile._worldPosition;
                     outPosition.Z = -50;
                     Vector3 inPosition = teleportTile._worldPosition;
                     inPosition.Z = -50;
