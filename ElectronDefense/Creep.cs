@@ -536,8 +536,8 @@ namespace TD
             if (Position == Target)
             {
                 // Check to see if we are on an entrance tile
-                GridTile temp = (GridTile)_grid.WorldToGrid(ref Target);
-                GridTile gridTile = (GridTile)_grid.GetGridTile(temp.Row, temp.Column);
+                GridTile targetTile = (GridTile)_grid.WorldToGrid(ref Target);
+                GridTile gridTile = (GridTile)_grid.GetGridTile(targetTile.Row, targetTile.Column);
                 if (gridTile is TeleportEntranceTile)
                 {
                     // Creep is on an entrance tile, pick a random exit tile and teleport to it
