@@ -572,8 +572,8 @@ namespace TD
                     for (int i = 0; i < 11; i++)
                     {
                         Vector3 zero = Vector3.Zero;
-                        Vector3 target = zero;
-                        Projectile projectile = new Projectile(ref this.Position, ref target, ref zero, 0)
+                        Vector3 velocity = zero;
+                        Projectile projectile = new Projectile(ref this.Position, ref velocity, ref zero, 0)
                         {
                             ProjectileTrailParticles = _creepDeathParticleSystem
                         };
