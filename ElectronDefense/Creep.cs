@@ -719,8 +719,8 @@ namespace TD
                     // Pick a random exit and see if we can get there from here?
                     ExitTile exit = exits[_random.Next(0, exits.Count)];
                     exits.Remove(exit);
-                    Vector3 calc = default(Vector3);
-                    if (_grid.TryFindPath(currentGridTile, exit, out calc))
+                    Vector3 wayPoint = default(Vector3);
+                    if (_grid.TryFindPath(currentGridTile, exit, out wayPoint))
                     {
                         this.Target = exit._worldPosition;
                         hasTarget = true;
@@ -734,8 +734,8 @@ namespace TD
                     // Pick a random exit and see if we can get there from here?
                     TeleportEntranceTile exit = teleports[_random.Next(0, teleports.Count)];
                     teleports.Remove(exit);
-                    Vector3 calc = default(Vector3);
-                    if (_grid.TryFindPath(currentGridTile, exit, out calc))
+                    Vector3 wayPoint = default(Vector3);
+                    if (_grid.TryFindPath(currentGridTile, exit, out wayPoint))
                     {
                         this.Target = exit._worldPosition;
                         hasTarget = true;
