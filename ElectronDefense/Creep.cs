@@ -732,12 +732,12 @@ namespace TD
                 while (hasTarget == false && teleports.Count > 0)
                 {
                     // Pick a random exit and see if we can get there from here?
-                    TeleportEntranceTile exit = teleports[_random.Next(0, teleports.Count)];
-                    teleports.Remove(exit);
+                    TeleportEntranceTile entrance = teleports[_random.Next(0, teleports.Count)];
+                    teleports.Remove(entrance);
                     Vector3 wayPoint = default(Vector3);
-                    if (_grid.TryFindPath(currentGridTile, exit, out wayPoint))
+                    if (_grid.TryFindPath(currentGridTile, entrance, out wayPoint))
                     {
-                        this.Target = exit._worldPosition;
+                        this.Target = entrance._worldPosition;
                         hasTarget = true;
                     }
                 }
