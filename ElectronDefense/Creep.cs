@@ -667,10 +667,10 @@ namespace TD
             end.Y = -2.0f;
             end.Z = 0;
 
-            TriangleBatch _lineBatch = GraphicsManager.Instance.TriangleBatchDepthEnabled;
+            TriangleBatch lineBatch = GraphicsManager.Instance.TriangleBatchDepthEnabled;
 
-            _lineBatch.End();
-            _lineBatch.Begin();
+            lineBatch.End();
+            lineBatch.Begin();
 
             if (_health == _initialHealth)
             {
@@ -680,7 +680,7 @@ namespace TD
                 Vector3.Transform(ref end, ref _tdGame.Camera.Billboard, out end);
                 Vector3.Add(ref Position, ref end, out end);
 
-                _lineBatch.DrawLine(ref start, ref end, 0.1f, ref _healthColor1);
+                lineBatch.DrawLine(ref start, ref end, 0.1f, ref _healthColor1);
                 return;
             }
 
@@ -698,8 +698,8 @@ namespace TD
             Vector3.Transform(ref endHealth, ref _tdGame.Camera.Billboard, out endHealth);
             Vector3.Add(ref Position, ref endHealth, out endHealth);
 
-            _lineBatch.DrawLine(ref start, ref endHealth, 0.1f, ref _healthColor2);
-            _lineBatch.DrawLine(ref endHealth, ref end, 0.1f, ref _healthColor1);
+            lineBatch.DrawLine(ref start, ref endHealth, 0.1f, ref _healthColor2);
+            lineBatch.DrawLine(ref endHealth, ref end, 0.1f, ref _healthColor1);
         }
         #endregion
 
