@@ -450,7 +450,7 @@ namespace TD
 
             if (_tdGame.ShowDiagnostics == false && _state != CreepState.TeleportingHold)
             {
-                _trailEmitter.ParticlesPerSecond = Math.Max(2, _health / (float)_initialHealth * _trailParticlesPerSecond);
+                _trailEmitter.ParticlesPerSecond = Math.Max(2, _health / _initialHealth * _trailParticlesPerSecond);
                 _trailEmitter.Update(ref elapsedTime, ref this.Position);
             }
         }
@@ -685,7 +685,7 @@ namespace TD
             }
 
             Vector3 endHealth = Vector3.Zero;
-            endHealth.X = end.X + ((start.X - end.X) / (float)_initialHealth * (float)_health);
+            endHealth.X = end.X + ((start.X - end.X) / _initialHealth * _health);
             endHealth.Y = -2.0f;
             endHealth.Z = 0;
 
