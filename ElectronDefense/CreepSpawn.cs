@@ -250,7 +250,7 @@ namespace TD
             totalPayout -= bossPayout;
 
             int bossPayoutPerCreep = bossPayout / System.Math.Max(bossSpawnCount, 1);
-            int remainingBossSpawn = bossPayout - (bossSpawnCount * bossPayoutPerCreep);
+            int remainingBossPayout = bossPayout - (bossSpawnCount * bossPayoutPerCreep);
 
             int commonPayoutPerCreep = totalPayout / System.Math.Max(remainingCommonSpawn, 1);
             int remainingPayout = totalPayout - remainingCommonSpawn * commonPayoutPerCreep;
@@ -266,10 +266,10 @@ namespace TD
                 if (_waves[i].IsBossWave)
                 {
                     giftPerCreep = bossPayoutPerCreep;
-                    if (remainingBossSpawn > 0)
+                    if (remainingBossPayout > 0)
                     {
                         giftPerCreep++;
-                        remainingBossSpawn -= _waves[i].SpawnCount;
+                        remainingBossPayout -= _waves[i].SpawnCount;
                     }
                 }
                 else
