@@ -223,7 +223,7 @@ namespace TD
                 }
             }
 
-            int remainingCommonSpawn = 0;
+            int commonSpawnCount = 0;
             int bossSpawnCount = 0;
             foreach (CreepWave wave in _waves)
             {
@@ -240,7 +240,7 @@ namespace TD
                 }
                 else
                 {
-                    remainingCommonSpawn += wave.SpawnCount;
+                    commonSpawnCount += wave.SpawnCount;
                 }
             }
 
@@ -252,8 +252,8 @@ namespace TD
             int bossPayoutPerCreep = bossPayout / System.Math.Max(bossSpawnCount, 1);
             int remainingBossPayout = bossPayout - (bossSpawnCount * bossPayoutPerCreep);
 
-            int commonPayoutPerCreep = totalPayout / System.Math.Max(remainingCommonSpawn, 1);
-            int remainingPayout = totalPayout - remainingCommonSpawn * commonPayoutPerCreep;
+            int commonPayoutPerCreep = totalPayout / System.Math.Max(commonSpawnCount, 1);
+            int remainingPayout = totalPayout - commonSpawnCount * commonPayoutPerCreep;
 
             int waveCount = _waves.Count;
             int giftPerCreep;
