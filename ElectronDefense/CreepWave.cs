@@ -457,8 +457,8 @@ namespace TD
             creepWave._timeBetweenSpawns = new TimeSpan(reader.ReadInt64());
             creepWave._spawnedAt = new TimeSpan(reader.ReadInt64());
 
-            Int32 creepTypes = (Int32)reader.ReadInt32();
-            for (int i = 0; i < creepTypes; ++i)
+            Int32 creepTypeCount = (Int32)reader.ReadInt32();
+            for (int i = 0; i < creepTypeCount; ++i)
             {
                 creepWave._creepTypes.Add((CreepType)reader.ReadInt32());
             }
