@@ -431,15 +431,15 @@ namespace TD
 
         private static void SerializeV1(CreepWave creepWave, BinaryWriter writer)
         {
-            writer.Write((Int32)creepWave._waveNumber);
-            writer.Write((Int32)creepWave._creepHealth);
-            writer.Write((Int32)creepWave._payoutPerCreep);
-            writer.Write((Int32)creepWave._spawnCount);
+            writer.Write(creepWave._waveNumber);
+            writer.Write(creepWave._creepHealth);
+            writer.Write(creepWave._payoutPerCreep);
+            writer.Write(creepWave._spawnCount);
             writer.Write((Int32)creepWave._creepType);
-            writer.Write((Int64)creepWave._timeBeforeStart.Ticks);
-            writer.Write((Int64)creepWave._timeBetweenSpawns.Ticks);
-            writer.Write((Int64)creepWave._spawnedAt.Ticks);
-            writer.Write((Int32)creepWave._creepTypes.Count);
+            writer.Write(creepWave._timeBeforeStart.Ticks);
+            writer.Write(creepWave._timeBetweenSpawns.Ticks);
+            writer.Write(creepWave._spawnedAt.Ticks);
+            writer.Write(creepWave._creepTypes.Count);
             for (int i = 0; i < creepWave._creepTypes.Count; ++i)
             {
                 writer.Write((Int32)creepWave._creepTypes[i]);
@@ -448,16 +448,16 @@ namespace TD
 
         private static void DeserializeV1(CreepWave creepWave, BinaryReader reader)
         {
-            creepWave._waveNumber = (Int32)reader.ReadInt32();
-            creepWave._creepHealth = (Int32)reader.ReadInt32();
-            creepWave._payoutPerCreep = (Int32)reader.ReadInt32();
-            creepWave._spawnCount = (Int32)reader.ReadInt32();
+            creepWave._waveNumber = reader.ReadInt32();
+            creepWave._creepHealth = reader.ReadInt32();
+            creepWave._payoutPerCreep = reader.ReadInt32();
+            creepWave._spawnCount = reader.ReadInt32();
             creepWave._creepType = (CreepType)reader.ReadInt32();
             creepWave._timeBeforeStart = new TimeSpan(reader.ReadInt64());
             creepWave._timeBetweenSpawns = new TimeSpan(reader.ReadInt64());
             creepWave._spawnedAt = new TimeSpan(reader.ReadInt64());
 
-            Int32 creepTypeCount = (Int32)reader.ReadInt32();
+            Int32 creepTypeCount = reader.ReadInt32();
             for (int i = 0; i < creepTypeCount; ++i)
             {
                 creepWave._creepTypes.Add((CreepType)reader.ReadInt32());
