@@ -40,12 +40,12 @@ namespace TD
                 case CreepType.BossShielded:
                 case CreepType.BossRegen:
                 case CreepType.BossPhantom:
-                    return (int)(health * 9);
+                    return health * 9;
                 case CreepType.BossTough:
                 case CreepType.BossQuantum:
                     return (int)(health * 9 * 1.3);
                 case CreepType.BossSpeedy:
-                    return (int)((health * 9 * 9) / 10);
+                    return (health * 9 * 9) / 10;
                 default:
                     return health;
             }
