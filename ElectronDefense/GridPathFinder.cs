@@ -135,17 +135,17 @@ namespace TD
             GridTile endTile = (GridTile)_grid.WorldToGrid(ref endLocation);
 
             Vector3 currentPosition = startTile._worldPosition;
-            Vector3 distance = endTile._worldPosition;
-            distance.X -= startTile._worldPosition.X;
-            distance.Y -= startTile._worldPosition.Y;
-            distance.Z -= startTile._worldPosition.Z;
-            distance.Normalize();
+            Vector3 direction = endTile._worldPosition;
+            direction.X -= startTile._worldPosition.X;
+            direction.Y -= startTile._worldPosition.Y;
+            direction.Z -= startTile._worldPosition.Z;
+            direction.Normalize();
 
             while (!startTile.Equals(endTile) && _grid.IsTileClear(startTile.Row, startTile.Column))
             {
-                currentPosition.X += distance.X;
-                currentPosition.Y += distance.Y;
-                currentPosition.Z += distance.Z;
+                currentPosition.X += direction.X;
+                currentPosition.Y += direction.Y;
+                currentPosition.Z += direction.Z;
                 GridTile gridTile = (GridTile)_grid.WorldToGrid(ref currentPosition);
                 if (gridTile.Equals(startTile))
                     continue;
