@@ -99,9 +99,9 @@ namespace TD
 
         public void Render()
         {
-            float m = 0.09f;
+            float thickness = 0.09f;
             Color color = Color.Yellow;
-            GraphicsManager.Instance.TriangleBatchDepthEnabled.DrawLine(ref _position, ref _wayPoint, m, ref color);
+            GraphicsManager.Instance.TriangleBatchDepthEnabled.DrawLine(ref _position, ref _wayPoint, thickness, ref color);
 
             Vector3 start = _wayPoint;
             if (_recalculated)
@@ -120,7 +120,7 @@ namespace TD
                 end.X = tile._worldPosition.X;
                 end.Y = tile._worldPosition.Y;
                 end.Z = tile._worldPosition.Z;
-                GraphicsManager.Instance.TriangleBatchDepthEnabled.DrawLine(ref start, ref end, m, ref color);
+                GraphicsManager.Instance.TriangleBatchDepthEnabled.DrawLine(ref start, ref end, thickness, ref color);
                 start = end;
             }
         }
