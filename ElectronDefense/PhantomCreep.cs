@@ -115,7 +115,7 @@ namespace TD
             _trailParticlesPerSecond = 40f;
         }
 
-        protected override void GetMovement(float distance, ref TimeSpan time, out Vector3 movement)
+        protected override void GetMovement(float distance, ref TimeSpan elapsedTime, out Vector3 movement)
         {
             if (Target == Vector3.Zero)
             {
