@@ -179,24 +179,24 @@ namespace TD
                     break;                
             }
 
-            Creep c = null;
+            Creep replica = null;
             if (creeps.Count != 0)
             {
-                c = creeps[creeps.Count - 1];
-                creeps.Remove(c);
+                replica = creeps[creeps.Count - 1];
+                creeps.Remove(replica);
 
-                c.InitialHealth = creep.InitialHealth;
-                c.Health = creep.Health;
-                c.Position.X = creep.Position.X;
-                c.Position.Y = creep.Position.Y;
-                c.Position.Z = creep.Position.Z;
-                c.WaveNumber = creep.WaveNumber;
+                replica.InitialHealth = creep.InitialHealth;
+                replica.Health = creep.Health;
+                replica.Position.X = creep.Position.X;
+                replica.Position.Y = creep.Position.Y;
+                replica.Position.Z = creep.Position.Z;
+                replica.WaveNumber = creep.WaveNumber;
 
-                spawn.SpawnedCreeps.Add(c);
+                spawn.SpawnedCreeps.Add(replica);
                 spawn.TotalCreepCount++;
             }
 
-            return c;
+            return replica;
         }
     }
 }
