@@ -462,14 +462,14 @@ namespace TD
                 case TutorialAction.BuildTower:
                     if (CurrentStep.TowerType == BuildTower.TowerType)
                     {
-                        foreach (GridTile tile in CurrentStep.CompletedTiles)
+                        foreach (GridTile tile in CurrentStep.RemainingTiles)
                         {
                             if (Cursor.GridPosition == tile)
                             {
                                 tile.Highlighted = false;
-                                CurrentStep.CompletedTiles.Remove(tile);
+                                CurrentStep.RemainingTiles.Remove(tile);
 
-                                if (CurrentStep.CompletedTiles.Count <= 0 || CurrentStep.MustCompleteAllTiles == false)
+                                if (CurrentStep.RemainingTiles.Count <= 0 || CurrentStep.MustCompleteAllTiles == false)
                                 {
                                     success = true;
                                 }
@@ -482,7 +482,7 @@ namespace TD
                             }
                         }
                     }
-                    if (CurrentStep.CompletedTiles.Count > 0 && CurrentStep.MustCompleteAllTiles == true)
+                    if (CurrentStep.RemainingTiles.Count > 0 && CurrentStep.MustCompleteAllTiles == true)
                     {
                         success = false;
                     }
@@ -491,13 +491,13 @@ namespace TD
                 case TutorialAction.UpgradeTower:
                     if (CurrentStep.TowerType == SelectedTower.TowerType)
                     {
-                        foreach (GridTile tile in CurrentStep.CompletedTiles)
+                        foreach (GridTile tile in CurrentStep.RemainingTiles)
                         {
                             if (Cursor.GridPosition == tile)
                             {
-                                CurrentStep.CompletedTiles.Remove(tile);
+                                CurrentStep.RemainingTiles.Remove(tile);
 
-                                if (CurrentStep.CompletedTiles.Count <= 0 || CurrentStep.MustCompleteAllTiles == false)
+                                if (CurrentStep.RemainingTiles.Count <= 0 || CurrentStep.MustCompleteAllTiles == false)
                                 {
                                     success = true;
                                 }
@@ -514,7 +514,7 @@ namespace TD
                         success = false;
                         break;
                     }
-                    if(CurrentStep.CompletedTiles.Count > 0 && CurrentStep.MustCompleteAllTiles == true)
+                    if(CurrentStep.RemainingTiles.Count > 0 && CurrentStep.MustCompleteAllTiles == true)
                     {
                         success = false;
                     }
@@ -523,12 +523,12 @@ namespace TD
                 case TutorialAction.SellTower:
                     if (CurrentStep.TowerType == SelectedTower.TowerType)
                     {
-                        foreach (GridTile tile in CurrentStep.CompletedTiles)
+                        foreach (GridTile tile in CurrentStep.RemainingTiles)
                         {
                             if (Cursor.GridPosition == tile)
                             {
-                                CurrentStep.CompletedTiles.Remove(tile);
-                                if (CurrentStep.CompletedTiles.Count <= 0 || CurrentStep.MustCompleteAllTiles == false)
+                                CurrentStep.RemainingTiles.Remove(tile);
+                                if (CurrentStep.RemainingTiles.Count <= 0 || CurrentStep.MustCompleteAllTiles == false)
                                 {
                                     success = true;
                                 }
@@ -545,7 +545,7 @@ namespace TD
                         success = false;
                         break;
                     }
-                    if (CurrentStep.CompletedTiles.Count > 0 && CurrentStep.MustCompleteAllTiles == true)
+                    if (CurrentStep.RemainingTiles.Count > 0 && CurrentStep.MustCompleteAllTiles == true)
                     {
                         success = false;
                     }

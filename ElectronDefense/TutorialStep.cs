@@ -36,11 +36,11 @@ namespace TD
             get { return _tiles; }
             set { _tiles = value; }
         }
-        private List<GridTile> _completedTiles = new List<GridTile>();
-        public List<GridTile> CompletedTiles
+        private List<GridTile> _remainingTiles = new List<GridTile>();
+        public List<GridTile> RemainingTiles
         {
-            get { return _completedTiles; }
-            private set { _completedTiles = value; }
+            get { return _remainingTiles; }
+            private set { _remainingTiles = value; }
         }
         private bool _completeAllTiles = true;
         public bool MustCompleteAllTiles
@@ -66,7 +66,7 @@ namespace TD
         public void AddTile(GridTile tile)
         {
             _tiles.Add(tile);
-            _completedTiles.Add(tile);
+            _remainingTiles.Add(tile);
         }
 
         public void Setup()
