@@ -129,29 +129,29 @@ namespace TD
 
             _header.Position = new Vector2(TDGame.Instance.SafeArea.Center.X, TDGame.Instance.SafeArea.Top + _header.Height / 2.0f);
 
-            Texture2D _nextArrowTexture = GraphicsManager.Instance.Content.Load<Texture2D>(@"textures\Instructions\help_left_arrow");
-            Texture2D _nextArrowTextureHL = GraphicsManager.Instance.Content.Load<Texture2D>(@"textures\Instructions\help_left_arrow_hl");
-            float _nextArrowX = (_centerX - (_pages[0].Width / 2)) - 35.0f;
-            _nextArrowX = MathHelper.Max(_nextArrowX - _nextArrowTexture.Width, TDGame.Instance.SafeArea.Left);
+            Texture2D _previousArrowTexture = GraphicsManager.Instance.Content.Load<Texture2D>(@"textures\Instructions\help_left_arrow");
+            Texture2D _previousArrowTextureHL = GraphicsManager.Instance.Content.Load<Texture2D>(@"textures\Instructions\help_left_arrow_hl");
+            float _previousArrowX = (_centerX - (_pages[0].Width / 2)) - 35.0f;
+            _previousArrowX = MathHelper.Max(_previousArrowX - _previousArrowTexture.Width, TDGame.Instance.SafeArea.Left);
 	        _previousArrow = new MenuItem(
                 "Left",
-		        new Vector2(_nextArrowX, _centerY), 
-		        _nextArrowTexture,
-		        null,
-		        _nextArrowTextureHL,
-		        _nextArrowTextureHL);
-
-            Texture2D _previousArrowTexture = GraphicsManager.Instance.Content.Load<Texture2D>(@"textures\Instructions\help_right_arrow");
-            Texture2D _previousArrowTextureHL = GraphicsManager.Instance.Content.Load<Texture2D>(@"textures\Instructions\help_right_arrow_hl");
-            float _previousArrowX = _centerX + (_pages[0].Width / 2) + 35.0f;
-            _previousArrowX = MathHelper.Min(_previousArrowX, TDGame.Instance.SafeArea.Right - _previousArrowTexture.Width);
-	        _nextArrow = new MenuItem(
-                "Right",
-                new Vector2(_previousArrowX, _centerY), 
-                _previousArrowTexture,
+		        new Vector2(_previousArrowX, _centerY), 
+		        _previousArrowTexture,
 		        null,
 		        _previousArrowTextureHL,
 		        _previousArrowTextureHL);
+
+            Texture2D _nextArrowTexture = GraphicsManager.Instance.Content.Load<Texture2D>(@"textures\Instructions\help_right_arrow");
+            Texture2D _nextArrowTextureHL = GraphicsManager.Instance.Content.Load<Texture2D>(@"textures\Instructions\help_right_arrow_hl");
+            float _nextArrowX = _centerX + (_pages[0].Width / 2) + 35.0f;
+            _nextArrowX = MathHelper.Min(_nextArrowX, TDGame.Instance.SafeArea.Right - _nextArrowTexture.Width);
+	        _nextArrow = new MenuItem(
+                "Right",
+                new Vector2(_nextArrowX, _centerY), 
+                _nextArrowTexture,
+		        null,
+		        _nextArrowTextureHL,
+		        _nextArrowTextureHL);
 
             _buttons = GraphicsManager.Instance.Content.Load<Texture2D>(@"textures\Instructions\help_buttons");
 
