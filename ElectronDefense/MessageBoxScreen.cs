@@ -111,8 +111,8 @@ namespace TD
             textPosition.X = (viewportSize.X - textSize.X) / 2f;
             textPosition.Y = (viewportSize.Y - textSize.Y) / 2f;
 
-            Texture2D _buttonTexture = GraphicsManager.Instance.Content.Load<Texture2D>(CONTENT_BUTTON_A);
-            Texture2D _buttonTexture2 = GraphicsManager.Instance.Content.Load<Texture2D>(CONTENT_BUTTON_B);
+            Texture2D buttonATexture = GraphicsManager.Instance.Content.Load<Texture2D>(CONTENT_BUTTON_A);
+            Texture2D buttonBTexture = GraphicsManager.Instance.Content.Load<Texture2D>(CONTENT_BUTTON_B);
 
             Vector2 position = Vector2.Zero;
             position.X = textPosition.X + (textPosition.X / 2);
@@ -129,9 +129,9 @@ namespace TD
             MenuItem item;
             if (_useOkButton)
             {
-                position.X -= _buttonTexture.Width;
+                position.X -= buttonATexture.Width;
 
-                item = new MenuItem("OK", position, _buttonTexture, null, _buttonTexture, font, _buttonTextColor, _textColor);
+                item = new MenuItem("OK", position, buttonATexture, null, buttonATexture, font, _buttonTextColor, _textColor);
 
                 textPosition = position;
                 textPosition.X -= font.MeasureString("OK").X + 2;
@@ -142,10 +142,10 @@ namespace TD
             }
             else
             {
-                position.X -= _buttonTexture.Width;
+                position.X -= buttonATexture.Width;
 
                 //Cancel Button
-                MenuItem cancelItem = new MenuItem(NO, position, _buttonTexture2, null, _buttonTexture2, font, _buttonTextColor, _textColor);
+                MenuItem cancelItem = new MenuItem(NO, position, buttonBTexture, null, buttonBTexture, font, _buttonTextColor, _textColor);
 
                 textPosition = position;
                 textPosition.X -= font.MeasureString(NO).X + 2;
@@ -154,10 +154,10 @@ namespace TD
 
                 position = textPosition;
                 position.Y -= 2;
-                position.X -= _buttonTexture2.Width + 20;
+                position.X -= buttonBTexture.Width + 20;
 
                 //Confirm Button
-                item = new MenuItem(YES, position, _buttonTexture, null, _buttonTexture, font, _buttonTextColor, _textColor);
+                item = new MenuItem(YES, position, buttonATexture, null, buttonATexture, font, _buttonTextColor, _textColor);
 
                 textPosition = position;
                 textPosition.X -= font.MeasureString(YES).X + 3;
