@@ -703,9 +703,9 @@ namespace TD
 				LevelInfo lastLevel = levelInfo;
 				Levels.GetLevelInfo(GameType.CampaignNormal, i, out levelInfo);
 				medal = (i < campaign.Count ? campaign[i].Medal : false);
-				int healthBonus = campaign[i - 1].Cash;
+				int bankedCash = campaign[i - 1].Cash;
 				int extraHealth = TDGame.Instance.Player.GetAdditionalHealth(GameType.CampaignNormal, i);
-				_campaignMenu.Items[i].Popup = new CampaignMenuPopup(labelPosition, i + 1, ref levelInfo, lastLevel.TargetBank, healthBonus, extraHealth, medal);
+				_campaignMenu.Items[i].Popup = new CampaignMenuPopup(labelPosition, i + 1, ref levelInfo, lastLevel.TargetBank, bankedCash, extraHealth, medal);
 				(_campaignMenu.Items[i] as MenuItem).SetTag(medal ? medalTexture : null, ref medalOffset);
 			}
 			
