@@ -271,150 +271,150 @@ namespace TD
 
 			float offsetX = _campaignMenu.Position.X + (campaignOffsetX * _campaignMenu.NumberOfAlphaLevels * 2);
 			float offsetY = _campaignMenu.Position.Y + 220;
-			float tempOffset = 34;
+			float textOffsetY = 34;
 			MenuItem newMenuItem = new MenuItem("1", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("2", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("3", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("4", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("5", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("6", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("7", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("8", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("9", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("10", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("11", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("12", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("13", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("14", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("15", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("16", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("17", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("18", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("19", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("20", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("21", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			_campaignMenu.SetAlphaLevels();
@@ -423,14 +423,14 @@ namespace TD
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("22", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("23", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			_campaignMenu.SetAlphaLevels();
@@ -439,14 +439,14 @@ namespace TD
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("24", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("25", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			_campaignMenu.SetAlphaLevels();
@@ -455,14 +455,14 @@ namespace TD
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("26", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("27", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			_campaignMenu.SetAlphaLevels();
@@ -471,21 +471,21 @@ namespace TD
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("28", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("29", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("30", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			_campaignMenu.SetAlphaLevels();
