@@ -745,10 +745,10 @@ namespace TD
 				}
 				_eternalMenu.Items.Add(levelItem);
 			}
-			Vector2 temp = Vector2.Zero;
-			temp.X = _center.X;
-			temp.Y = _center.Y + 40;
-			_eternalMenu.CenterItems(ref temp, 0, ref _menuItemTextOffset);
+			Vector2 menuCenter = Vector2.Zero;
+			menuCenter.X = _center.X;
+			menuCenter.Y = _center.Y + 40;
+			_eternalMenu.CenterItems(ref menuCenter, 0, ref _menuItemTextOffset);
 
 			// Add the menu arrow buttons
 			_eternalMenu.PreviousArrow = new MenuItem("Previous", Vector2.Zero, upArrow, null, upArrowHighlighted, null);
