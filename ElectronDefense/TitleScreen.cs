@@ -139,8 +139,7 @@ namespace TD
 			_center.X = GraphicsManager.Instance.GraphicsDevice.Viewport.Width / 2;
 			_center.Y = base.ScreenManager.GraphicsDevice.Viewport.Height / 2;
 			
-			Viewport portal = GraphicsManager.Instance.GraphicsDevice.Viewport;
-			int titleCenterX = portal.Width;
+			int titleCenterX = GraphicsManager.Instance.GraphicsDevice.Viewport.Width;
 			
 			_menuItemBackground = GraphicsManager.Instance.Content.Load<Texture2D>("textures\\menu\\menu_item_background");
 			_menuItemHighlight = GraphicsManager.Instance.Content.Load<Texture2D>("textures\\menu\\menu_item_highlight");
