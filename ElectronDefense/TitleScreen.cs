@@ -139,7 +139,7 @@ namespace TD
 			_center.X = GraphicsManager.Instance.GraphicsDevice.Viewport.Width / 2;
 			_center.Y = base.ScreenManager.GraphicsDevice.Viewport.Height / 2;
 			
-			int titleCenterX = GraphicsManager.Instance.GraphicsDevice.Viewport.Width;
+			int screenWidth = GraphicsManager.Instance.GraphicsDevice.Viewport.Width;
 			
 			_menuItemBackground = GraphicsManager.Instance.Content.Load<Texture2D>("textures\\menu\\menu_item_background");
 			_menuItemHighlight = GraphicsManager.Instance.Content.Load<Texture2D>("textures\\menu\\menu_item_highlight");
@@ -260,7 +260,7 @@ namespace TD
 			const int CAMPAIGN_VISIBLE_ITEMS = 11;
 			float campaignOffsetX = campaignItemBackground.Width - 36;
 			float campaignOffsetY = campaignItemBackground.Height - 56;
-			int visibleItems = Math.Min(CAMPAIGN_VISIBLE_ITEMS, (titleCenterX - 60 + 36) / (int)campaignOffsetX);
+			int visibleItems = Math.Min(CAMPAIGN_VISIBLE_ITEMS, (screenWidth - 60 + 36) / (int)campaignOffsetX);
 			mainPosition.X = _center.X;
 			mainPosition.Y = _center.Y - 145;
 			_campaignMenu = new SpinboxMenu(ref mainPosition, MenuOrientation.Horizontal, visibleItems, 0);
