@@ -524,8 +524,7 @@ namespace TD
 
 			for (int i = 0; i < Levels.LevelCount(GameType.PuzzleNormal); ++i)
 			{
-				int tLevel = i + 1;
-				string levelString = string.Format("Puzzle {0}", tLevel);
+				string levelString = string.Format("Puzzle {0}", i + 1);
 				MenuItem levelItem = new MenuItem(levelString,
 				Vector2.Zero,
 				_menuItemBackground, _menuItemHighlight, _menuItemLocked, _menuItemFont,
@@ -732,8 +731,7 @@ namespace TD
 			_eternalMenu.Items.Clear();
 			for (int i = 0; i <= campaign.Count; ++i)
 			{
-				int tLevel = i + 1;
-				string levelString = string.Format("Eternal {0}", tLevel);
+				string levelString = string.Format("Eternal {0}", i + 1);
 				MenuItem levelItem = new MenuItem(levelString,
 				Vector2.Zero,
 				_menuItemBackground, _menuItemHighlight, _menuItemLocked, _menuItemFont,
