@@ -693,7 +693,7 @@ namespace TD
 			Levels.GetLevelInfo(GameType.CampaignNormal, 0, out levelInfo);
 			bool medal = (campaign.Count > 0 ? campaign[0].Medal : false);
 			_campaignMenu.Items[0].Popup = new CampaignMenuPopup(labelPosition, 1, ref levelInfo, 0, 0, 0, medal);
-			(_campaignMenu.Items[0] as MenuItem).SetTag(medal ? medalTexture : null, ref medalOffset);
+			_campaignMenu.Items[0].SetTag(medal ? medalTexture : null, ref medalOffset);
 
 			// Set up level information
 			for (int i = 1; i < Math.Min(campaign.Count + 1, Levels.LevelCount(GameType.CampaignNormal)); ++i)
@@ -704,7 +704,7 @@ namespace TD
 				int bankedCash = campaign[i - 1].Cash;
 				int extraHealth = TDGame.Instance.Player.GetAdditionalHealth(GameType.CampaignNormal, i);
 				_campaignMenu.Items[i].Popup = new CampaignMenuPopup(labelPosition, i + 1, ref levelInfo, lastLevel.TargetBank, bankedCash, extraHealth, medal);
-				(_campaignMenu.Items[i] as MenuItem).SetTag(medal ? medalTexture : null, ref medalOffset);
+				_campaignMenu.Items[i].SetTag(medal ? medalTexture : null, ref medalOffset);
 			}
 			
 			//Go to the next playable campaign level
@@ -719,7 +719,7 @@ namespace TD
 				_campaignMenu.Items[i].Popup = new CampaignMenuPopup(labelPosition, i + 1, ref levelInfo, lastLevel.TargetBank, 0, 0, false);
 				_campaignMenu.Items[i].IsDisabled = true;
 				_campaignMenu.Items[i].TextColor = greyColor;
-				(_campaignMenu.Items[i] as MenuItem).SetTag(null, ref medalOffset);
+				_campaignMenu.Items[i].SetTag(null, ref medalOffset);
 			}
 
 			// Set up eternal levels
