@@ -384,10 +384,10 @@ namespace TD
 
         private void LoadScreen()
         {
-            bool check = true;
+            bool waitingForScreens = true;
 
             // wait for all the other screens to unload.
-            while (check)
+            while (waitingForScreens)
             {
                 if (ScreenManager.Screens.Count == 1)
                 {
@@ -398,7 +398,7 @@ namespace TD
                         GraphicsManager.Instance.Content.Unload();
 
                         // breaks free the loop so that the screen can be set
-                        check = false;
+                        waitingForScreens = false;
                     }
                 }
 
