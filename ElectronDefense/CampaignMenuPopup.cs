@@ -138,7 +138,7 @@ namespace TD
             Color textColor1 = _color_Blue;
             Color textColor2 = _color_MediumLightBlue;
             Color textColor3 = _color_LightBlue;
-            Color mediumColor = _color_Red;
+            Color warningColor = _color_Red;
             Color screenshotColor = Color.White;
 
             if( alpha < 1.0f )
@@ -146,7 +146,7 @@ namespace TD
                 textColor1 = new Color( textColor1, alpha );
                 textColor2 = new Color( textColor2, alpha );
                 textColor3 = new Color( textColor3, alpha );
-                mediumColor = new Color( mediumColor, alpha );
+                warningColor = new Color( warningColor, alpha );
                 screenshotColor = new Color( screenshotColor, alpha );
             }
 
@@ -159,7 +159,7 @@ namespace TD
 
             GraphicsManager.Instance.SpriteBatch.DrawString( _smallFont, _bankedCash, _bankedCashPosition, textColor2 );
             GraphicsManager.Instance.SpriteBatch.DrawString( _smallFont, _levelCash, _levelCashPosition, textColor2 );
-            GraphicsManager.Instance.SpriteBatch.DrawString( _smallFont, _totalCash, _totalCashPosition, _poorChanceAtSuccess ? mediumColor : textColor3 );
+            GraphicsManager.Instance.SpriteBatch.DrawString( _smallFont, _totalCash, _totalCashPosition, _poorChanceAtSuccess ? warningColor : textColor3 );
             GraphicsManager.Instance.SpriteBatch.DrawString( _smallFont, _targetCash, _targetCashPosition, textColor2 );
 
             if( _screenshot != null )
