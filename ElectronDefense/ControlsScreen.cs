@@ -33,7 +33,7 @@ namespace TD
         /// Constructor.
         /// </summary>
         public ControlsScreen()
-            : base((Camera)TDGame.Instance.Camera)
+            : base(TDGame.Instance.Camera)
         {
             IsPopup = true;
 
