@@ -115,7 +115,7 @@ namespace TD
 
         public LevelLoadScreen(Player player, GameType gameType, 
             int gameLevel)
-            : base((Camera)TDGame.Instance.Camera)
+            : base(TDGame.Instance.Camera)
         {
             _player = player;
             _gameType = gameType;
