@@ -9,7 +9,7 @@ namespace TD
     public class ScrollingBackdrop : HierarchicalSceneItem
     {
         public ScrollingBackdrop(string textureSet, int speed) 
-            : base((Camera)TDGame.Instance.Camera)
+            : base(TDGame.Instance.Camera)
         {
             int screenWidth = TDGame.Instance.GraphicsDevice.Viewport.Width;
             int screenHeight = TDGame.Instance.GraphicsDevice.Viewport.Height;
