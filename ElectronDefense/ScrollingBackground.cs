@@ -45,7 +45,7 @@ namespace TD
         }
 
         public ScrollingBackground(ref Vector2 position, ref Vector2 velocity, Texture2D backgroundTexture)
-            : base((Camera)TDGame.Instance.Camera)
+            : base(TDGame.Instance.Camera)
         {
 
             _screenWidth = TDGame.Instance.GraphicsDevice.Viewport.Width;
