@@ -84,7 +84,7 @@ namespace TD
         {
             if( !Visible ) return;
 
-            if( _flicker ) alpha *= (float) _alpha;
+            if( _flicker ) alpha *= _alpha;
 
             Color color = Color.White;
             if( alpha < 1.0f )
