@@ -158,8 +158,7 @@ namespace TD
       float? intersection = cursorRay.Intersects(new Plane(0, 0, 1, 0));
       if (intersection != null)
       {
-        Vector3 retVal = cursorRay.Position + (cursorRay.Direction * (float)intersection);
-        return retVal;
+        return cursorRay.Position + (cursorRay.Direction * (float)intersection);
       }
       return Vector3.Zero;
     }
