@@ -125,9 +125,7 @@ namespace TD
         /// <returns>The specified cue.</returns>
         public static Cue GetCue(string cueName)
         {
-            Cue result = _soundbank.GetCue(cueName);
-
-            return result;
+            return _soundbank.GetCue(cueName);
         }
 
         /// <summary>
