@@ -197,8 +197,7 @@ namespace TD
             base.LoadContent();
             
             //retreive viewport and calculate middle
-            Viewport v = GraphicsManager.Instance.GraphicsDevice.Viewport;
-            float width = v.Width;
+            float width = GraphicsManager.Instance.GraphicsDevice.Viewport.Width;
             float height = GraphicsManager.Instance.GraphicsDevice.Viewport.Height;
 
 
