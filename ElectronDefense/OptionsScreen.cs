@@ -123,7 +123,7 @@ namespace TD
         private Options _selectedOption;
         private bool _canMove = true;
         private TimeSpan _currentMoveTime = TimeSpan.Zero;
-        private TimeSpan _decayingMoveTime = TimeSpan.FromMilliseconds(200);
+        private TimeSpan _decayingMoveTime = _moveTime;
         #endregion
 
         #region Events
