@@ -123,7 +123,7 @@ namespace TD
         private Options _selectedOption;
         private bool _canMove = true;
         private TimeSpan _currentMoveTime = TimeSpan.Zero;
-        private TimeSpan _decayingMoveTime = TimeSpan.FromMilliseconds(200);
+        private TimeSpan _decayingMoveTime = _moveTime;
         #endregion
 
         #region Events
@@ -197,8 +197,7 @@ namespace TD
             base.LoadContent();
             
             //retreive viewport and calculate middle
-            Viewport v = GraphicsManager.Instance.GraphicsDevice.Viewport;
-            float width = v.Width;
+            float width = GraphicsManager.Instance.GraphicsDevice.Viewport.Width;
             float height = GraphicsManager.Instance.GraphicsDevice.Viewport.Height;
 
 

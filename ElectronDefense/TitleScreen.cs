@@ -139,8 +139,7 @@ namespace TD
 			_center.X = GraphicsManager.Instance.GraphicsDevice.Viewport.Width / 2;
 			_center.Y = base.ScreenManager.GraphicsDevice.Viewport.Height / 2;
 			
-			Viewport portal = GraphicsManager.Instance.GraphicsDevice.Viewport;
-			int titleCenterX = portal.Width;
+			int screenWidth = GraphicsManager.Instance.GraphicsDevice.Viewport.Width;
 			
 			_menuItemBackground = GraphicsManager.Instance.Content.Load<Texture2D>("textures\\menu\\menu_item_background");
 			_menuItemHighlight = GraphicsManager.Instance.Content.Load<Texture2D>("textures\\menu\\menu_item_highlight");
@@ -261,7 +260,7 @@ namespace TD
 			const int CAMPAIGN_VISIBLE_ITEMS = 11;
 			float campaignOffsetX = campaignItemBackground.Width - 36;
 			float campaignOffsetY = campaignItemBackground.Height - 56;
-			int visibleItems = Math.Min(CAMPAIGN_VISIBLE_ITEMS, (titleCenterX - 60 + 36) / (int)campaignOffsetX);
+			int visibleItems = Math.Min(CAMPAIGN_VISIBLE_ITEMS, (screenWidth - 60 + 36) / (int)campaignOffsetX);
 			mainPosition.X = _center.X;
 			mainPosition.Y = _center.Y - 145;
 			_campaignMenu = new SpinboxMenu(ref mainPosition, MenuOrientation.Horizontal, visibleItems, 0);
@@ -271,150 +270,150 @@ namespace TD
 
 			float offsetX = _campaignMenu.Position.X + (campaignOffsetX * _campaignMenu.NumberOfAlphaLevels * 2);
 			float offsetY = _campaignMenu.Position.Y + 220;
-			float tempOffset = 34;
+			float textOffsetY = 34;
 			MenuItem newMenuItem = new MenuItem("1", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("2", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("3", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("4", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("5", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("6", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("7", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("8", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("9", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("10", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("11", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("12", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("13", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("14", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("15", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("16", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("17", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("18", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("19", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("20", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("21", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			_campaignMenu.SetAlphaLevels();
@@ -423,14 +422,14 @@ namespace TD
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("22", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("23", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			_campaignMenu.SetAlphaLevels();
@@ -439,14 +438,14 @@ namespace TD
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("24", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("25", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			_campaignMenu.SetAlphaLevels();
@@ -455,14 +454,14 @@ namespace TD
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("26", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("27", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			_campaignMenu.SetAlphaLevels();
@@ -471,21 +470,21 @@ namespace TD
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("28", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY += campaignOffsetY;
 			newMenuItem = new MenuItem("29", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			offsetX += campaignOffsetX;
 			offsetY -= campaignOffsetY;
 			newMenuItem = new MenuItem("30", new Vector2(offsetX, offsetY), campaignItemBackground, campaignItemText, campaignItemHL, campaignItemLocked, campaignItemFont, outline, highlight);
 			newMenuItem.Width = (int)campaignOffsetX;
-			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + tempOffset);
+			newMenuItem.TextPosition = new Vector2(newMenuItem.Center.X + 18 - (newMenuItem.TextFont.MeasureString(newMenuItem.Name).X / 2), newMenuItem.Position.Y + textOffsetY);
 			_campaignMenu.Items.Add(newMenuItem);
 
 			_campaignMenu.SetAlphaLevels();
@@ -525,8 +524,7 @@ namespace TD
 
 			for (int i = 0; i < Levels.LevelCount(GameType.PuzzleNormal); ++i)
 			{
-				int tLevel = i + 1;
-				string levelString = string.Format("Puzzle {0}", tLevel);
+				string levelString = string.Format("Puzzle {0}", i + 1);
 				MenuItem levelItem = new MenuItem(levelString,
 				Vector2.Zero,
 				_menuItemBackground, _menuItemHighlight, _menuItemLocked, _menuItemFont,
@@ -695,7 +693,7 @@ namespace TD
 			Levels.GetLevelInfo(GameType.CampaignNormal, 0, out levelInfo);
 			bool medal = (campaign.Count > 0 ? campaign[0].Medal : false);
 			_campaignMenu.Items[0].Popup = new CampaignMenuPopup(labelPosition, 1, ref levelInfo, 0, 0, 0, medal);
-			(_campaignMenu.Items[0] as MenuItem).SetTag(medal ? medalTexture : null, ref medalOffset);
+			_campaignMenu.Items[0].SetTag(medal ? medalTexture : null, ref medalOffset);
 
 			// Set up level information
 			for (int i = 1; i < Math.Min(campaign.Count + 1, Levels.LevelCount(GameType.CampaignNormal)); ++i)
@@ -703,10 +701,10 @@ namespace TD
 				LevelInfo lastLevel = levelInfo;
 				Levels.GetLevelInfo(GameType.CampaignNormal, i, out levelInfo);
 				medal = (i < campaign.Count ? campaign[i].Medal : false);
-				int healthBonus = campaign[i - 1].Cash;
+				int bankedCash = campaign[i - 1].Cash;
 				int extraHealth = TDGame.Instance.Player.GetAdditionalHealth(GameType.CampaignNormal, i);
-				_campaignMenu.Items[i].Popup = new CampaignMenuPopup(labelPosition, i + 1, ref levelInfo, lastLevel.TargetBank, healthBonus, extraHealth, medal);
-				(_campaignMenu.Items[i] as MenuItem).SetTag(medal ? medalTexture : null, ref medalOffset);
+				_campaignMenu.Items[i].Popup = new CampaignMenuPopup(labelPosition, i + 1, ref levelInfo, lastLevel.TargetBank, bankedCash, extraHealth, medal);
+				_campaignMenu.Items[i].SetTag(medal ? medalTexture : null, ref medalOffset);
 			}
 			
 			//Go to the next playable campaign level
@@ -721,7 +719,7 @@ namespace TD
 				_campaignMenu.Items[i].Popup = new CampaignMenuPopup(labelPosition, i + 1, ref levelInfo, lastLevel.TargetBank, 0, 0, false);
 				_campaignMenu.Items[i].IsDisabled = true;
 				_campaignMenu.Items[i].TextColor = greyColor;
-				(_campaignMenu.Items[i] as MenuItem).SetTag(null, ref medalOffset);
+				_campaignMenu.Items[i].SetTag(null, ref medalOffset);
 			}
 
 			// Set up eternal levels
@@ -733,8 +731,7 @@ namespace TD
 			_eternalMenu.Items.Clear();
 			for (int i = 0; i <= campaign.Count; ++i)
 			{
-				int tLevel = i + 1;
-				string levelString = string.Format("Eternal {0}", tLevel);
+				string levelString = string.Format("Eternal {0}", i + 1);
 				MenuItem levelItem = new MenuItem(levelString,
 				Vector2.Zero,
 				_menuItemBackground, _menuItemHighlight, _menuItemLocked, _menuItemFont,
@@ -745,10 +742,10 @@ namespace TD
 				}
 				_eternalMenu.Items.Add(levelItem);
 			}
-			Vector2 temp = Vector2.Zero;
-			temp.X = _center.X;
-			temp.Y = _center.Y + 40;
-			_eternalMenu.CenterItems(ref temp, 0, ref _menuItemTextOffset);
+			Vector2 menuCenter = Vector2.Zero;
+			menuCenter.X = _center.X;
+			menuCenter.Y = _center.Y + 40;
+			_eternalMenu.CenterItems(ref menuCenter, 0, ref _menuItemTextOffset);
 
 			// Add the menu arrow buttons
 			_eternalMenu.PreviousArrow = new MenuItem("Previous", Vector2.Zero, upArrow, null, upArrowHighlighted, null);
