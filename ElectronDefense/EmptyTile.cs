@@ -68,12 +68,12 @@ namespace TD
 
         private static void SerializeV1(EmptyTile tile, BinaryWriter writer)
         {
-            NoBuildTile.Serialize((NoBuildTile)tile, writer);
+            NoBuildTile.Serialize(tile, writer);
         }
 
         private static void DeserializeV1(EmptyTile tile, BinaryReader reader)
         {
-            NoBuildTile.Deserialize((NoBuildTile)tile, reader);
+            NoBuildTile.Deserialize(tile, reader);
         }
 
         #endregion
