@@ -67,12 +67,12 @@ namespace TD
 
         private static void SerializeV1(SpawnTile tile, BinaryWriter writer)
         {
-            NoBuildTile.Serialize((NoBuildTile)tile, writer);
+            NoBuildTile.Serialize(tile, writer);
         }
 
         private static void DeserializeV1(SpawnTile spawnTile, BinaryReader reader)
         {
-            NoBuildTile.Deserialize((NoBuildTile)spawnTile, reader);
+            NoBuildTile.Deserialize(spawnTile, reader);
         }
         #endregion
 
