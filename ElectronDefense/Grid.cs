@@ -212,14 +212,14 @@ namespace TD
                     // Generate new GridTiles.
                     _layout[row, col] = new GridTile(row, col);
                     _layout[row, col].IsMissing = blankTiles;
-                    float offsetX = startingWorldPosition.X - ((float)col * (float)distanceToTileCenter) - (row % 2 == 0 ? 0 : (float)distanceToTileCenter / 2f);
-                    float offsetY = startingWorldPosition.Y - ((float)row * ((float)NortaZo.HexGrid.Grid._tileRadius + (float)NortaZo.HexGrid.Grid._tileRadius / 2f));
+                    float offsetX = startingWorldPosition.X - ((float)col * distanceToTileCenter) - (row % 2 == 0 ? 0 : distanceToTileCenter / 2f);
+                    float offsetY = startingWorldPosition.Y - ((float)row * (NortaZo.HexGrid.Grid._tileRadius + NortaZo.HexGrid.Grid._tileRadius / 2f));
                     _layout[row, col].SetWorldPosition(offsetX, offsetY, 0);
                 }
             }
 
             _worldGridTileSize.X = distanceToTileCenter;
-            _worldGridTileSize.Y = NortaZo.HexGrid.Grid._tileRadius + (float)NortaZo.HexGrid.Grid._tileRadius / 2f;
+            _worldGridTileSize.Y = NortaZo.HexGrid.Grid._tileRadius + NortaZo.HexGrid.Grid._tileRadius / 2f;
             _origin = GetGridTile(0, 0)._worldPosition + _worldGridTileSize / 2;
 
             _pathFinder = new PathFinder(this);
