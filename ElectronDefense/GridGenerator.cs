@@ -135,18 +135,18 @@ namespace TD
         private static bool CorrodeGrid(Grid grid, int threshold)
         {
             bool result = false;
-            for (int x = 0; x < grid.Height; x++)
+            for (int row = 0; row < grid.Height; row++)
             {
-                for (int y = 0; y < grid.Width; y++)
+                for (int col = 0; col < grid.Width; col++)
                 {
                     NortaZo.HexGrid.GridTile at = null;
-                    if (grid.GetGridTile(x, y, out at) &&
-                        !grid[x,y].IsMissing && !(at is SpawnTile) && !(at is ExitTile))
+                    if (grid.GetGridTile(row, col, out at) &&
+                        !grid[row,col].IsMissing && !(at is SpawnTile) && !(at is ExitTile))
                     {
-                        int missingAdjacent = CountAdjacentMissingTiles(grid, x, y);
+                        int missingAdjacent = CountAdjacentMissingTiles(grid, row, col);
                         if (missingAdjacent > threshold)
                         {
-                            grid[x,y].IsMissing = true;
+                            grid[row,col].IsMissing = true;
                             result = true;
                         }
                     }
@@ -159,17 +159,17 @@ namespace TD
         private static bool FillGrid(Grid grid, int threshold)
         {
             bool result = false;
-            for (int x = 0; x < grid.Height; x++)
+            for (int row = 0; row < grid.Height; row++)
             {
-                for(int y = 0; y < grid.Width; y++)
+                for(int col = 0; col < grid.Width; col++)
                 {
                     NortaZo.HexGrid.GridTile at = null;
-                    if (grid.GetGridTile(x, y, out at) && grid[x, y].IsMissing)
+                    if (grid.GetGridTile(row, col, out at) && grid[row, col].IsMissing)
                     {
-                        int notMissingAdjacent = 6 - CountAdjacentMissingTiles(grid, x, y);
+                        int notMissingAdjacent = 6 - CountAdjacentMissingTiles(grid, row, col);
                         if (notMissingAdjacent > threshold)
                         {
-                            grid[x, y].IsMissing = false;
+                            grid[row, col].IsMissing = false;
                             result = true;
                         }
                     }
