@@ -303,8 +303,7 @@ namespace TD
             GetValidLocation(grid, out row, out col);
 
             // Insert the new tile and return it.
-            NortaZo.HexGrid.GridTile gridTile = InsertTileOfTypeAtLocation(grid, type, row, col);
-            return gridTile;
+            return InsertTileOfTypeAtLocation(grid, type, row, col);
         }
 
         private static NortaZo.HexGrid.GridTile InsertTileOfTypeAtLocation(Grid grid, Type type, int row, int col)
