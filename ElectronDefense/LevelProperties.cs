@@ -69,21 +69,21 @@ namespace TD
       levelProperties._timeBetweenWaves = new TimeSpan(reader.ReadInt64());
       levelProperties._grid = Grid.Deserialize(reader);
       
-      int tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      int count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         CreepWave wave = CreepWave.Deserialize(reader);
         levelProperties._waves.Add(wave);
       }
       
-      tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         levelProperties._availTowerNames.Add((TowerType)reader.ReadInt32());
       }
 
-      tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         HUDPopupInfo popup = HUDPopupInfo.Deserialize(reader);
         levelProperties._popUps.Add(popup);
@@ -138,21 +138,21 @@ namespace TD
       levelProperties._startingHealth = reader.ReadInt32();
       levelProperties._grid = Grid.Deserialize(reader);
       
-      int tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      int count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         CreepWave wave = CreepWave.Deserialize(reader);
         levelProperties._waves.Add(wave);
       }
       
-      tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         levelProperties._availTowerNames.Add((TowerType)reader.ReadInt32());
       }
 
-      tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         HUDPopupInfo popup = HUDPopupInfo.Deserialize(reader);
         levelProperties._popUps.Add(popup);
