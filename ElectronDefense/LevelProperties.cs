@@ -28,10 +28,9 @@ namespace TD
     
     public static void Deserialize(LevelProperties properties, BinaryReader reader)
     {
-      int version = reader.ReadInt32();
-      Version v = (Version)version;
+      Version version = (Version)reader.ReadInt32();
       DeserializeDelegate deserializationDelegate = null;
-      if (!_deserializationMethods.TryGetValue(v, out deserializationDelegate))
+      if (!_deserializationMethods.TryGetValue(version, out deserializationDelegate))
       {
         throw new IndexOutOfRangeException("Unrecognized LevelProperties version");
       }
