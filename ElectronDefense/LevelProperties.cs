@@ -197,12 +197,12 @@ namespace TD
     private static Version _currentVersion = Version.v2;
     private static Dictionary<Version, DeserializeDelegate> _deserializationMethods = new Dictionary<Version, DeserializeDelegate>() { { Version.v1, DeserializeV1 }, { Version.v2, DeserializeV2 } };
     private static Dictionary<Version, SerializeDelegate> _serializationMethods = new Dictionary<Version, SerializeDelegate>() { { Version.v1, SerializeV1 }, { Version.v2, SerializeV2 } };
-    private static int _num = 0;
+    private static int _nextGridIndex = 0;
 
     
     public static LevelProperties CreateRandomForLevelEdit(int width, int height)
     {
-      Grid grid = GridGenerator.GenerateGrid(width, height, _num++);
+      Grid grid = GridGenerator.GenerateGrid(width, height, _nextGridIndex++);
       return new LevelProperties(grid);
     }
     
