@@ -434,8 +434,7 @@ namespace TD
         binaryReader.Close();
       }
 
-      Level level = new Level(levelProperties, null);
-      return level;
+      return new Level(levelProperties, null);
     }
 
     public override void Update(ref TimeSpan time, ref TimeSpan elapsedTime)
