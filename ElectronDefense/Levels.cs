@@ -1,9 +1,7 @@
 #region
 
 using System;
-using E = System.TimeSpan;
-using P = System.IO.Path;
-using I = System.IO;
+using System.IO;
 
 #endregion
 
@@ -56,14 +54,14 @@ namespace TD
         private static List<string> GetLevelProperties(string contentPath)
         {
             var levelsBuffer = new List<string>();
-            var path = P.Combine("Content", contentPath.Replace('\\', P.DirectorySeparatorChar));
-            var dir = new I.DirectoryInfo(path);
+            var path = Path.Combine("Content", contentPath.Replace('\\', Path.DirectorySeparatorChar));
+            var dir = new DirectoryInfo(path);
             var fileInfos = dir.GetFiles("*.xnb");
             Array.Sort(fileInfos, (a, b) => string.CompareOrdinal(a.Name, b.Name));
             string name;
             foreach (var fileInfo in fileInfos)
             {
-                name = P.GetFileNameWithoutExtension(fileInfo.Name);
+                name = Path.GetFileNameWithoutExtension(fileInfo.Name);
                 levelsBuffer.Add(string.Format(@"{0}\{1}", contentPath, name));
             }
             return levelsBuffer;
