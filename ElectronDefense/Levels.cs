@@ -35,23 +35,23 @@ namespace TD
             // loads in the entire list of level file names for each game type
             if (_campaignNormalLevels == null)
             {
-                _campaignNormalLevels = GetLevelProperties(@"LevelData\Campaign");
+                _campaignNormalLevels = FindLevelContentIDs(@"LevelData\Campaign");
             }
 
             if (_tutorialLevels == null)
             {
-                _tutorialLevels = GetLevelProperties(@"LevelData\Tutorial");
+                _tutorialLevels = FindLevelContentIDs(@"LevelData\Tutorial");
             }
 
             if (_trialLevels == null)
             {
-                _trialLevels = GetLevelProperties(@"LevelData\Trial");
+                _trialLevels = FindLevelContentIDs(@"LevelData\Trial");
             }
 
             _levelsInitialized = true;
         }
 
-        private static List<string> GetLevelProperties(string contentPath)
+        private static List<string> FindLevelContentIDs(string contentPath)
         {
             var levelsBuffer = new List<string>();
             var path = Path.Combine("Content", contentPath.Replace('\\', Path.DirectorySeparatorChar));
