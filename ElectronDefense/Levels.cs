@@ -259,7 +259,7 @@ namespace TD
                                 new Wave(CreepType.Stealth, .2f)
                             };
 
-            var waves2 = new[]
+            var bossWaves = new[]
                             {
                                 new Wave(CreepType.BossNormal, 1f),
                                 new Wave(CreepType.BossTough, .8f),
@@ -283,8 +283,8 @@ namespace TD
                 var mixin = rand.Next(100) < percent*100;
                 if (mixin)
                 {
-                    var mixin2 = .85f;
-                    var multiple = rand.Next(100) < mixin2*100;
+                    var multipleChance = .85f;
+                    var multiple = rand.Next(100) < multipleChance*100;
                     if (multiple)
                     {
                         var a = rand.Next(j);
@@ -302,7 +302,7 @@ namespace TD
                     else
                     {
                         var m = rand.Next(j);
-                        cw.CreepType = waves2[m].Type;
+                        cw.CreepType = bossWaves[m].Type;
                     }
                     cw.Multiplier = gameLevel + 1;
                 }
