@@ -277,9 +277,9 @@ namespace TD
                 
                 var cw = new CreepWave();
                 cw.WaveNumber = i + 1;
-                var j = i/6;
-                j = Math.Max(j, 3); // start waves off at 3
-                j = Math.Min(j, waves.GetLength(0));
+                var typeCount = i/6;
+                typeCount = Math.Max(typeCount, 3); // start waves off at 3
+                typeCount = Math.Min(typeCount, waves.GetLength(0));
                 var mixin = rand.Next(100) < percent*100;
                 if (mixin)
                 {
@@ -287,28 +287,28 @@ namespace TD
                     var multiple = rand.Next(100) < multipleChance*100;
                     if (multiple)
                     {
-                        var a = rand.Next(j);
-                        var b = rand.Next(j - 1);
-                        while (b <= a)
+                        var first = rand.Next(typeCount);
+                        var last = rand.Next(typeCount - 1);
+                        while (last <= first)
                         {
-                            a = rand.Next(j);
-                            b = rand.Next(j - 1);
+                            first = rand.Next(typeCount);
+                            last = rand.Next(typeCount - 1);
                         }
-                        for (var k = a; k <= b; k++)
+                        for (var k = first; k <= last; k++)
                         {
                             cw.CreepTypes.Add(waves[k].Type);
                         }
                     }
                     else
                     {
-                        var m = rand.Next(j);
+                        var m = rand.Next(typeCount);
                         cw.CreepType = bossWaves[m].Type;
                     }
                     cw.Multiplier = gameLevel + 1;
                 }
                 else
                 {
-                    var k = rand.Next(j);
+                    var k = rand.Next(typeCount);
                     cw.Multiplier = gameLevel+1;
                     cw.CreepType = waves[k].Type;
                     cw.SpawnCount = (int) (cw.SpawnCount*waves[k].Percent);
