@@ -230,18 +230,18 @@ namespace TD
         public static LevelProperties GenerateLevel(int gameLevel)
         {
             var grid = GridGenerator.GenerateGrid(16, 10, gameLevel);
-            var p = new LevelProperties(grid);
-            p.CreepMultiplier = 1;
-            p.GameType = GameType.EternalNormal;
-            p.LevelName = "Eternal";
-            p.LevelNumber = gameLevel + 1;
-            p.AvailableTowerNames.Add(TowerType.Wall);
-            p.AvailableTowerNames.Add(TowerType.Gun);
-            p.AvailableTowerNames.Add(TowerType.Freeze);
-            p.AvailableTowerNames.Add(TowerType.Laser);
-            p.AvailableTowerNames.Add(TowerType.Boost);
-            p.AvailableTowerNames.Add(TowerType.Burn);
-            p.AvailableTowerNames.Add(TowerType.Teleport);
+            var properties = new LevelProperties(grid);
+            properties.CreepMultiplier = 1;
+            properties.GameType = GameType.EternalNormal;
+            properties.LevelName = "Eternal";
+            properties.LevelNumber = gameLevel + 1;
+            properties.AvailableTowerNames.Add(TowerType.Wall);
+            properties.AvailableTowerNames.Add(TowerType.Gun);
+            properties.AvailableTowerNames.Add(TowerType.Freeze);
+            properties.AvailableTowerNames.Add(TowerType.Laser);
+            properties.AvailableTowerNames.Add(TowerType.Boost);
+            properties.AvailableTowerNames.Add(TowerType.Burn);
+            properties.AvailableTowerNames.Add(TowerType.Teleport);
 
             // create the waves
             var numberOfWaves = 50 + (gameLevel+1)/3;
@@ -314,12 +314,12 @@ namespace TD
                     cw.SpawnCount = (int) (cw.SpawnCount*waves[k].Percent);
                 }
 
-                p.CreepWaves.Add(cw);
+                properties.CreepWaves.Add(cw);
             }
             // end create waves
 
-            p.TotalCreepPayout = (int)(Level.GetCreepPayout(gameLevel+1, 0) * 1.25f);
-            return p;
+            properties.TotalCreepPayout = (int)(Level.GetCreepPayout(gameLevel+1, 0) * 1.25f);
+            return properties;
         }
 
         #endregion
