@@ -484,14 +484,14 @@ namespace TD {
             player._lastPlayedEternalLevel = reader.ReadInt32();
 
             int count = reader.ReadInt32();
-            int count2;
+            int statCount;
             GameType gameType;
             player._levelStats = new Dictionary<GameType, List<PlayerStat>>();
             for(int loopCounter = 0; loopCounter < count; loopCounter++) {
                 gameType = (GameType)reader.ReadInt32();
-                count2 = reader.ReadInt32();
-                player._levelStats.Add(gameType, new List<PlayerStat>(count2));
-                for(int i = 0; i < count2; i++) {
+                statCount = reader.ReadInt32();
+                player._levelStats.Add(gameType, new List<PlayerStat>(statCount));
+                for(int i = 0; i < statCount; i++) {
                     PlayerStat tps = new PlayerStat();
 
                     tps.Cash = reader.ReadInt32();
@@ -566,14 +566,14 @@ namespace TD {
             player._lastPlayedEternalLevel = reader.ReadInt32();
 
             int count = reader.ReadInt32();
-            int count2;
+            int statCount;
             GameType gameType;
             player._levelStats = new Dictionary<GameType, List<PlayerStat>>();
             for(int loopCounter = 0; loopCounter < count; loopCounter++) {
                 gameType = (GameType) reader.ReadInt32();
-                count2 = reader.ReadInt32();
-                player._levelStats.Add(gameType, new List<PlayerStat>(count2));
-                for(int i = 0; i < count2; i++) {
+                statCount = reader.ReadInt32();
+                player._levelStats.Add(gameType, new List<PlayerStat>(statCount));
+                for(int i = 0; i < statCount; i++) {
                     PlayerStat tps = new PlayerStat();
 
                     tps.Cash = reader.ReadInt32();
