@@ -492,19 +492,19 @@ namespace TD {
                 statCount = reader.ReadInt32();
                 player._levelStats.Add(gameType, new List<PlayerStat>(statCount));
                 for(int i = 0; i < statCount; i++) {
-                    PlayerStat tps = new PlayerStat();
+                    PlayerStat stat = new PlayerStat();
 
-                    tps.Cash = reader.ReadInt32();
-                    tps.Score = reader.ReadInt32();
-                    tps.Medal = reader.ReadBoolean();
-                    tps.DamageUpgrade= reader.ReadInt32();
-                    tps.RangeUpgrade= reader.ReadInt32();
-                    tps.SpeedUpgrade= reader.ReadInt32();
-                    tps.PayoutUpgrade = reader.ReadInt32();
-                    tps.CostUpgrade = reader.ReadInt32();
-                    tps.SellUpgrade = reader.ReadBoolean();
+                    stat.Cash = reader.ReadInt32();
+                    stat.Score = reader.ReadInt32();
+                    stat.Medal = reader.ReadBoolean();
+                    stat.DamageUpgrade= reader.ReadInt32();
+                    stat.RangeUpgrade= reader.ReadInt32();
+                    stat.SpeedUpgrade= reader.ReadInt32();
+                    stat.PayoutUpgrade = reader.ReadInt32();
+                    stat.CostUpgrade = reader.ReadInt32();
+                    stat.SellUpgrade = reader.ReadBoolean();
 
-                    player._levelStats[gameType].Add(tps);
+                    player._levelStats[gameType].Add(stat);
                 }
             }
         }
@@ -574,19 +574,19 @@ namespace TD {
                 statCount = reader.ReadInt32();
                 player._levelStats.Add(gameType, new List<PlayerStat>(statCount));
                 for(int i = 0; i < statCount; i++) {
-                    PlayerStat tps = new PlayerStat();
+                    PlayerStat stat = new PlayerStat();
 
-                    tps.Cash = reader.ReadInt32();
-                    tps.Score = reader.ReadInt32();
-                    tps.Medal = reader.ReadBoolean();
-                    tps.DamageUpgrade = reader.ReadInt32();
-                    tps.RangeUpgrade = reader.ReadInt32();
-                    tps.SpeedUpgrade = reader.ReadInt32();
-                    tps.PayoutUpgrade = reader.ReadInt32();
-                    tps.CostUpgrade = reader.ReadInt32();
-                    tps.SellUpgrade = reader.ReadBoolean();
+                    stat.Cash = reader.ReadInt32();
+                    stat.Score = reader.ReadInt32();
+                    stat.Medal = reader.ReadBoolean();
+                    stat.DamageUpgrade = reader.ReadInt32();
+                    stat.RangeUpgrade = reader.ReadInt32();
+                    stat.SpeedUpgrade = reader.ReadInt32();
+                    stat.PayoutUpgrade = reader.ReadInt32();
+                    stat.CostUpgrade = reader.ReadInt32();
+                    stat.SellUpgrade = reader.ReadBoolean();
 
-                    player._levelStats[gameType].Add(tps);
+                    player._levelStats[gameType].Add(stat);
                 }
             }
         }
