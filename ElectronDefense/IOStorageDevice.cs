@@ -115,10 +115,10 @@ namespace TD
             Player = player;
             RequiredBytes = requiredBytes;
             RequiredDirectoryCount = requiredDirectoryCount;
-            _saveThread = new Thread(save);
+            _saveThread = new Thread(SaveLoop);
             _saveThread.IsBackground = true;
             _saveThread.Start();
-            _loadThread = new Thread(load);
+            _loadThread = new Thread(LoadLoop);
             _loadThread.IsBackground = true;
             _loadThread.Start();
         }
@@ -189,7 +189,7 @@ namespace TD
         #endregion
         #region private methods
 
-        private void save()
+        private void SaveLoop()
         {
             while (!_exitThreads)
             {
@@ -212,7 +212,7 @@ namespace TD
             }
         }
 
-        private void load()
+        private void LoadLoop()
         {
             while (!_exitThreads)
             {
