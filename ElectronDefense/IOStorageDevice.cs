@@ -138,9 +138,9 @@ namespace TD
             {
                 using (var container = StorageDevice.OpenContainer(ContainerName))
                 {
-                    foreach(var i in Data)
+                    foreach(var item in Data)
                     {
-                        i.Save(container);
+                        item.Save(container);
                     }
                 }
             }
@@ -163,9 +163,9 @@ namespace TD
             {
                 using (var container = StorageDevice.OpenContainer(ContainerName))
                 {
-                    foreach (var i in Data)
+                    foreach (var item in Data)
                     {
-                        i.Load(container);
+                        item.Load(container);
                     }
                 }
             }
