@@ -28,10 +28,9 @@ namespace TD
     
     public static void Deserialize(LevelProperties properties, BinaryReader reader)
     {
-      int version = reader.ReadInt32();
-      Version v = (Version)version;
+      Version version = (Version)reader.ReadInt32();
       DeserializeDelegate deserializationDelegate = null;
-      if (!_deserializationMethods.TryGetValue(v, out deserializationDelegate))
+      if (!_deserializationMethods.TryGetValue(version, out deserializationDelegate))
       {
         throw new IndexOutOfRangeException("Unrecognized LevelProperties version");
       }
@@ -69,21 +68,21 @@ namespace TD
       levelProperties._timeBetweenWaves = new TimeSpan(reader.ReadInt64());
       levelProperties._grid = Grid.Deserialize(reader);
       
-      int tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      int count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         CreepWave wave = CreepWave.Deserialize(reader);
         levelProperties._waves.Add(wave);
       }
       
-      tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         levelProperties._availTowerNames.Add((TowerType)reader.ReadInt32());
       }
 
-      tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         HUDPopupInfo popup = HUDPopupInfo.Deserialize(reader);
         levelProperties._popUps.Add(popup);
@@ -138,21 +137,21 @@ namespace TD
       levelProperties._startingHealth = reader.ReadInt32();
       levelProperties._grid = Grid.Deserialize(reader);
       
-      int tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      int count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         CreepWave wave = CreepWave.Deserialize(reader);
         levelProperties._waves.Add(wave);
       }
       
-      tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         levelProperties._availTowerNames.Add((TowerType)reader.ReadInt32());
       }
 
-      tmp = reader.ReadInt32();
-      for (int i = 0; i < tmp; ++i)
+      count = reader.ReadInt32();
+      for (int i = 0; i < count; ++i)
       {
         HUDPopupInfo popup = HUDPopupInfo.Deserialize(reader);
         levelProperties._popUps.Add(popup);
@@ -198,12 +197,12 @@ namespace TD
     private static Version _currentVersion = Version.v2;
     private static Dictionary<Version, DeserializeDelegate> _deserializationMethods = new Dictionary<Version, DeserializeDelegate>() { { Version.v1, DeserializeV1 }, { Version.v2, DeserializeV2 } };
     private static Dictionary<Version, SerializeDelegate> _serializationMethods = new Dictionary<Version, SerializeDelegate>() { { Version.v1, SerializeV1 }, { Version.v2, SerializeV2 } };
-    private static int _num = 0;
+    private static int _nextGridIndex = 0;
 
     
     public static LevelProperties CreateRandomForLevelEdit(int width, int height)
     {
-      Grid grid = GridGenerator.GenerateGrid(width, height, _num++);
+      Grid grid = GridGenerator.GenerateGrid(width, height, _nextGridIndex++);
       return new LevelProperties(grid);
     }
     

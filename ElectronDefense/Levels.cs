@@ -1,9 +1,7 @@
 #region
 
 using System;
-using E = System.TimeSpan;
-using P = System.IO.Path;
-using I = System.IO;
+using System.IO;
 
 #endregion
 
@@ -37,33 +35,33 @@ namespace TD
             // loads in the entire list of level file names for each game type
             if (_campaignNormalLevels == null)
             {
-                _campaignNormalLevels = GetLevelProperties(@"LevelData\Campaign");
+                _campaignNormalLevels = FindLevelContentIDs(@"LevelData\Campaign");
             }
 
             if (_tutorialLevels == null)
             {
-                _tutorialLevels = GetLevelProperties(@"LevelData\Tutorial");
+                _tutorialLevels = FindLevelContentIDs(@"LevelData\Tutorial");
             }
 
             if (_trialLevels == null)
             {
-                _trialLevels = GetLevelProperties(@"LevelData\Trial");
+                _trialLevels = FindLevelContentIDs(@"LevelData\Trial");
             }
 
             _levelsInitialized = true;
         }
 
-        private static List<string> GetLevelProperties(string contentPath)
+        private static List<string> FindLevelContentIDs(string contentPath)
         {
             var levelsBuffer = new List<string>();
-            var path = P.Combine("Content", contentPath.Replace('\\', P.DirectorySeparatorChar));
-            var dir = new I.DirectoryInfo(path);
+            var path = Path.Combine("Content", contentPath.Replace('\\', Path.DirectorySeparatorChar));
+            var dir = new DirectoryInfo(path);
             var fileInfos = dir.GetFiles("*.xnb");
             Array.Sort(fileInfos, (a, b) => string.CompareOrdinal(a.Name, b.Name));
             string name;
             foreach (var fileInfo in fileInfos)
             {
-                name = P.GetFileNameWithoutExtension(fileInfo.Name);
+                name = Path.GetFileNameWithoutExtension(fileInfo.Name);
                 levelsBuffer.Add(string.Format(@"{0}\{1}", contentPath, name));
             }
             return levelsBuffer;
@@ -232,18 +230,18 @@ namespace TD
         public static LevelProperties GenerateLevel(int gameLevel)
         {
             var grid = GridGenerator.GenerateGrid(16, 10, gameLevel);
-            var p = new LevelProperties(grid);
-            p.CreepMultiplier = 1;
-            p.GameType = GameType.EternalNormal;
-            p.LevelName = "Eternal";
-            p.LevelNumber = gameLevel + 1;
-            p.AvailableTowerNames.Add(TowerType.Wall);
-            p.AvailableTowerNames.Add(TowerType.Gun);
-            p.AvailableTowerNames.Add(TowerType.Freeze);
-            p.AvailableTowerNames.Add(TowerType.Laser);
-            p.AvailableTowerNames.Add(TowerType.Boost);
-            p.AvailableTowerNames.Add(TowerType.Burn);
-            p.AvailableTowerNames.Add(TowerType.Teleport);
+            var properties = new LevelProperties(grid);
+            properties.CreepMultiplier = 1;
+            properties.GameType = GameType.EternalNormal;
+            properties.LevelName = "Eternal";
+            properties.LevelNumber = gameLevel + 1;
+            properties.AvailableTowerNames.Add(TowerType.Wall);
+            properties.AvailableTowerNames.Add(TowerType.Gun);
+            properties.AvailableTowerNames.Add(TowerType.Freeze);
+            properties.AvailableTowerNames.Add(TowerType.Laser);
+            properties.AvailableTowerNames.Add(TowerType.Boost);
+            properties.AvailableTowerNames.Add(TowerType.Burn);
+            properties.AvailableTowerNames.Add(TowerType.Teleport);
 
             // create the waves
             var numberOfWaves = 50 + (gameLevel+1)/3;
@@ -261,7 +259,7 @@ namespace TD
                                 new Wave(CreepType.Stealth, .2f)
                             };
 
-            var waves2 = new[]
+            var bossWaves = new[]
                             {
                                 new Wave(CreepType.BossNormal, 1f),
                                 new Wave(CreepType.BossTough, .8f),
@@ -279,49 +277,49 @@ namespace TD
                 
                 var cw = new CreepWave();
                 cw.WaveNumber = i + 1;
-                var j = i/6;
-                j = Math.Max(j, 3); // start waves off at 3
-                j = Math.Min(j, waves.GetLength(0));
+                var typeCount = i/6;
+                typeCount = Math.Max(typeCount, 3); // start waves off at 3
+                typeCount = Math.Min(typeCount, waves.GetLength(0));
                 var mixin = rand.Next(100) < percent*100;
                 if (mixin)
                 {
-                    var mixin2 = .85f;
-                    var multiple = rand.Next(100) < mixin2*100;
+                    var multipleChance = .85f;
+                    var multiple = rand.Next(100) < multipleChance*100;
                     if (multiple)
                     {
-                        var a = rand.Next(j);
-                        var b = rand.Next(j - 1);
-                        while (b <= a)
+                        var first = rand.Next(typeCount);
+                        var last = rand.Next(typeCount - 1);
+                        while (last <= first)
                         {
-                            a = rand.Next(j);
-                            b = rand.Next(j - 1);
+                            first = rand.Next(typeCount);
+                            last = rand.Next(typeCount - 1);
                         }
-                        for (var k = a; k <= b; k++)
+                        for (var k = first; k <= last; k++)
                         {
                             cw.CreepTypes.Add(waves[k].Type);
                         }
                     }
                     else
                     {
-                        var m = rand.Next(j);
-                        cw.CreepType = waves2[m].Type;
+                        var m = rand.Next(typeCount);
+                        cw.CreepType = bossWaves[m].Type;
                     }
                     cw.Multiplier = gameLevel + 1;
                 }
                 else
                 {
-                    var k = rand.Next(j);
+                    var k = rand.Next(typeCount);
                     cw.Multiplier = gameLevel+1;
                     cw.CreepType = waves[k].Type;
                     cw.SpawnCount = (int) (cw.SpawnCount*waves[k].Percent);
                 }
 
-                p.CreepWaves.Add(cw);
+                properties.CreepWaves.Add(cw);
             }
             // end create waves
 
-            p.TotalCreepPayout = (int)(Level.GetCreepPayout(gameLevel+1, 0) * 1.25f);
-            return p;
+            properties.TotalCreepPayout = (int)(Level.GetCreepPayout(gameLevel+1, 0) * 1.25f);
+            return properties;
         }
 
         #endregion

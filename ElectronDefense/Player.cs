@@ -484,27 +484,27 @@ namespace TD {
             player._lastPlayedEternalLevel = reader.ReadInt32();
 
             int count = reader.ReadInt32();
-            int count2;
+            int statCount;
             GameType gameType;
             player._levelStats = new Dictionary<GameType, List<PlayerStat>>();
             for(int loopCounter = 0; loopCounter < count; loopCounter++) {
                 gameType = (GameType)reader.ReadInt32();
-                count2 = reader.ReadInt32();
-                player._levelStats.Add(gameType, new List<PlayerStat>(count2));
-                for(int i = 0; i < count2; i++) {
-                    PlayerStat tps = new PlayerStat();
+                statCount = reader.ReadInt32();
+                player._levelStats.Add(gameType, new List<PlayerStat>(statCount));
+                for(int i = 0; i < statCount; i++) {
+                    PlayerStat stat = new PlayerStat();
 
-                    tps.Cash = reader.ReadInt32();
-                    tps.Score = reader.ReadInt32();
-                    tps.Medal = reader.ReadBoolean();
-                    tps.DamageUpgrade= reader.ReadInt32();
-                    tps.RangeUpgrade= reader.ReadInt32();
-                    tps.SpeedUpgrade= reader.ReadInt32();
-                    tps.PayoutUpgrade = reader.ReadInt32();
-                    tps.CostUpgrade = reader.ReadInt32();
-                    tps.SellUpgrade = reader.ReadBoolean();
+                    stat.Cash = reader.ReadInt32();
+                    stat.Score = reader.ReadInt32();
+                    stat.Medal = reader.ReadBoolean();
+                    stat.DamageUpgrade= reader.ReadInt32();
+                    stat.RangeUpgrade= reader.ReadInt32();
+                    stat.SpeedUpgrade= reader.ReadInt32();
+                    stat.PayoutUpgrade = reader.ReadInt32();
+                    stat.CostUpgrade = reader.ReadInt32();
+                    stat.SellUpgrade = reader.ReadBoolean();
 
-                    player._levelStats[gameType].Add(tps);
+                    player._levelStats[gameType].Add(stat);
                 }
             }
         }
@@ -566,27 +566,27 @@ namespace TD {
             player._lastPlayedEternalLevel = reader.ReadInt32();
 
             int count = reader.ReadInt32();
-            int count2;
+            int statCount;
             GameType gameType;
             player._levelStats = new Dictionary<GameType, List<PlayerStat>>();
             for(int loopCounter = 0; loopCounter < count; loopCounter++) {
                 gameType = (GameType) reader.ReadInt32();
-                count2 = reader.ReadInt32();
-                player._levelStats.Add(gameType, new List<PlayerStat>(count2));
-                for(int i = 0; i < count2; i++) {
-                    PlayerStat tps = new PlayerStat();
+                statCount = reader.ReadInt32();
+                player._levelStats.Add(gameType, new List<PlayerStat>(statCount));
+                for(int i = 0; i < statCount; i++) {
+                    PlayerStat stat = new PlayerStat();
 
-                    tps.Cash = reader.ReadInt32();
-                    tps.Score = reader.ReadInt32();
-                    tps.Medal = reader.ReadBoolean();
-                    tps.DamageUpgrade = reader.ReadInt32();
-                    tps.RangeUpgrade = reader.ReadInt32();
-                    tps.SpeedUpgrade = reader.ReadInt32();
-                    tps.PayoutUpgrade = reader.ReadInt32();
-                    tps.CostUpgrade = reader.ReadInt32();
-                    tps.SellUpgrade = reader.ReadBoolean();
+                    stat.Cash = reader.ReadInt32();
+                    stat.Score = reader.ReadInt32();
+                    stat.Medal = reader.ReadBoolean();
+                    stat.DamageUpgrade = reader.ReadInt32();
+                    stat.RangeUpgrade = reader.ReadInt32();
+                    stat.SpeedUpgrade = reader.ReadInt32();
+                    stat.PayoutUpgrade = reader.ReadInt32();
+                    stat.CostUpgrade = reader.ReadInt32();
+                    stat.SellUpgrade = reader.ReadBoolean();
 
-                    player._levelStats[gameType].Add(tps);
+                    player._levelStats[gameType].Add(stat);
                 }
             }
         }
