@@ -121,9 +121,9 @@ namespace NortaZo.HexGrid
                                 int costFromStart = currentNode.CostFromStart + adjacentNode.Cost;
                                 Vector3 newPoint;
                                 _gameMap.GetTilePosition(newFromY, newFromX, out newPoint);
-                                float dot = 0f;
-                                Vector3.Distance(ref newPoint, ref targetPoint, out dot);
-                                dot = Math.Abs(dot);
+                                float distanceToTarget = 0f;
+                                Vector3.Distance(ref newPoint, ref targetPoint, out distanceToTarget);
+                                distanceToTarget = Math.Abs(distanceToTarget);
 
                                 //if the tile is not yet open, open it...
                                 if (!newFromNode.IsOpen)
@@ -134,13 +134,13 @@ namespace NortaZo.HexGrid
                                     //add it to the list of open nodes
                                     _openList.Add(newFromNode);
                                     //mark it as an open node
-                                    newFromNode.MarkAsOpen(currentNode, costFromStart, costToDest, dot);
+                                    newFromNode.MarkAsOpen(currentNode, costFromStart, costToDest, distanceToTarget);
                                 }   
                                 //otherwise the node is already open...
                                 else if (costFromStart < newFromNode.CostFromStart)
                                 {
                                     //update the pathnode to reflect a better cost from the start, and it's parent
-                                    newFromNode.UpdateOpenNode(currentNode, costFromStart, dot);
+                                    newFromNode.UpdateOpenNode(currentNode, costFromStart, distanceToTarget);
                                 }
                             }
                         } //end check for valid tile

@@ -11,7 +11,7 @@ namespace NortaZo.HexGrid
         private int _totalCost;
         private int _costFromStart;
         private int _estimatedCostToDestination;
-        private double _dot;
+        private double _distanceToTarget;
         
 
         public PathNode Parent
@@ -50,23 +50,23 @@ namespace NortaZo.HexGrid
             Status = NodeStatus.Open;
             _parent = null;
             _totalCost = _costFromStart = _estimatedCostToDestination = 0;
-            _dot = 0.0;
+            _distanceToTarget = 0.0;
         }
-        public void MarkAsOpen(PathNode parent, int costFromStart, int costToDest, double dot)
+        public void MarkAsOpen(PathNode parent, int costFromStart, int costToDest, double distanceToTarget)
         {
             Status = NodeStatus.Open;
             _parent = parent;
             _costFromStart = costFromStart;
             _estimatedCostToDestination = costToDest;
             _totalCost = costFromStart + costToDest;
-            _dot = dot;
+            _distanceToTarget = distanceToTarget;
         }
-        public void UpdateOpenNode(PathNode parent, int costFromStart, double dot)
+        public void UpdateOpenNode(PathNode parent, int costFromStart, double distanceToTarget)
         {
             _parent = parent;
             _costFromStart = costFromStart;
             _totalCost = costFromStart + _estimatedCostToDestination;
-            _dot = dot;
+            _distanceToTarget = distanceToTarget;
         }
         public void CloseNode()
         {
@@ -84,7 +84,7 @@ namespace NortaZo.HexGrid
         {
             int c = this._totalCost.CompareTo(that._totalCost);
             if (c == 0)
-                c = this._dot.CompareTo(that._dot);
+                c = this._distanceToTarget.CompareTo(that._distanceToTarget);
             return c;
         }
 
