@@ -138,17 +138,17 @@ namespace NortaZo.HexGrid
         private void HandleInput(ref TimeSpan elapsedTime)
         {
             PreviousPosition = GridPosition;
-            GamePadState tool = NortaZo.Core.XInputHelper.ActiveGamePad.State;
+            GamePadState gamePadState = NortaZo.Core.XInputHelper.ActiveGamePad.State;
 
-            Vector2 tips = tool.ThumbSticks.Left;
+            Vector2 tips = gamePadState.ThumbSticks.Left;
             const float speed = 30f;
 
             if (tips == Vector2.Zero)
             {
-                tips.Y += (tool.DPad.Up == ButtonState.Pressed) ? 1 : 0;
-                tips.Y += (tool.DPad.Down == ButtonState.Pressed) ? -1 : 0;
-                tips.X += (tool.DPad.Right == ButtonState.Pressed) ? 1 : 0;
-                tips.X += (tool.DPad.Left == ButtonState.Pressed) ? -1 : 0;
+                tips.Y += (gamePadState.DPad.Up == ButtonState.Pressed) ? 1 : 0;
+                tips.Y += (gamePadState.DPad.Down == ButtonState.Pressed) ? -1 : 0;
+                tips.X += (gamePadState.DPad.Right == ButtonState.Pressed) ? 1 : 0;
+                tips.X += (gamePadState.DPad.Left == ButtonState.Pressed) ? -1 : 0;
             }
             tips.Y *= -1;
 
