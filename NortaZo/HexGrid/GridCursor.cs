@@ -140,22 +140,22 @@ namespace NortaZo.HexGrid
             PreviousPosition = GridPosition;
             GamePadState gamePadState = NortaZo.Core.XInputHelper.ActiveGamePad.State;
 
-            Vector2 tips = gamePadState.ThumbSticks.Left;
+            Vector2 movement = gamePadState.ThumbSticks.Left;
             const float speed = 30f;
 
-            if (tips == Vector2.Zero)
+            if (movement == Vector2.Zero)
             {
-                tips.Y += (gamePadState.DPad.Up == ButtonState.Pressed) ? 1 : 0;
-                tips.Y += (gamePadState.DPad.Down == ButtonState.Pressed) ? -1 : 0;
-                tips.X += (gamePadState.DPad.Right == ButtonState.Pressed) ? 1 : 0;
-                tips.X += (gamePadState.DPad.Left == ButtonState.Pressed) ? -1 : 0;
+                movement.Y += (gamePadState.DPad.Up == ButtonState.Pressed) ? 1 : 0;
+                movement.Y += (gamePadState.DPad.Down == ButtonState.Pressed) ? -1 : 0;
+                movement.X += (gamePadState.DPad.Right == ButtonState.Pressed) ? 1 : 0;
+                movement.X += (gamePadState.DPad.Left == ButtonState.Pressed) ? -1 : 0;
             }
-            tips.Y *= -1;
+            movement.Y *= -1;
 
-            if (tips == Vector2.Zero)
+            if (movement == Vector2.Zero)
             {
-                Vector2 previousTips = Core.XInputHelper.ActiveGamePad.PreviousState.ThumbSticks.Left;
-                if (previousTips != Vector2.Zero)
+                Vector2 previousThumbStick = Core.XInputHelper.ActiveGamePad.PreviousState.ThumbSticks.Left;
+                if (previousThumbStick != Vector2.Zero)
                 { 
                     Viewport currentViewport = GraphicsManager.Instance.GraphicsDevice.Viewport;
                     _camera.WorldToScreen(ref _gridPosition._worldPosition, ref currentViewport, ref CursorPosition);
@@ -164,18 +164,18 @@ namespace NortaZo.HexGrid
             else
             {
                 ShowMouseCursor = false;
-                if (tips.Y == 0)
-                    tips.Y = .1f * _deltaAdjust;
-                if (tips.X == 0)
-                    tips.X = .1f * _deltaAdjust; ;
+                if (movement.Y == 0)
+                    movement.Y = .1f * _deltaAdjust;
+                if (movement.X == 0)
+                    movement.X = .1f * _deltaAdjust; ;
 
-                float modifier = Math.Abs(tips.Length());
+                float modifier = Math.Abs(movement.Length());
                 if (modifier > 1)
-                    tips.Normalize();
+                    movement.Normalize();
 
                 Vector3 start, real;
                 _grid.ScreenToWorld(ref CursorPosition, out start);
-                Vector2 newScreenPosition = CursorPosition + tips;
+                Vector2 newScreenPosition = CursorPosition + movement;
                 _grid.ScreenToWorld(ref newScreenPosition, out real);
                 Vector3 directionVector = real - start;
                 directionVector.Normalize();
