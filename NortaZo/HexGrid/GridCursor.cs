@@ -173,19 +173,19 @@ namespace NortaZo.HexGrid
                 if (modifier > 1)
                     movement.Normalize();
 
-                Vector3 start, real;
+                Vector3 start, newWorldPosition;
                 _grid.ScreenToWorld(ref CursorPosition, out start);
                 Vector2 newScreenPosition = CursorPosition + movement;
-                _grid.ScreenToWorld(ref newScreenPosition, out real);
-                Vector3 directionVector = real - start;
+                _grid.ScreenToWorld(ref newScreenPosition, out newWorldPosition);
+                Vector3 directionVector = newWorldPosition - start;
                 directionVector.Normalize();
                 directionVector = Vector3.Multiply((Vector3)directionVector, modifier);
-                real = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
+                newWorldPosition = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
 
-                GridTile newPosition = _grid.WorldToGrid(ref real);
+                GridTile newPosition = _grid.WorldToGrid(ref newWorldPosition);
                 Viewport v = GraphicsManager.Instance.GraphicsDevice.Viewport;
                 if(newPosition.IsValid)
-                    _camera.WorldToScreen(ref real, ref v, ref CursorPosition);
+                    _camera.WorldToScreen(ref newWorldPosition, ref v, ref CursorPosition);
 
                 float angle = MathHelper.ToDegrees((float)Math.Atan2(directionVector.Y, -directionVector.X));
                 if (newPosition.IsValid) 
@@ -200,7 +200,7 @@ namespace NortaZo.HexGrid
                 else if(AllowRoamingCursor)
                 {
                     GridPosition = newPosition;
-                    _camera.WorldToScreen(ref real, ref v, ref CursorPosition);                    
+                    _camera.WorldToScreen(ref newWorldPosition, ref v, ref CursorPosition);                    
                 }
                 else 
                 {
@@ -211,9 +211,9 @@ namespace NortaZo.HexGrid
                     {
                         directionVector = newPosition._worldPosition - start;
                         directionVector.Normalize();
-                        real = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
-                        _camera.WorldToScreen(ref real, ref v, ref CursorPosition);
-                        newPosition = _grid.WorldToGrid(ref real);
+                        newWorldPosition = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
+                        _camera.WorldToScreen(ref newWorldPosition, ref v, ref CursorPosition);
+                        newPosition = _grid.WorldToGrid(ref newWorldPosition);
                         if (newPosition.IsValid)
                             GridPosition = newPosition;
                     }
