@@ -179,7 +179,7 @@ namespace NortaZo.HexGrid
                 _grid.ScreenToWorld(ref newScreenPosition, out newWorldPosition);
                 Vector3 directionVector = newWorldPosition - start;
                 directionVector.Normalize();
-                directionVector = Vector3.Multiply((Vector3)directionVector, modifier);
+                directionVector = Vector3.Multiply(directionVector, modifier);
                 newWorldPosition = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
 
                 GridTile newPosition = _grid.WorldToGrid(ref newWorldPosition);
