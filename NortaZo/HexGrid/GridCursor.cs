@@ -167,7 +167,7 @@ namespace NortaZo.HexGrid
                 if (movement.Y == 0)
                     movement.Y = .1f * _deltaAdjust;
                 if (movement.X == 0)
-                    movement.X = .1f * _deltaAdjust; ;
+                    movement.X = .1f * _deltaAdjust;
 
                 float modifier = Math.Abs(movement.Length());
                 if (modifier > 1)
