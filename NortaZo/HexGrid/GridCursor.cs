@@ -67,12 +67,11 @@ namespace NortaZo.HexGrid
                 if (_gridPosition != value)
                 {
                     _gridPosition = value;
-                    Vector2 p, d = new Vector2();
-                    d.X = _gridPosition._worldPosition.X;
-                    d.Y = _gridPosition._worldPosition.Y;
-                    p = d;
+                    Vector2 center = new Vector2();
+                    center.X = _gridPosition._worldPosition.X;
+                    center.Y = _gridPosition._worldPosition.Y;
 
-                    VectorPolygon.CreateHexagon(ref p, _tileRadius, 30, ref _cursorPolygon);
+                    VectorPolygon.CreateHexagon(ref center, _tileRadius, 30, ref _cursorPolygon);
                     VertexPositionColorTextureShapes.CreatePolygon(ref _gridPosition._worldPosition,
                                                                    _cursorPolygon.Points,
                                                                    TextureCoordType.Round,
