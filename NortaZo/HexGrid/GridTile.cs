@@ -161,12 +161,11 @@ namespace NortaZo.HexGrid
             _worldPosition.X = x;
             _worldPosition.Y = y;
             _worldPosition.Z = z;
-            Vector2 p, d = new Vector2();
-            d.X = x;
-            d.Y = y;
-            p = d;
+            Vector2 center = new Vector2();
+            center.X = x;
+            center.Y = y;
 
-            VectorPolygon.CreateHexagon(ref p, Grid.TileRadius, 30, ref _polygon);
+            VectorPolygon.CreateHexagon(ref center, Grid.TileRadius, 30, ref _polygon);
             VertexPositionColorTextureShapes.CreatePolygon(ref _worldPosition,
                                                            _polygon.Points,
                                                            TextureCoordType.Wedge,
