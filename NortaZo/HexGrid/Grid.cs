@@ -88,8 +88,7 @@ namespace NortaZo.HexGrid
             float xDistance;
             Vector3.Distance(ref pos1, ref pos2, out xDistance);
 
-            var distance = System.Math.Sqrt(3.0);
-            _tileRadius = (float)(xDistance / distance);
+            _tileRadius = (float)(xDistance / System.Math.Sqrt(3.0));
             Vector2 scPoint = new Vector2(xOffset, yOffset);
             Vector3 wPoint;
             this.ScreenToWorld(ref scPoint, out wPoint);
