@@ -249,8 +249,7 @@ namespace NortaZo.HexGrid
             Viewport viewport = GraphicsManager.Instance.GraphicsDevice.Viewport;
             Vector2 screenPoint = Vector2.Zero;
             this._camera.WorldToScreen(ref worldCoordinate, ref viewport, ref screenPoint);
-            GridTile gridScreenPoint = this.ScreenToGrid(ref screenPoint);
-            return gridScreenPoint;
+            return this.ScreenToGrid(ref screenPoint);
         }
 
         // Uses a cursor ray to find a world coordinate where the ray colides with the grid
