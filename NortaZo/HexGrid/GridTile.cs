@@ -202,13 +202,13 @@ namespace NortaZo.HexGrid
             System.Reflection.ConstructorInfo ci = this.GetType().GetConstructor(_types);
             _args[0] = Row;
             _args[1] = Column;
-            GridTile square = (GridTile)ci.Invoke(_args);
-            square.IsMissing = this.IsMissing;
-            square.IsClear = this.IsClear;
-            square.SetWorldPosition(ref this._worldPosition);
-            square.Row = this.Row;
-            square.Column = this.Column;
-            return square;
+            GridTile clone = (GridTile)ci.Invoke(_args);
+            clone.IsMissing = this.IsMissing;
+            clone.IsClear = this.IsClear;
+            clone.SetWorldPosition(ref this._worldPosition);
+            clone.Row = this.Row;
+            clone.Column = this.Column;
+            return clone;
         }
         #endregion
         #region Destruction
