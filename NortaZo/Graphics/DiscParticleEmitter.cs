@@ -28,12 +28,12 @@ namespace NortaZo.Graphics
             float seconds = (float)elapsedTime.TotalSeconds;
             if (seconds > 0 && _timeBetweenParticles > 0)
             {
-                float t = _timeLeftOver + seconds;
-                float stdt = -_timeLeftOver;
-                while (t > _timeBetweenParticles)
+                float timeToSpend = _timeLeftOver + seconds;
+                float emitTime = -_timeLeftOver;
+                while (timeToSpend > _timeBetweenParticles)
                 {
-                    stdt += _timeBetweenParticles;
-                    t -= _timeBetweenParticles;
+                    emitTime += _timeBetweenParticles;
+                    timeToSpend -= _timeBetweenParticles;
 
                     float angle = ((float)_random.NextDouble()) * ((float)Math.PI * 2.0f);
                     float distance = ((float)_random.NextDouble() * 2.0F - 1.0F) * radius;
@@ -45,7 +45,7 @@ namespace NortaZo.Graphics
                     Vector3 velocity = Vector3.Zero;
                     ParticleSystem.AddParticle(ref pos, ref velocity);
                 }
-                _timeLeftOver = t;
+                _timeLeftOver = timeToSpend;
             }
             this.Position.X = origin.X;
             this.Position.Y = origin.Y;

@@ -31,19 +31,19 @@ namespace NortaZo.Graphics
                 Vector3.Subtract(ref newPosition, ref this.Position, out velocity);
                 Vector3.Divide(ref velocity, seconds, out velocity);
 
-                float t = _timeLeftOver + seconds;
-                float stdt = -_timeLeftOver;
-                while (t > _timeBetweenParticles)
+                float timeToSpend = _timeLeftOver + seconds;
+                float emitTime = -_timeLeftOver;
+                while (timeToSpend > _timeBetweenParticles)
                 {
-                    stdt += _timeBetweenParticles;
-                    t -= _timeBetweenParticles;
-                    float p = (stdt / seconds);
+                    emitTime += _timeBetweenParticles;
+                    timeToSpend -= _timeBetweenParticles;
+                    float p = (emitTime / seconds);
                     Vector3 pos;
                     Vector3.Lerp(ref this.Position, ref newPosition, p, out pos);
                     if (_particleSystem != null)
                         _particleSystem.AddParticle(ref pos, ref velocity);
                 }
-                _timeLeftOver = t;
+                _timeLeftOver = timeToSpend;
             }
             this.Position.X = newPosition.X;
             this.Position.Y = newPosition.Y;
