@@ -37,9 +37,8 @@ namespace NortaZo.Graphics
                 {
                     emitTime += _timeBetweenParticles;
                     timeToSpend -= _timeBetweenParticles;
-                    float p = (emitTime / seconds);
                     Vector3 pos;
-                    Vector3.Lerp(ref this.Position, ref newPosition, p, out pos);
+                    Vector3.Lerp(ref this.Position, ref newPosition, emitTime / seconds, out pos);
                     if (_particleSystem != null)
                         _particleSystem.AddParticle(ref pos, ref velocity);
                 }
