@@ -39,7 +39,7 @@ namespace NortaZo.Graphics
             for (int i = 0; i < count; i++)
             {
                 var velocity = Vector3.Zero;
-                ParticleSystem.AddParticle(ref newPosition, ref velocity, (double)speed);
+                ParticleSystem.AddParticle(ref newPosition, ref velocity, speed);
                 speed += (1.0f / count);
             }
             Position = newPosition;
