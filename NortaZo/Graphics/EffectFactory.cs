@@ -63,9 +63,8 @@ namespace NortaZo.Graphics
 
             index = _available[0];
             _available.RemoveAt(0);
-            var effect = _pool[index];
 
-            return effect;
+            return _pool[index];
         }
 
         public static void ReleaseIndex(int index)
