@@ -67,14 +67,14 @@ namespace NortaZo.Graphics
             {
                 float discRadius = 0f;
 
-                double temp = _current.TotalMilliseconds / _duration.TotalMilliseconds;
+                double currentRatio = _current.TotalMilliseconds / _duration.TotalMilliseconds;
                 if (_direction == FadeDirection.FadeOut)
                 {
-                    discRadius = (float)(_maxDiscRadius - (_maxDiscRadius * temp));
+                    discRadius = (float)(_maxDiscRadius - (_maxDiscRadius * currentRatio));
                 }
                 else
                 {
-                    discRadius = (float)(_maxDiscRadius * temp);
+                    discRadius = (float)(_maxDiscRadius * currentRatio);
                 }
 
                 DiscRadius = discRadius;
