@@ -83,14 +83,14 @@ namespace NortaZo.Graphics
             if (_current > TimeSpan.Zero)
             {
                 float scale = 0;
-                double divisor = _current.TotalMilliseconds / _duration.TotalMilliseconds;
+                double currentRatio = _current.TotalMilliseconds / _duration.TotalMilliseconds;
                 if (_direction == FadeDirection.FadeOut)
                 {
-                    scale = (float)(_maxBrightness - (_maxBrightness * divisor));
+                    scale = (float)(_maxBrightness - (_maxBrightness * currentRatio));
                 }
                 else
                 {
-                    scale = (float)(_maxBrightness * divisor);
+                    scale = (float)(_maxBrightness * currentRatio);
                 }
 
                 Scale = scale;
