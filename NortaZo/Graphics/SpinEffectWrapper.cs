@@ -160,10 +160,10 @@ namespace NortaZo.Graphics
 
         public void Update(ref Matrix world, Core.Camera camera)
         {
-            Matrix tempMatrix = new Matrix();
-            Matrix.Multiply(ref world, ref camera.View, out tempMatrix);
-            Matrix.Multiply(ref tempMatrix, ref camera.Projection, out tempMatrix);
-            _worldViewProjection.SetValue(tempMatrix);
+            Matrix worldViewProjection = new Matrix();
+            Matrix.Multiply(ref world, ref camera.View, out worldViewProjection);
+            Matrix.Multiply(ref worldViewProjection, ref camera.Projection, out worldViewProjection);
+            _worldViewProjection.SetValue(worldViewProjection);
 
             Timer = _totalGameTime;
 
