@@ -161,7 +161,7 @@ namespace NortaZo.Graphics
         #region Constructors (1)
 
         public RippleEffectWrapper()
-            : base("Shaders/Ripple")
+            : base(CONTENT_EFFECT)
         {
             _worldViewProjection = Effect.Parameters[EFFECT_PARAM_WVP];
             _textureParameter = Effect.Parameters[EFFECT_PARAM_TEXTURE];
