@@ -216,7 +216,7 @@ namespace NortaZo.Graphics
         //Draws a circle out of a precreated VectorPolygon.
         public void DrawCircle(ref VectorPolygon circle, ref Vector3 center, float radius, ref Color color)
         {
-            float segment = (float)(MathHelper.Pi * 2f / circle.WorldPoints.Length);
+            float segment = MathHelper.Pi * 2f / circle.WorldPoints.Length;
             for (int i = 0; i < circle.WorldPoints.Length; i++)
             {
                 circle.WorldPoints[i].X = center.X + radius * (float)Math.Round(Math.Sin(segment * i), 4);
@@ -240,7 +240,7 @@ namespace NortaZo.Graphics
         public void DrawCircle(ref Vector3 center, float radius, int segments, ref Color color)
         {
             Vector3[] vertices = new Vector3[segments];
-            float segment = (float)(MathHelper.Pi * 2f / vertices.Length);
+            float segment = MathHelper.Pi * 2f / vertices.Length;
             for (int i = 0; i < vertices.Length; i++)
             {
                 vertices[i].X = center.X + radius * (float)Math.Round(Math.Sin(segment * i), 4);
@@ -268,7 +268,7 @@ namespace NortaZo.Graphics
                 segments += 1;
             }
             Vector3[] vertices = new Vector3[segments];
-            float outerSegment = (float)(MathHelper.Pi * 2f / vertices.Length);
+            float outerSegment = MathHelper.Pi * 2f / vertices.Length;
             for (int i = 0; i < vertices.Length; i++)
             {
                 float radius = (i % 2 == 0) ? outerRadius : innerRadius;
