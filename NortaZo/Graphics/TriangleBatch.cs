@@ -113,37 +113,37 @@ namespace NortaZo.Graphics
 
         public void DrawQuad(ref Vector3 topLeft, ref Vector3 topRight, ref Vector3 bottomLeft, ref Vector3 bottomRight, ref Color color)
         {
-            VertexPositionColor topLeftVector;
-            topLeftVector.Position = topLeft;
-            topLeftVector.Color = color;
-            VertexPositionColor topRightVector;
-            topRightVector.Position = topRight;
-            topRightVector.Color = color;
-            VertexPositionColor bottomLeftVector;
-            bottomLeftVector.Position = bottomLeft;
-            bottomLeftVector.Color = color;
-            VertexPositionColor bottomRightVector;
-            bottomRightVector.Position = bottomRight;
-            bottomRightVector.Color = color;
-            DrawQuad(ref topLeftVector, ref topRightVector, ref bottomLeftVector, ref bottomRightVector);
+            VertexPositionColor topLeftVertex;
+            topLeftVertex.Position = topLeft;
+            topLeftVertex.Color = color;
+            VertexPositionColor topRightVertex;
+            topRightVertex.Position = topRight;
+            topRightVertex.Color = color;
+            VertexPositionColor bottomLeftVertex;
+            bottomLeftVertex.Position = bottomLeft;
+            bottomLeftVertex.Color = color;
+            VertexPositionColor bottomRightVertex;
+            bottomRightVertex.Position = bottomRight;
+            bottomRightVertex.Color = color;
+            DrawQuad(ref topLeftVertex, ref topRightVertex, ref bottomLeftVertex, ref bottomRightVertex);
         }
 
         public void DrawQuad(ref Vector3 topLeft, ref Vector3 topRight, ref Vector3 bottomLeft, ref Vector3 bottomRight,
                              ref Color topLeftColor, ref Color topRightColor, ref Color bottomLeftColor, ref Color bottomRightColor)
         {
-            VertexPositionColor topLeftVector;
-            topLeftVector.Position = topLeft;
-            topLeftVector.Color = topLeftColor;
-            VertexPositionColor topRightVector;
-            topRightVector.Position = topRight;
-            topRightVector.Color = topRightColor;
-            VertexPositionColor bottomLeftVector;
-            bottomLeftVector.Position = bottomLeft;
-            bottomLeftVector.Color = bottomLeftColor;
-            VertexPositionColor bottomRightVector;
-            bottomRightVector.Position = bottomRight;
-            bottomRightVector.Color = bottomRightColor;
-            DrawQuad(ref topLeftVector, ref topRightVector, ref bottomLeftVector, ref bottomRightVector);
+            VertexPositionColor topLeftVertex;
+            topLeftVertex.Position = topLeft;
+            topLeftVertex.Color = topLeftColor;
+            VertexPositionColor topRightVertex;
+            topRightVertex.Position = topRight;
+            topRightVertex.Color = topRightColor;
+            VertexPositionColor bottomLeftVertex;
+            bottomLeftVertex.Position = bottomLeft;
+            bottomLeftVertex.Color = bottomLeftColor;
+            VertexPositionColor bottomRightVertex;
+            bottomRightVertex.Position = bottomRight;
+            bottomRightVertex.Color = bottomRightColor;
+            DrawQuad(ref topLeftVertex, ref topRightVertex, ref bottomLeftVertex, ref bottomRightVertex);
         }
 
         public void DrawQuad(ref VertexPositionColor topLeft, ref VertexPositionColor topRight, ref VertexPositionColor bottomLeft, ref VertexPositionColor bottomRight)
