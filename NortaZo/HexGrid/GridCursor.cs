@@ -182,16 +182,16 @@ namespace NortaZo.HexGrid
                 newWorldPosition = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
 
                 GridTile newPosition = _grid.WorldToGrid(ref newWorldPosition);
-                Viewport v = GraphicsManager.Instance.GraphicsDevice.Viewport;
+                Viewport viewport = GraphicsManager.Instance.GraphicsDevice.Viewport;
                 if(newPosition.IsValid)
-                    _camera.WorldToScreen(ref newWorldPosition, ref v, ref CursorPosition);
+                    _camera.WorldToScreen(ref newWorldPosition, ref viewport, ref CursorPosition);
 
                 float angle = MathHelper.ToDegrees((float)Math.Atan2(directionVector.Y, -directionVector.X));
                 if (newPosition.IsValid) 
                 {
                     if (newPosition != _gridPosition)
                     {
-                        _camera.WorldToScreen(ref newPosition._worldPosition, ref v, ref CursorPosition);
+                        _camera.WorldToScreen(ref newPosition._worldPosition, ref viewport, ref CursorPosition);
                         _deltaAdjust *= -1;
                     }
                     GridPosition = newPosition;                                           
@@ -199,7 +199,7 @@ namespace NortaZo.HexGrid
                 else if(AllowRoamingCursor)
                 {
                     GridPosition = newPosition;
-                    _camera.WorldToScreen(ref newWorldPosition, ref v, ref CursorPosition);                    
+                    _camera.WorldToScreen(ref newWorldPosition, ref viewport, ref CursorPosition);                    
                 }
                 else 
                 {
@@ -211,7 +211,7 @@ namespace NortaZo.HexGrid
                         directionVector = newPosition._worldPosition - start;
                         directionVector.Normalize();
                         newWorldPosition = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
-                        _camera.WorldToScreen(ref newWorldPosition, ref v, ref CursorPosition);
+                        _camera.WorldToScreen(ref newWorldPosition, ref viewport, ref CursorPosition);
                         newPosition = _grid.WorldToGrid(ref newWorldPosition);
                         if (newPosition.IsValid)
                             GridPosition = newPosition;
