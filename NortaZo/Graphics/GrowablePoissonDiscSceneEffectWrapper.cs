@@ -49,9 +49,9 @@ namespace NortaZo.Graphics
             _width = Effect.Parameters["Width"];
             _height = Effect.Parameters["Height"];
 
-            PresentationParameters p = GraphicsManager.Instance.GraphicsDevice.PresentationParameters;
-            Width = p.BackBufferWidth;
-            Height = p.BackBufferHeight;
+            PresentationParameters presentation = GraphicsManager.Instance.GraphicsDevice.PresentationParameters;
+            Width = presentation.BackBufferWidth;
+            Height = presentation.BackBufferHeight;
         }
 
         public void Activate()
