@@ -113,37 +113,37 @@ namespace NortaZo.Graphics
 
         public void DrawQuad(ref Vector3 topLeft, ref Vector3 topRight, ref Vector3 bottomLeft, ref Vector3 bottomRight, ref Color color)
         {
-            VertexPositionColor topLeftVector;
-            topLeftVector.Position = topLeft;
-            topLeftVector.Color = color;
-            VertexPositionColor topRightVector;
-            topRightVector.Position = topRight;
-            topRightVector.Color = color;
-            VertexPositionColor bottomLeftVector;
-            bottomLeftVector.Position = bottomLeft;
-            bottomLeftVector.Color = color;
-            VertexPositionColor bottomRightVector;
-            bottomRightVector.Position = bottomRight;
-            bottomRightVector.Color = color;
-            DrawQuad(ref topLeftVector, ref topRightVector, ref bottomLeftVector, ref bottomRightVector);
+            VertexPositionColor topLeftVertex;
+            topLeftVertex.Position = topLeft;
+            topLeftVertex.Color = color;
+            VertexPositionColor topRightVertex;
+            topRightVertex.Position = topRight;
+            topRightVertex.Color = color;
+            VertexPositionColor bottomLeftVertex;
+            bottomLeftVertex.Position = bottomLeft;
+            bottomLeftVertex.Color = color;
+            VertexPositionColor bottomRightVertex;
+            bottomRightVertex.Position = bottomRight;
+            bottomRightVertex.Color = color;
+            DrawQuad(ref topLeftVertex, ref topRightVertex, ref bottomLeftVertex, ref bottomRightVertex);
         }
 
         public void DrawQuad(ref Vector3 topLeft, ref Vector3 topRight, ref Vector3 bottomLeft, ref Vector3 bottomRight,
                              ref Color topLeftColor, ref Color topRightColor, ref Color bottomLeftColor, ref Color bottomRightColor)
         {
-            VertexPositionColor topLeftVector;
-            topLeftVector.Position = topLeft;
-            topLeftVector.Color = topLeftColor;
-            VertexPositionColor topRightVector;
-            topRightVector.Position = topRight;
-            topRightVector.Color = topRightColor;
-            VertexPositionColor bottomLeftVector;
-            bottomLeftVector.Position = bottomLeft;
-            bottomLeftVector.Color = bottomLeftColor;
-            VertexPositionColor bottomRightVector;
-            bottomRightVector.Position = bottomRight;
-            bottomRightVector.Color = bottomRightColor;
-            DrawQuad(ref topLeftVector, ref topRightVector, ref bottomLeftVector, ref bottomRightVector);
+            VertexPositionColor topLeftVertex;
+            topLeftVertex.Position = topLeft;
+            topLeftVertex.Color = topLeftColor;
+            VertexPositionColor topRightVertex;
+            topRightVertex.Position = topRight;
+            topRightVertex.Color = topRightColor;
+            VertexPositionColor bottomLeftVertex;
+            bottomLeftVertex.Position = bottomLeft;
+            bottomLeftVertex.Color = bottomLeftColor;
+            VertexPositionColor bottomRightVertex;
+            bottomRightVertex.Position = bottomRight;
+            bottomRightVertex.Color = bottomRightColor;
+            DrawQuad(ref topLeftVertex, ref topRightVertex, ref bottomLeftVertex, ref bottomRightVertex);
         }
 
         public void DrawQuad(ref VertexPositionColor topLeft, ref VertexPositionColor topRight, ref VertexPositionColor bottomLeft, ref VertexPositionColor bottomRight)
@@ -216,7 +216,7 @@ namespace NortaZo.Graphics
         //Draws a circle out of a precreated VectorPolygon.
         public void DrawCircle(ref VectorPolygon circle, ref Vector3 center, float radius, ref Color color)
         {
-            float segment = (float)(MathHelper.Pi * 2f / circle.WorldPoints.Length);
+            float segment = MathHelper.Pi * 2f / circle.WorldPoints.Length;
             for (int i = 0; i < circle.WorldPoints.Length; i++)
             {
                 circle.WorldPoints[i].X = center.X + radius * (float)Math.Round(Math.Sin(segment * i), 4);
@@ -240,7 +240,7 @@ namespace NortaZo.Graphics
         public void DrawCircle(ref Vector3 center, float radius, int segments, ref Color color)
         {
             Vector3[] vertices = new Vector3[segments];
-            float segment = (float)(MathHelper.Pi * 2f / vertices.Length);
+            float segment = MathHelper.Pi * 2f / vertices.Length;
             for (int i = 0; i < vertices.Length; i++)
             {
                 vertices[i].X = center.X + radius * (float)Math.Round(Math.Sin(segment * i), 4);
@@ -268,7 +268,7 @@ namespace NortaZo.Graphics
                 segments += 1;
             }
             Vector3[] vertices = new Vector3[segments];
-            float outerSegment = (float)(MathHelper.Pi * 2f / vertices.Length);
+            float outerSegment = MathHelper.Pi * 2f / vertices.Length;
             for (int i = 0; i < vertices.Length; i++)
             {
                 float radius = (i % 2 == 0) ? outerRadius : innerRadius;

@@ -88,8 +88,7 @@ namespace NortaZo.HexGrid
             float xDistance;
             Vector3.Distance(ref pos1, ref pos2, out xDistance);
 
-            var distance = System.Math.Sqrt(3.0);
-            _tileRadius = (float)(xDistance / distance);
+            _tileRadius = (float)(xDistance / System.Math.Sqrt(3.0));
             Vector2 scPoint = new Vector2(xOffset, yOffset);
             Vector3 wPoint;
             this.ScreenToWorld(ref scPoint, out wPoint);
@@ -250,8 +249,7 @@ namespace NortaZo.HexGrid
             Viewport viewport = GraphicsManager.Instance.GraphicsDevice.Viewport;
             Vector2 screenPoint = Vector2.Zero;
             this._camera.WorldToScreen(ref worldCoordinate, ref viewport, ref screenPoint);
-            GridTile gridScreenPoint = this.ScreenToGrid(ref screenPoint);
-            return gridScreenPoint;
+            return this.ScreenToGrid(ref screenPoint);
         }
 
         // Uses a cursor ray to find a world coordinate where the ray colides with the grid

@@ -67,12 +67,11 @@ namespace NortaZo.HexGrid
                 if (_gridPosition != value)
                 {
                     _gridPosition = value;
-                    Vector2 p, d = new Vector2();
-                    d.X = _gridPosition._worldPosition.X;
-                    d.Y = _gridPosition._worldPosition.Y;
-                    p = d;
+                    Vector2 center = new Vector2();
+                    center.X = _gridPosition._worldPosition.X;
+                    center.Y = _gridPosition._worldPosition.Y;
 
-                    VectorPolygon.CreateHexagon(ref p, _tileRadius, 30, ref _cursorPolygon);
+                    VectorPolygon.CreateHexagon(ref center, _tileRadius, 30, ref _cursorPolygon);
                     VertexPositionColorTextureShapes.CreatePolygon(ref _gridPosition._worldPosition,
                                                                    _cursorPolygon.Points,
                                                                    TextureCoordType.Round,
@@ -138,24 +137,24 @@ namespace NortaZo.HexGrid
         private void HandleInput(ref TimeSpan elapsedTime)
         {
             PreviousPosition = GridPosition;
-            GamePadState tool = NortaZo.Core.XInputHelper.ActiveGamePad.State;
+            GamePadState gamePadState = NortaZo.Core.XInputHelper.ActiveGamePad.State;
 
-            Vector2 tips = tool.ThumbSticks.Left;
+            Vector2 movement = gamePadState.ThumbSticks.Left;
             const float speed = 30f;
 
-            if (tips == Vector2.Zero)
+            if (movement == Vector2.Zero)
             {
-                tips.Y += (tool.DPad.Up == ButtonState.Pressed) ? 1 : 0;
-                tips.Y += (tool.DPad.Down == ButtonState.Pressed) ? -1 : 0;
-                tips.X += (tool.DPad.Right == ButtonState.Pressed) ? 1 : 0;
-                tips.X += (tool.DPad.Left == ButtonState.Pressed) ? -1 : 0;
+                movement.Y += (gamePadState.DPad.Up == ButtonState.Pressed) ? 1 : 0;
+                movement.Y += (gamePadState.DPad.Down == ButtonState.Pressed) ? -1 : 0;
+                movement.X += (gamePadState.DPad.Right == ButtonState.Pressed) ? 1 : 0;
+                movement.X += (gamePadState.DPad.Left == ButtonState.Pressed) ? -1 : 0;
             }
-            tips.Y *= -1;
+            movement.Y *= -1;
 
-            if (tips == Vector2.Zero)
+            if (movement == Vector2.Zero)
             {
-                Vector2 previousTips = Core.XInputHelper.ActiveGamePad.PreviousState.ThumbSticks.Left;
-                if (previousTips != Vector2.Zero)
+                Vector2 previousThumbStick = Core.XInputHelper.ActiveGamePad.PreviousState.ThumbSticks.Left;
+                if (previousThumbStick != Vector2.Zero)
                 { 
                     Viewport currentViewport = GraphicsManager.Instance.GraphicsDevice.Viewport;
                     _camera.WorldToScreen(ref _gridPosition._worldPosition, ref currentViewport, ref CursorPosition);
@@ -164,35 +163,35 @@ namespace NortaZo.HexGrid
             else
             {
                 ShowMouseCursor = false;
-                if (tips.Y == 0)
-                    tips.Y = .1f * _deltaAdjust;
-                if (tips.X == 0)
-                    tips.X = .1f * _deltaAdjust; ;
+                if (movement.Y == 0)
+                    movement.Y = .1f * _deltaAdjust;
+                if (movement.X == 0)
+                    movement.X = .1f * _deltaAdjust;
 
-                float modifier = Math.Abs(tips.Length());
+                float modifier = Math.Abs(movement.Length());
                 if (modifier > 1)
-                    tips.Normalize();
+                    movement.Normalize();
 
-                Vector3 start, real;
+                Vector3 start, newWorldPosition;
                 _grid.ScreenToWorld(ref CursorPosition, out start);
-                Vector2 newScreenPosition = CursorPosition + tips;
-                _grid.ScreenToWorld(ref newScreenPosition, out real);
-                Vector3 directionVector = real - start;
+                Vector2 newScreenPosition = CursorPosition + movement;
+                _grid.ScreenToWorld(ref newScreenPosition, out newWorldPosition);
+                Vector3 directionVector = newWorldPosition - start;
                 directionVector.Normalize();
-                directionVector = Vector3.Multiply((Vector3)directionVector, modifier);
-                real = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
+                directionVector = Vector3.Multiply(directionVector, modifier);
+                newWorldPosition = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
 
-                GridTile newPosition = _grid.WorldToGrid(ref real);
-                Viewport v = GraphicsManager.Instance.GraphicsDevice.Viewport;
+                GridTile newPosition = _grid.WorldToGrid(ref newWorldPosition);
+                Viewport viewport = GraphicsManager.Instance.GraphicsDevice.Viewport;
                 if(newPosition.IsValid)
-                    _camera.WorldToScreen(ref real, ref v, ref CursorPosition);
+                    _camera.WorldToScreen(ref newWorldPosition, ref viewport, ref CursorPosition);
 
                 float angle = MathHelper.ToDegrees((float)Math.Atan2(directionVector.Y, -directionVector.X));
                 if (newPosition.IsValid) 
                 {
                     if (newPosition != _gridPosition)
                     {
-                        _camera.WorldToScreen(ref newPosition._worldPosition, ref v, ref CursorPosition);
+                        _camera.WorldToScreen(ref newPosition._worldPosition, ref viewport, ref CursorPosition);
                         _deltaAdjust *= -1;
                     }
                     GridPosition = newPosition;                                           
@@ -200,7 +199,7 @@ namespace NortaZo.HexGrid
                 else if(AllowRoamingCursor)
                 {
                     GridPosition = newPosition;
-                    _camera.WorldToScreen(ref real, ref v, ref CursorPosition);                    
+                    _camera.WorldToScreen(ref newWorldPosition, ref viewport, ref CursorPosition);                    
                 }
                 else 
                 {
@@ -211,9 +210,9 @@ namespace NortaZo.HexGrid
                     {
                         directionVector = newPosition._worldPosition - start;
                         directionVector.Normalize();
-                        real = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
-                        _camera.WorldToScreen(ref real, ref v, ref CursorPosition);
-                        newPosition = _grid.WorldToGrid(ref real);
+                        newWorldPosition = start + (directionVector * (float)elapsedTime.TotalSeconds * speed);
+                        _camera.WorldToScreen(ref newWorldPosition, ref viewport, ref CursorPosition);
+                        newPosition = _grid.WorldToGrid(ref newWorldPosition);
                         if (newPosition.IsValid)
                             GridPosition = newPosition;
                     }

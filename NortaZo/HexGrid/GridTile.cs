@@ -161,12 +161,11 @@ namespace NortaZo.HexGrid
             _worldPosition.X = x;
             _worldPosition.Y = y;
             _worldPosition.Z = z;
-            Vector2 p, d = new Vector2();
-            d.X = x;
-            d.Y = y;
-            p = d;
+            Vector2 center = new Vector2();
+            center.X = x;
+            center.Y = y;
 
-            VectorPolygon.CreateHexagon(ref p, Grid.TileRadius, 30, ref _polygon);
+            VectorPolygon.CreateHexagon(ref center, Grid.TileRadius, 30, ref _polygon);
             VertexPositionColorTextureShapes.CreatePolygon(ref _worldPosition,
                                                            _polygon.Points,
                                                            TextureCoordType.Wedge,
@@ -203,13 +202,13 @@ namespace NortaZo.HexGrid
             System.Reflection.ConstructorInfo ci = this.GetType().GetConstructor(_types);
             _args[0] = Row;
             _args[1] = Column;
-            GridTile square = (GridTile)ci.Invoke(_args);
-            square.IsMissing = this.IsMissing;
-            square.IsClear = this.IsClear;
-            square.SetWorldPosition(ref this._worldPosition);
-            square.Row = this.Row;
-            square.Column = this.Column;
-            return square;
+            GridTile clone = (GridTile)ci.Invoke(_args);
+            clone.IsMissing = this.IsMissing;
+            clone.IsClear = this.IsClear;
+            clone.SetWorldPosition(ref this._worldPosition);
+            clone.Row = this.Row;
+            clone.Column = this.Column;
+            return clone;
         }
         #endregion
         #region Destruction
