@@ -25,13 +25,13 @@ namespace TD
         public static void InitializeTowerBases( int playerCash, int buildableGridTileCount )
         {
             int maxCashRount = playerCash * 2;
-            int insufficientCash = 1;
+            int cost = 1;
 
             _towerBases.Clear();
 
-            insufficientCash = _defaultTowerBase.Cost.Value;
+            cost = _defaultTowerBase.Cost.Value;
 
-            int count = Math.Min( maxCashRount / insufficientCash, buildableGridTileCount );
+            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _towerBases.Add( new TowerBase() );
@@ -40,13 +40,13 @@ namespace TD
         public static void InitializeGunTowers( int playerCash, int buildableGridTileCount )
         {
             int maxCashRount = playerCash * 2;
-            int insufficientCash = 1;
+            int cost = 1;
 
             _guns.Clear();
 
-            insufficientCash = _defaultGun.Cost.Value;
+            cost = _defaultGun.Cost.Value;
 
-            int count = Math.Min( maxCashRount / insufficientCash, buildableGridTileCount );
+            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _guns.Add( new GunTower() );
@@ -55,13 +55,13 @@ namespace TD
         public static void InitializeFreezeTowers( int playerCash, int buildableGridTileCount )
         {
             int maxCashRount = playerCash * 2;
-            int insufficientCash = 1;
+            int cost = 1;
 
             _freezes.Clear();
 
-            insufficientCash = _defaultFreeze.Cost.Value;
+            cost = _defaultFreeze.Cost.Value;
 
-            int count = Math.Min( maxCashRount / insufficientCash, buildableGridTileCount );
+            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _freezes.Add( new FreezeTower() );
@@ -70,13 +70,13 @@ namespace TD
         public static void InitializeLaserTowers( int playerCash, int buildableGridTileCount )
         {
             int maxCashRount = playerCash * 2;
-            int insufficientCash = 1;
+            int cost = 1;
 
             _lasers.Clear();
 
-            insufficientCash = _defaultLaser.Cost.Value;
+            cost = _defaultLaser.Cost.Value;
 
-            int count = Math.Min( maxCashRount / insufficientCash, buildableGridTileCount );
+            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _lasers.Add( new LaserTower() );
@@ -85,13 +85,13 @@ namespace TD
         public static void InitializeBurnTowers( int playerCash, int buildableGridTileCount )
         {
             int maxCashRount = playerCash * 2;
-            int insufficientCash = 1;
+            int cost = 1;
 
             _burns.Clear();
 
-            insufficientCash = _defaultBurn.Cost.Value;
+            cost = _defaultBurn.Cost.Value;
 
-            int count = Math.Min( maxCashRount / insufficientCash, buildableGridTileCount );
+            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _burns.Add( new BurnTower() );
@@ -100,13 +100,13 @@ namespace TD
         public static void InitializeTeleportTowers( int playerCash, int buildableGridTileCount )
         {
             int maxCashRount = playerCash * 2;
-            int insufficientCash = 1;
+            int cost = 1;
 
             _teleports.Clear();
 
-            insufficientCash = _defaultTeleport.Cost.Value;
+            cost = _defaultTeleport.Cost.Value;
 
-            int count = Math.Min( maxCashRount / insufficientCash, buildableGridTileCount );
+            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _teleports.Add( new TeleportTower() );
@@ -115,13 +115,13 @@ namespace TD
         public static void InitializeBoostTowers( int playerCash, int buildableGridTileCount )
         {
             int maxCashRount = playerCash * 2;
-            int insufficientCash = 1;
+            int cost = 1;
 
             _boosts.Clear();
 
-            insufficientCash = _defaultBoost.Cost.Value;
+            cost = _defaultBoost.Cost.Value;
 
-            int count = Math.Min( maxCashRount / insufficientCash, buildableGridTileCount );
+            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _boosts.Add( new BoostTower() );
