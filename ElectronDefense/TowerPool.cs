@@ -24,14 +24,14 @@ namespace TD
 
         public static void InitializeTowerBases( int playerCash, int buildableGridTileCount )
         {
-            int maxCashRount = playerCash * 2;
+            int maxCash = playerCash * 2;
             int cost = 1;
 
             _towerBases.Clear();
 
             cost = _defaultTowerBase.Cost.Value;
 
-            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
+            int count = Math.Min( maxCash / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _towerBases.Add( new TowerBase() );
@@ -39,14 +39,14 @@ namespace TD
 
         public static void InitializeGunTowers( int playerCash, int buildableGridTileCount )
         {
-            int maxCashRount = playerCash * 2;
+            int maxCash = playerCash * 2;
             int cost = 1;
 
             _guns.Clear();
 
             cost = _defaultGun.Cost.Value;
 
-            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
+            int count = Math.Min( maxCash / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _guns.Add( new GunTower() );
@@ -54,14 +54,14 @@ namespace TD
 
         public static void InitializeFreezeTowers( int playerCash, int buildableGridTileCount )
         {
-            int maxCashRount = playerCash * 2;
+            int maxCash = playerCash * 2;
             int cost = 1;
 
             _freezes.Clear();
 
             cost = _defaultFreeze.Cost.Value;
 
-            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
+            int count = Math.Min( maxCash / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _freezes.Add( new FreezeTower() );
@@ -69,14 +69,14 @@ namespace TD
 
         public static void InitializeLaserTowers( int playerCash, int buildableGridTileCount )
         {
-            int maxCashRount = playerCash * 2;
+            int maxCash = playerCash * 2;
             int cost = 1;
 
             _lasers.Clear();
 
             cost = _defaultLaser.Cost.Value;
 
-            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
+            int count = Math.Min( maxCash / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _lasers.Add( new LaserTower() );
@@ -84,14 +84,14 @@ namespace TD
 
         public static void InitializeBurnTowers( int playerCash, int buildableGridTileCount )
         {
-            int maxCashRount = playerCash * 2;
+            int maxCash = playerCash * 2;
             int cost = 1;
 
             _burns.Clear();
 
             cost = _defaultBurn.Cost.Value;
 
-            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
+            int count = Math.Min( maxCash / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _burns.Add( new BurnTower() );
@@ -99,14 +99,14 @@ namespace TD
 
         public static void InitializeTeleportTowers( int playerCash, int buildableGridTileCount )
         {
-            int maxCashRount = playerCash * 2;
+            int maxCash = playerCash * 2;
             int cost = 1;
 
             _teleports.Clear();
 
             cost = _defaultTeleport.Cost.Value;
 
-            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
+            int count = Math.Min( maxCash / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _teleports.Add( new TeleportTower() );
@@ -114,14 +114,14 @@ namespace TD
 
         public static void InitializeBoostTowers( int playerCash, int buildableGridTileCount )
         {
-            int maxCashRount = playerCash * 2;
+            int maxCash = playerCash * 2;
             int cost = 1;
 
             _boosts.Clear();
 
             cost = _defaultBoost.Cost.Value;
 
-            int count = Math.Min( maxCashRount / cost, buildableGridTileCount );
+            int count = Math.Min( maxCash / cost, buildableGridTileCount );
 
             for( int i = 0; i < count; i++ )
                 _boosts.Add( new BoostTower() );
