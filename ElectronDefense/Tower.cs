@@ -396,23 +396,23 @@ namespace TD
                 return;
             }
 
-            float xAccel = -2.5f;
-            float zAccel = -5.0f;
+            float yOffset = -2.5f;
+            float zOffset = -5.0f;
 
             Vector3 start = Vector3.Zero;
             start.X = -1;
-            start.Y = xAccel;
-            start.Z = zAccel;
+            start.Y = yOffset;
+            start.Z = zOffset;
 
             Vector3 progress = Vector3.Zero;
             progress.X = 0;
-            progress.Y = xAccel;
-            progress.Z = zAccel;
+            progress.Y = yOffset;
+            progress.Z = zOffset;
 
             Vector3 end = Vector3.Zero;
             end.X = 1;
-            end.Y = xAccel;
-            end.Z = zAccel;
+            end.Y = yOffset;
+            end.Z = zOffset;
 
             if (forward)
             {
