@@ -287,7 +287,7 @@ namespace TD
 
             List<SpawnTile> spawnTiles = _grid.ActualSpawnTiles;
             int source = _random.Next(spawnTiles.Count);
-            SpawnTile ssource = spawnTiles[source];
+            SpawnTile sourceTile = spawnTiles[source];
             spawnTiles.Remove(spawnTiles[source]);
             if (spawnTiles.Count != 0)
             {
@@ -306,13 +306,13 @@ namespace TD
                         {
                             Sound.Play("Teleport_3");
                         }
-                        CreepTeleporter.Teleport(_currentTarget, _grid , ssource, ref destinationSource, ref destinationSource, ref _stateChangingTime, ref castTimeSource, ref _stateChangingTime, true);
+                        CreepTeleporter.Teleport(_currentTarget, _grid , sourceTile, ref destinationSource, ref destinationSource, ref _stateChangingTime, ref castTimeSource, ref _stateChangingTime, true);
                         return;
                     }
                 }
                 else
                 {
-                    if (CreepTeleporter.Teleport(_currentTarget, _grid, ssource, ref destinationSource, ref destinationSource, ref _stateChangingTime, ref castTimeSource, ref _stateChangingTime, false))
+                    if (CreepTeleporter.Teleport(_currentTarget, _grid, sourceTile, ref destinationSource, ref destinationSource, ref _stateChangingTime, ref castTimeSource, ref _stateChangingTime, false))
                     {
                         Sound.Play("Teleport_1");
                         return;
@@ -321,7 +321,7 @@ namespace TD
             }
             else
             {
-                if (CreepTeleporter.Teleport(_currentTarget, _grid, ssource, ref destinationSource, ref destinationSource, ref _stateChangingTime, ref castTimeSource, ref _stateChangingTime, false))
+                if (CreepTeleporter.Teleport(_currentTarget, _grid, sourceTile, ref destinationSource, ref destinationSource, ref _stateChangingTime, ref castTimeSource, ref _stateChangingTime, false))
                 {
                     Sound.Play("Teleport_1");
                 }
