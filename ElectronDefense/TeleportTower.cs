@@ -380,14 +380,14 @@ namespace TD
                     timer = new TimeSpan(0, 0, 0, 0, (int)(_weapon.RateOfFire * 1000f));
                     radius *= (float)(((timer - _stateChangingTime).TotalMilliseconds / (timer.TotalMilliseconds)));
                 }
-                Vector3 turretPosition = Vector3.Zero;
-                turretPosition.X = (float)Math.Cos(_random.NextDouble() * MathHelper.TwoPi);
-                turretPosition.Y = (float)Math.Cos(_random.NextDouble() * MathHelper.TwoPi);
-                turretPosition.Z = (float)Math.Cos(_random.NextDouble() * MathHelper.TwoPi);
+                Vector3 offset = Vector3.Zero;
+                offset.X = (float)Math.Cos(_random.NextDouble() * MathHelper.TwoPi);
+                offset.Y = (float)Math.Cos(_random.NextDouble() * MathHelper.TwoPi);
+                offset.Z = (float)Math.Cos(_random.NextDouble() * MathHelper.TwoPi);
 
                 for (int i = 0; i < radius * 10; i++)
                 {
-                    Vector3 position = _weapon.Position + radius * turretPosition;
+                    Vector3 position = _weapon.Position + radius * offset;
                     Vector3 velocity = Vector3.Zero;
                     Creep.TeleportParticleSystem.AddParticle(ref position, ref velocity);
                 }
