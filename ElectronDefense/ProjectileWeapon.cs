@@ -98,9 +98,9 @@ namespace TD
             float dotDirectionPlane = 0;
             Grid.ZPlane.Dot(ref direction, out dotDirectionPlane);
 
-            float num = dotPositionPlane / dotDirectionPlane;
+            float planeRatio = dotPositionPlane / dotDirectionPlane;
 
-            if (Single.IsInfinity(num) || Single.IsNaN(num))
+            if (Single.IsInfinity(planeRatio) || Single.IsNaN(planeRatio))
             {
                 return false;
             }
@@ -116,29 +116,29 @@ namespace TD
             BoundingSphere shape;
             (item as Creep).GetBoundingSphere(out shape);
 
-            float? num2;
-            _ray.Intersects(ref shape, out num2);
+            float? hitDistance;
+            _ray.Intersects(ref shape, out hitDistance);
 
-            if (num2 == null)
+            if (hitDistance == null)
             {
                 return false;
             }
 
-            Vector2 vector = Vector2.Zero;
-            vector.X = this.Position.X;
-            vector.Y = this.Position.Y;
+            Vector2 weaponPosition2D = Vector2.Zero;
+            weaponPosition2D.X = this.Position.X;
+            weaponPosition2D.Y = this.Position.Y;
 
-            Vector3 p;
-            item.GetPosition(out p);
+            Vector3 itemPosition;
+            item.GetPosition(out itemPosition);
 
-            Vector2 vector2 = Vector2.Zero;
-            vector2.X = p.X;
-            vector2.Y = p.Y;
+            Vector2 itemPosition2D = Vector2.Zero;
+            itemPosition2D.X = itemPosition.X;
+            itemPosition2D.Y = itemPosition.Y;
 
-            float num3 = 0;
-            Vector2.Distance(ref vector, ref vector2, out num3);
+            float distance = 0;
+            Vector2.Distance(ref weaponPosition2D, ref itemPosition2D, out distance);
 
-            if (num3 < this.Radius + item.Radius)
+            if (distance < this.Radius + item.Radius)
             {
                 return true;
             }
