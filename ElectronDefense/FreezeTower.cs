@@ -297,8 +297,7 @@ namespace TD
             }
 
             // Upgrade weapon values.
-            int i = weapon.UpgradeLevel;
-            switch ( i )
+            switch ( weapon.UpgradeLevel )
             {
                 case 1:
                     _freezeSpeed = 0.8f;
