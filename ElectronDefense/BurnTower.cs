@@ -35,8 +35,7 @@ namespace TD
             {
                 if (_towerInfo == null)
                 {
-                    ModelType type = ModelType.Burn;
-                    _towerInfo = new TowerInfo(TowerType.Burn, 100, 5, 10.0f, "Burn Tower", type, 6.5f, 1, 4);
+                    _towerInfo = new TowerInfo(TowerType.Burn, 100, 5, 10.0f, "Burn Tower", ModelType.Burn, 6.5f, 1, 4);
                 }
                 return _towerInfo;
             }
