@@ -26,7 +26,7 @@ namespace TD
 
             // remove released towers
             foreach (Tower tower in _children)
-                if ((tower as Tower).State == TowerState.Sold) TowerPool.ReleaseTower((tower as Tower));
+                if (tower.State == TowerState.Sold) TowerPool.ReleaseTower(tower);
 
             // remove null references for selected tower
             if (_selectedTower != null)
