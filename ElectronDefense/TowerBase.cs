@@ -1,15 +1,12 @@
 #region
 
 using System;
-using E = System.TimeSpan;
 
 #endregion
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NortaZo.Graphics;
-using T = TD.TowerType;
-using C = Microsoft.Xna.Framework.Color;
 
 namespace TD
 {
@@ -34,7 +31,7 @@ namespace TD
 
             this.Upgrades.Add(TowerInfo.Clone());
 
-            _initialBuildTime = E.FromMilliseconds(1000);
+            _initialBuildTime = TimeSpan.FromMilliseconds(1000);
         }
 
         #endregion
@@ -62,7 +59,7 @@ namespace TD
             {
                 if (_towerInfo == null)
                 {
-                    _towerInfo = new TowerInfo(T.Wall, 1, 0, 0, "Tower Base", ModelType.Base3Leg, 2.5f, 1, 1);
+                    _towerInfo = new TowerInfo(TowerType.Wall, 1, 0, 0, "Tower Base", ModelType.Base3Leg, 2.5f, 1, 1);
                 }
                 return _towerInfo;
             }
