@@ -147,18 +147,18 @@ namespace TD
 
         private void ChangeBoost(int change, int detector)
         {
-            int i = this.GridTile.Row % 2 == 0 ? 1 : -1;
+            int columnOffset = this.GridTile.Row % 2 == 0 ? 1 : -1;
             NortaZo.HexGrid.GridTile tile;
 
-            if (_grid.GetGridTile(this.GridTile.Row - 1, this.GridTile.Column - i, out tile))
+            if (_grid.GetGridTile(this.GridTile.Row - 1, this.GridTile.Column - columnOffset, out tile))
                 ChangeBoostForTile(tile as GridTile, change, detector);
             if (_grid.GetGridTile(this.GridTile.Row - 1, this.GridTile.Column, out tile))
                 ChangeBoostForTile(tile as GridTile, change, detector);
-            if (_grid.GetGridTile(this.GridTile.Row, this.GridTile.Column - i, out tile))
+            if (_grid.GetGridTile(this.GridTile.Row, this.GridTile.Column - columnOffset, out tile))
                 ChangeBoostForTile(tile as GridTile, change, detector);
-            if (_grid.GetGridTile(this.GridTile.Row, this.GridTile.Column + i, out tile))
+            if (_grid.GetGridTile(this.GridTile.Row, this.GridTile.Column + columnOffset, out tile))
                 ChangeBoostForTile(tile as GridTile, change, detector);
-            if (_grid.GetGridTile(this.GridTile.Row + 1, this.GridTile.Column - i, out tile))
+            if (_grid.GetGridTile(this.GridTile.Row + 1, this.GridTile.Column - columnOffset, out tile))
                 ChangeBoostForTile(tile as GridTile, change, detector);
             if (_grid.GetGridTile(this.GridTile.Row + 1, this.GridTile.Column, out tile))
                 ChangeBoostForTile(tile as GridTile, change, detector);
