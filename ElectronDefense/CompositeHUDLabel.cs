@@ -25,11 +25,11 @@ namespace TD
             {
                 base.Position = value;
                 _components[0].Position = base.Position;
-                float components = 0;
+                float offsetX = 0;
                 for (int i = 1; i < _components.Count; i++)
                 {
-                    components += _components[i - 1].Width;
-                    _components[i].Position = new Vector2(base.Position.X + components, base.Position.Y);
+                    offsetX += _components[i - 1].Width;
+                    _components[i].Position = new Vector2(base.Position.X + offsetX, base.Position.Y);
                 }
             }
         }
