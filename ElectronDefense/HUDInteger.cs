@@ -35,12 +35,12 @@ namespace TD
                 }
                 else
                 {
-                    int tmpValue = value;
+                    int remainingValue = value;
                     byte digitValue = 0;
 
-                    for (; (tmpValue > 0) && (digitIndex >= 0); tmpValue /= 10)
+                    for (; (remainingValue > 0) && (digitIndex >= 0); remainingValue /= 10)
                     {
-                        digitValue = (byte)(tmpValue % 10);
+                        digitValue = (byte)(remainingValue % 10);
                         (Components[digitIndex--] as HUDDigit).Value = digitValue;
                     }
                 }
