@@ -1024,8 +1024,8 @@ namespace TD
                 if (SelectedTower != null || BuildTower != null)
                 {
                     // Get current and next towers
-                    IUpgrade current = SelectedTower != null ? SelectedTower.GetCurrentUpgrade() : BuildTower as IUpgrade;
-                    IUpgrade next = SelectedTower != null ? SelectedTower.GetNextUpgrade() : BuildTower as IUpgrade;
+                    IUpgrade current = SelectedTower != null ? SelectedTower.GetCurrentUpgrade() : BuildTower;
+                    IUpgrade next = SelectedTower != null ? SelectedTower.GetNextUpgrade() : BuildTower;
 
                     // Update info
                     if (current != null)
@@ -1553,7 +1553,7 @@ namespace TD
                     {
                         _ignoreInput = true;
                         CurrentPopup.IsVisible = false;
-                        ScreenManager.AddScreen((GameScreen)_messageBoxHideTips);
+                        ScreenManager.AddScreen(_messageBoxHideTips);
                     }
             }
             // Show current / next creeps
