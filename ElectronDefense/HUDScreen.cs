@@ -1272,7 +1272,7 @@ namespace TD
 
 
 
-        private void UpdateBoostedInfo(int yDelta)
+        private void UpdateBoostedInfo(int towerInfoIndex)
         {
             _special = _specialLabelBoost;
             int dps = SelectedTower.Boost * 10;
@@ -1280,7 +1280,7 @@ namespace TD
             {
                 _specialLabelBoost.Number = dps;
                 _special.ValueOffset = _towerTextLabelOffset;
-                _special.Position = _towerInfoTextPositions[yDelta];
+                _special.Position = _towerInfoTextPositions[towerInfoIndex];
             }
         }
 
