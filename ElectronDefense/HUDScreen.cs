@@ -1275,10 +1275,10 @@ namespace TD
         private void UpdateBoostedInfo(int towerInfoIndex)
         {
             _special = _specialLabelBoost;
-            int dps = SelectedTower.Boost * 10;
-            if (_specialLabelBoost.Number != dps)
+            int boostPercent = SelectedTower.Boost * 10;
+            if (_specialLabelBoost.Number != boostPercent)
             {
-                _specialLabelBoost.Number = dps;
+                _specialLabelBoost.Number = boostPercent;
                 _special.ValueOffset = _towerTextLabelOffset;
                 _special.Position = _towerInfoTextPositions[towerInfoIndex];
             }
