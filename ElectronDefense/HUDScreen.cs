@@ -1479,15 +1479,15 @@ namespace TD
                 {
                     _upgradeTextScaler = 208 / upgradeSellSum;
                 }
-                Vector2 positionSellText = new Vector2(
+                Vector2 positionUpgradeText = new Vector2(
                     _lowerBackgroundPosition.X + 727 - upgradeSellOffset, _upgradeLabelUpgradePosition.Y);
                 _upgrade.Scale = new Vector2(_upgradeTextScaler, 1);
-                _upgrade.Position = positionSellText;
+                _upgrade.Position = positionUpgradeText;
 
-                Vector2 positionUpgradeNumberText = new Vector2(
+                Vector2 positionSellText = new Vector2(
                     _upgrade.EndPosition.X + 10, _upgradeLabelUpgradePosition.Y);
                 _sellLabel.Scale = new Vector2(_upgradeTextScaler, 1);
-                _sellLabel.Position = positionUpgradeNumberText;
+                _sellLabel.Position = positionSellText;
             }
             // Just text cost, better be small enough to fit without scaling
             else
