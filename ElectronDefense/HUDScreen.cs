@@ -1424,8 +1424,8 @@ namespace TD
 
                 if (SelectedTower == null)
                 {
-                    GridTile gt = _level.Cursor.GridPosition as GridTile;
-                    if (gt != null && gt.Tower is TowerBase && next.TowerType != TowerType.Wall)
+                    GridTile gridTile = _level.Cursor.GridPosition as GridTile;
+                    if (gridTile != null && gridTile.Tower is TowerBase && next.TowerType != TowerType.Wall)
                     {
                         cost -= (_level.Cursor.GridPosition as GridTile).Tower.TotalCost;
                     }
