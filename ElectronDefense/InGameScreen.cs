@@ -576,7 +576,7 @@ namespace TD
 				_camera.WorldToScreen(ref lowerLeftWorld, ref viewport, ref screenLLWorld);
 				_camera.WorldToScreen(ref lowerRightWorld, ref viewport, ref screenLRWorld);
 			}
-			(_tdGame.Camera as ArcBallCamera).Distance += 1;
+			_tdGame.Camera.Distance += 1;
 		}
 
 		public void AdjustCameraDistance()
@@ -1021,7 +1021,7 @@ namespace TD
 			int refund = 0;
 			if (currentGridTile.Tower is TowerBase)
 			{
-				refund = (currentGridTile.Tower as Tower).TotalCost;
+				refund = currentGridTile.Tower.TotalCost;
 			}
 
 			if (_player.Cash < (int)_level.AvailableTowers[_buildTowerIndex].Cost - refund)
