@@ -1159,8 +1159,7 @@ namespace TD
 			_level.Render();
 			RenderBuild();
 
-			RenderState r = manager.GraphicsDevice.RenderState;
-			NortaZo.Graphics.ParticleSystem.SetParticleRenderStates(r);
+			NortaZo.Graphics.ParticleSystem.SetParticleRenderStates(manager.GraphicsDevice.RenderState);
 			foreach (NortaZo.Graphics.ParticleSystem sys in _particleSystems)
 			{
 				sys.Render();
