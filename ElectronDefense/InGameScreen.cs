@@ -604,13 +604,13 @@ namespace TD
 
 			_camera.WorldToScreen(ref lowerRightTile._worldPosition, ref viewport, ref screenLRWorld);
 
-			Vector2 SafeAreaUL = new Vector2(Player.SafeAreaLeft, HUD.SafeArea.X);
-			Vector2 SafeAreaLR = new Vector2(Player.SafeAreaRight, HUD.SafeArea.Y);
+			Vector2 safeAreaUL = new Vector2(Player.SafeAreaLeft, HUD.SafeArea.X);
+			Vector2 safeAreaLR = new Vector2(Player.SafeAreaRight, HUD.SafeArea.Y);
 
-			bool isULInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenULWorld);
-			bool isLLInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenLLWorld);
-			bool isURInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenURWorld);
-			bool isLRInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenLRWorld);
+			bool isULInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenULWorld);
+			bool isLLInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenLLWorld);
+			bool isURInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenURWorld);
+			bool isLRInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenLRWorld);
 
 			while (!isULInArea ||
 				   !isLLInArea ||
@@ -623,25 +623,25 @@ namespace TD
 				if (!isULInArea)
 				{
 					_camera.WorldToScreen(ref upperLeftTile._worldPosition, ref viewport, ref screenULWorld);
-					isULInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenULWorld);
+					isULInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenULWorld);
 				}
 
 				if (!isLLInArea)
 				{
 					_camera.WorldToScreen(ref lowerLeftTile._worldPosition, ref viewport, ref screenLLWorld);
-					isLLInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenLLWorld);
+					isLLInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenLLWorld);
 				}
 
 				if (!isURInArea)
 				{
 					_camera.WorldToScreen(ref upperRightTile._worldPosition, ref viewport, ref screenURWorld);
-					isURInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenURWorld);
+					isURInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenURWorld);
 				}
 
 				if (!isLRInArea)
 				{
 					_camera.WorldToScreen(ref lowerRightTile._worldPosition, ref viewport, ref screenLRWorld);
-					isLRInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenLRWorld);
+					isLRInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenLRWorld);
 				}
 			}
 
