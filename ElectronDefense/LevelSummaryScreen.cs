@@ -51,7 +51,7 @@ namespace TD
         #region Constructors (1) 
 
         public LevelSummaryScreen(GameScreen parentScreen)
-            : base((Camera)TDGame.Instance.Camera)
+            : base(TDGame.Instance.Camera)
         {
             _parent = parentScreen;
             _parentScreen = parentScreen as InGameScreen;
@@ -127,7 +127,7 @@ namespace TD
             get
             {
                 double portionOfCash = (double)_parentScreen.Level.StartingCash / 4.0 / (double)Math.Max(1, _parentScreen.CreepSpawn.TotalWaveCount);
-                return (int)((portionOfCash * _parentScreen.CreepSpawn.TotalEarlyStart.TotalSeconds / (double)(30)));
+                return (int)((portionOfCash * _parentScreen.CreepSpawn.TotalEarlyStart.TotalSeconds / 30));
             }
         }
 
