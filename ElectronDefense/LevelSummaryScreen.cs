@@ -209,33 +209,33 @@ namespace TD
 
                 float yPosition = _backgroundPosition.Y + 131;
 
-                float alignmentOffset = .03f;
+                float scrollSpeed = .03f;
 
                 string timeTex = string.Format("{0}:{1}", _parentScreen.TotalTime.Minutes.ToString("00"), _parentScreen.TotalTime.Seconds.ToString("00"));
-                LevelSummaryText summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition), Justification.Center, alignmentOffset, "Total Time", timeTex, _color_Blue, _color_LightBlue, _mediumFont);
+                LevelSummaryText summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition), Justification.Center, scrollSpeed, "Total Time", timeTex, _color_Blue, _color_LightBlue, _mediumFont);
                 summaryText.StartDelay = .5f;
                 _summaryTexts.Add(summaryText);
 
                 string earlyTex = string.Format("{0}:{1}", CreepSpawn.TotalEarlyStart.Minutes.ToString("00"), CreepSpawn.TotalEarlyStart.Seconds.ToString("00"));
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, alignmentOffset, "Early Wave Time", earlyTex, _color_DimBlue, _color_DimLightBlue, _smallFont));
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, scrollSpeed, "Early Wave Time", earlyTex, _color_DimBlue, _color_DimLightBlue, _smallFont));
 
-                summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition += smallNextDiff + mediumNextDiff), Justification.Center, alignmentOffset, "Particles Destroyed", string.Format("{0} / {1}", CreepsDefeated, CreepSpawn.TotalCreepCount), _color_Blue, _color_LightBlue, _mediumFont);
+                summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition += smallNextDiff + mediumNextDiff), Justification.Center, scrollSpeed, "Particles Destroyed", string.Format("{0} / {1}", CreepsDefeated, CreepSpawn.TotalCreepCount), _color_Blue, _color_LightBlue, _mediumFont);
                 _summaryTexts.Add(summaryText);
 
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, alignmentOffset, "Flawless Victory Medal", MedalAwarded ? "Yes (+1 life)" : "No", _color_DimBlue, _color_DimLightBlue, _smallFont));
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, alignmentOffset, "Total Bonus Lives", "+" + TotalMedals, _color_DimBlue, _color_DimLightBlue, _smallFont));
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, scrollSpeed, "Flawless Victory Medal", MedalAwarded ? "Yes (+1 life)" : "No", _color_DimBlue, _color_DimLightBlue, _smallFont));
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, scrollSpeed, "Total Bonus Lives", "+" + TotalMedals, _color_DimBlue, _color_DimLightBlue, _smallFont));
 
                 //remark on the cash
-                summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition += (smallNextDiff + mediumNextDiff)), Justification.Center, alignmentOffset, "Remaining Cash", Player.Cash.ToString(), _color_Blue, _color_LightBlue, _mediumFont);
+                summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition += (smallNextDiff + mediumNextDiff)), Justification.Center, scrollSpeed, "Remaining Cash", Player.Cash.ToString(), _color_Blue, _color_LightBlue, _mediumFont);
                 _summaryTexts.Add(summaryText);
 
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, alignmentOffset, "Early Wave Bonus", string.Format("+{0}", CashBonus), _color_DimBlue, _color_DimLightBlue, _smallFont));
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, scrollSpeed, "Early Wave Bonus", string.Format("+{0}", CashBonus), _color_DimBlue, _color_DimLightBlue, _smallFont));
 
-                summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition += (smallNextDiff + mediumNextDiff)), Justification.Center, alignmentOffset, "Total Cash This Level", (Player.Cash + CashBonus).ToString(), _color_DimBlue, _color_DimLightBlue, _smallFont);
+                summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition += (smallNextDiff + mediumNextDiff)), Justification.Center, scrollSpeed, "Total Cash This Level", (Player.Cash + CashBonus).ToString(), _color_DimBlue, _color_DimLightBlue, _smallFont);
                 _summaryTexts.Add(summaryText);
 
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, alignmentOffset, "Previous Total", PreviousCash.ToString(), _color_DimBlue, _color_DimLightBlue, _smallFont));
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, alignmentOffset, "Banked Cash", Math.Max(Player.Cash + CashBonus, PreviousCash).ToString(), _color_Blue, _color_LightBlue, _mediumFont));
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, scrollSpeed, "Previous Total", PreviousCash.ToString(), _color_DimBlue, _color_DimLightBlue, _smallFont));
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, scrollSpeed, "Banked Cash", Math.Max(Player.Cash + CashBonus, PreviousCash).ToString(), _color_Blue, _color_LightBlue, _mediumFont));
 
                 LevelInfo levelInfo;
                 Levels.GetLevelInfo(TDGame.Instance.GameType, Level.LevelNumber - 1, out levelInfo);
@@ -254,19 +254,19 @@ namespace TD
                     palmPalmSays = "Okay";
                 }
 
-                summaryText = new LevelSummaryText(new Vector2(_centerX-10, yPosition+smallNextDiff), Justification.Center, alignmentOffset, "Chance of Success", palmPalmSays, _color_Blue, _color_LightBlue, _smallFont);
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += (smallNextDiff + mediumNextDiff)), Justification.Right, alignmentOffset, "Target Bank", levelInfo.TargetBank.ToString(), _color_DimBlue, _color_DimLightBlue, _smallFont));
+                summaryText = new LevelSummaryText(new Vector2(_centerX-10, yPosition+smallNextDiff), Justification.Center, scrollSpeed, "Chance of Success", palmPalmSays, _color_Blue, _color_LightBlue, _smallFont);
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += (smallNextDiff + mediumNextDiff)), Justification.Right, scrollSpeed, "Target Bank", levelInfo.TargetBank.ToString(), _color_DimBlue, _color_DimLightBlue, _smallFont));
 
-                LevelSummaryText chanceSuccess = new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, alignmentOffset, "Chance of Success", string.Empty, _color_Blue, _color_LightBlue, _smallFont);
+                LevelSummaryText chanceSuccess = new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, scrollSpeed, "Chance of Success", string.Empty, _color_Blue, _color_LightBlue, _smallFont);
                 chanceSuccess.FinishDelay = 0;
 
                 _summaryTexts.Add(chanceSuccess);
-                LevelSummaryText chanceSuccessNext = new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, alignmentOffset, "on Next Mission", string.Empty, _color_Blue, _color_LightBlue, _smallFont);
+                LevelSummaryText chanceSuccessNext = new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, scrollSpeed, "on Next Mission", string.Empty, _color_Blue, _color_LightBlue, _smallFont);
                 chanceSuccessNext.StartDelay = 0;
                 chanceSuccessNext.FinishDelay = 0;
 
                 _summaryTexts.Add(chanceSuccessNext);
-                LevelSummaryText chanceSuccessIs = new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition -= smallNextDiff), Justification.Right, alignmentOffset, string.Empty, palmPalmSays, _color_Blue, _color_LightBlue, _mediumFont);
+                LevelSummaryText chanceSuccessIs = new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition -= smallNextDiff), Justification.Right, scrollSpeed, string.Empty, palmPalmSays, _color_Blue, _color_LightBlue, _mediumFont);
                 chanceSuccessIs.StartDelay = 0;
                 _summaryTexts.Add(chanceSuccessIs);
             }
@@ -282,20 +282,20 @@ namespace TD
                 float yPosition = _backgroundPosition.Y + 140; 
 
 
-                float alignmentOffset = .03f;
+                float scrollSpeed = .03f;
 
                 string timeTex = string.Format("{0}:{1}", _parentScreen.TotalTime.Minutes.ToString("00"), _parentScreen.TotalTime.Seconds.ToString("00"));
-                LevelSummaryText summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition), Justification.Center, alignmentOffset, "Total Time", timeTex, _color_Blue, _color_LightBlue, _mediumFont);
+                LevelSummaryText summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition), Justification.Center, scrollSpeed, "Total Time", timeTex, _color_Blue, _color_LightBlue, _mediumFont);
                 summaryText.StartDelay = .5f;
                 _summaryTexts.Add(summaryText);
 
                 string earlyTex = string.Format("{0}:{1}", CreepSpawn.TotalEarlyStart.Minutes.ToString("00"), CreepSpawn.TotalEarlyStart.Seconds.ToString("00"));
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, alignmentOffset, "Early Wave Time", earlyTex, _color_DimBlue, _color_DimLightBlue, _smallFont));
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, scrollSpeed, "Early Wave Time", earlyTex, _color_DimBlue, _color_DimLightBlue, _smallFont));
 
-                summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition += (smallNextDiff + mediumNextDiff)), Justification.Center, alignmentOffset, "Particles Destroyed", string.Format("{0} / {1}", CreepsDefeated, CreepSpawn.TotalCreepCount), _color_Blue, _color_LightBlue, _mediumFont);
+                summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition += (smallNextDiff + mediumNextDiff)), Justification.Center, scrollSpeed, "Particles Destroyed", string.Format("{0} / {1}", CreepsDefeated, CreepSpawn.TotalCreepCount), _color_Blue, _color_LightBlue, _mediumFont);
                 _summaryTexts.Add(summaryText);
 
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, alignmentOffset, "Flawless Victory Medal", MedalAwarded ? "Yes" : "No", _color_DimBlue, _color_DimLightBlue, _smallFont));
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, scrollSpeed, "Flawless Victory Medal", MedalAwarded ? "Yes" : "No", _color_DimBlue, _color_DimLightBlue, _smallFont));
             }
 
             _summaryTexts[0].BeginScrolling();
