@@ -239,22 +239,22 @@ namespace TD
 
                 LevelInfo levelInfo;
                 Levels.GetLevelInfo(TDGame.Instance.GameType, Level.LevelNumber - 1, out levelInfo);
-                string palmPalmSays = string.Empty;
+                string successRating = string.Empty;
                 int bankedCash = Math.Max(Player.Cash + CashBonus, PreviousCash);
                 if (bankedCash < levelInfo.TargetBank * 0.85)
                 {
-                    palmPalmSays = "Poor";
+                    successRating = "Poor";
                 }
                 else if (bankedCash > levelInfo.TargetBank * 1.05)
                 {
-                    palmPalmSays = "Good";
+                    successRating = "Good";
                 }
                 else
                 {
-                    palmPalmSays = "Okay";
+                    successRating = "Okay";
                 }
 
-                summaryText = new LevelSummaryText(new Vector2(_centerX-10, yPosition+smallNextDiff), Justification.Center, scrollSpeed, "Chance of Success", palmPalmSays, _color_Blue, _color_LightBlue, _smallFont);
+                summaryText = new LevelSummaryText(new Vector2(_centerX-10, yPosition+smallNextDiff), Justification.Center, scrollSpeed, "Chance of Success", successRating, _color_Blue, _color_LightBlue, _smallFont);
                 _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += (smallNextDiff + mediumNextDiff)), Justification.Right, scrollSpeed, "Target Bank", levelInfo.TargetBank.ToString(), _color_DimBlue, _color_DimLightBlue, _smallFont));
 
                 LevelSummaryText chanceSuccess = new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += smallNextDiff), Justification.Right, scrollSpeed, "Chance of Success", string.Empty, _color_Blue, _color_LightBlue, _smallFont);
@@ -266,7 +266,7 @@ namespace TD
                 chanceSuccessNext.FinishDelay = 0;
 
                 _summaryTexts.Add(chanceSuccessNext);
-                LevelSummaryText chanceSuccessIs = new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition -= smallNextDiff), Justification.Right, scrollSpeed, string.Empty, palmPalmSays, _color_Blue, _color_LightBlue, _mediumFont);
+                LevelSummaryText chanceSuccessIs = new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition -= smallNextDiff), Justification.Right, scrollSpeed, string.Empty, successRating, _color_Blue, _color_LightBlue, _mediumFont);
                 chanceSuccessIs.StartDelay = 0;
                 _summaryTexts.Add(chanceSuccessIs);
             }
