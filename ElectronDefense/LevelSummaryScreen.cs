@@ -211,13 +211,13 @@ namespace TD
 
                 float scrollSpeed = .03f;
 
-                string timeTex = string.Format("{0}:{1}", _parentScreen.TotalTime.Minutes.ToString("00"), _parentScreen.TotalTime.Seconds.ToString("00"));
-                LevelSummaryText summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition), Justification.Center, scrollSpeed, "Total Time", timeTex, _color_Blue, _color_LightBlue, _mediumFont);
+                string timeText = string.Format("{0}:{1}", _parentScreen.TotalTime.Minutes.ToString("00"), _parentScreen.TotalTime.Seconds.ToString("00"));
+                LevelSummaryText summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition), Justification.Center, scrollSpeed, "Total Time", timeText, _color_Blue, _color_LightBlue, _mediumFont);
                 summaryText.StartDelay = .5f;
                 _summaryTexts.Add(summaryText);
 
-                string earlyTex = string.Format("{0}:{1}", CreepSpawn.TotalEarlyStart.Minutes.ToString("00"), CreepSpawn.TotalEarlyStart.Seconds.ToString("00"));
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, scrollSpeed, "Early Wave Time", earlyTex, _color_DimBlue, _color_DimLightBlue, _smallFont));
+                string earlyText = string.Format("{0}:{1}", CreepSpawn.TotalEarlyStart.Minutes.ToString("00"), CreepSpawn.TotalEarlyStart.Seconds.ToString("00"));
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, scrollSpeed, "Early Wave Time", earlyText, _color_DimBlue, _color_DimLightBlue, _smallFont));
 
                 summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition += smallNextDiff + mediumNextDiff), Justification.Center, scrollSpeed, "Particles Destroyed", string.Format("{0} / {1}", CreepsDefeated, CreepSpawn.TotalCreepCount), _color_Blue, _color_LightBlue, _mediumFont);
                 _summaryTexts.Add(summaryText);
@@ -284,13 +284,13 @@ namespace TD
 
                 float scrollSpeed = .03f;
 
-                string timeTex = string.Format("{0}:{1}", _parentScreen.TotalTime.Minutes.ToString("00"), _parentScreen.TotalTime.Seconds.ToString("00"));
-                LevelSummaryText summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition), Justification.Center, scrollSpeed, "Total Time", timeTex, _color_Blue, _color_LightBlue, _mediumFont);
+                string timeText = string.Format("{0}:{1}", _parentScreen.TotalTime.Minutes.ToString("00"), _parentScreen.TotalTime.Seconds.ToString("00"));
+                LevelSummaryText summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition), Justification.Center, scrollSpeed, "Total Time", timeText, _color_Blue, _color_LightBlue, _mediumFont);
                 summaryText.StartDelay = .5f;
                 _summaryTexts.Add(summaryText);
 
-                string earlyTex = string.Format("{0}:{1}", CreepSpawn.TotalEarlyStart.Minutes.ToString("00"), CreepSpawn.TotalEarlyStart.Seconds.ToString("00"));
-                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, scrollSpeed, "Early Wave Time", earlyTex, _color_DimBlue, _color_DimLightBlue, _smallFont));
+                string earlyText = string.Format("{0}:{1}", CreepSpawn.TotalEarlyStart.Minutes.ToString("00"), CreepSpawn.TotalEarlyStart.Seconds.ToString("00"));
+                _summaryTexts.Add(new LevelSummaryText(new Vector2(summaryText.RightTextAlign, yPosition += bigNextDiff), Justification.Right, scrollSpeed, "Early Wave Time", earlyText, _color_DimBlue, _color_DimLightBlue, _smallFont));
 
                 summaryText = new LevelSummaryText(new Vector2(_centerX, yPosition += (smallNextDiff + mediumNextDiff)), Justification.Center, scrollSpeed, "Particles Destroyed", string.Format("{0} / {1}", CreepsDefeated, CreepSpawn.TotalCreepCount), _color_Blue, _color_LightBlue, _mediumFont);
                 _summaryTexts.Add(summaryText);
