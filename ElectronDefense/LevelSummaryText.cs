@@ -131,7 +131,7 @@ namespace TD
 
             int startingIndex = _scrollIndex;
 
-            _elapsedSeconds += (float)gameTime.ElapsedGameTime.TotalSeconds; ;
+            _elapsedSeconds += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             if (_scrollState == ScrollState.TextIsScrolling)
             {
