@@ -1,7 +1,6 @@
 #region
 
 using System;
-using E = System.TimeSpan;
 using S = Microsoft.Xna.Framework.Vector2;
 using M = Microsoft.Xna.Framework.GamerServices.Guide;
 
@@ -69,8 +68,8 @@ namespace TD
         public PauseScreen(GameScreen parentScreen, Cursor cursor) : base(TDGame.Instance.Camera)
         {
             IsPopup = true;
-            TransitionOnTime = E.FromSeconds(0.2);
-            TransitionOffTime = E.FromSeconds(0.2);
+            TransitionOnTime = TimeSpan.FromSeconds(0.2);
+            TransitionOffTime = TimeSpan.FromSeconds(0.2);
             _parent = parentScreen;
             _cursor = cursor;
         }
