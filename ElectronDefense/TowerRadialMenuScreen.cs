@@ -238,7 +238,7 @@ namespace TD
 
         public void ChangeSelectedPosition(float x, float y)
         {
-            TowerType originalPosition = _selectedType;
+            TowerType originalType = _selectedType;
 
             switch (SelectedPosition)
             {
@@ -354,7 +354,7 @@ namespace TD
                     break;
             }
 
-            if (originalPosition != _selectedType)
+            if (originalType != _selectedType)
             {
                 _canMove = false;
             }
