@@ -182,9 +182,9 @@ namespace TD
             GraphicsManager.Instance.SpriteBatch.Draw(_highlights[(int)_selectedType], _position, Color.White);
             for (int i = 0; i < 7; i++)
             {
-                Color c = (_lockedTowers[i]) ? _lockedColor : Color.White;
+                Color iconColor = (_lockedTowers[i]) ? _lockedColor : Color.White;
 
-                GraphicsManager.Instance.SpriteBatch.Draw(_towerIcons[i], _position, c);
+                GraphicsManager.Instance.SpriteBatch.Draw(_towerIcons[i], _position, iconColor);
             }
 
             GraphicsManager.Instance.SpriteBatch.End();
