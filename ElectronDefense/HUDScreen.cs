@@ -1024,8 +1024,8 @@ namespace TD
                 if (SelectedTower != null || BuildTower != null)
                 {
                     // Get current and next towers
-                    IUpgrade current = SelectedTower != null ? SelectedTower.GetCurrentUpgrade() : BuildTower as IUpgrade;
-                    IUpgrade next = SelectedTower != null ? SelectedTower.GetNextUpgrade() : BuildTower as IUpgrade;
+                    IUpgrade current = SelectedTower != null ? SelectedTower.GetCurrentUpgrade() : BuildTower;
+                    IUpgrade next = SelectedTower != null ? SelectedTower.GetNextUpgrade() : BuildTower;
 
                     // Update info
                     if (current != null)
@@ -1272,15 +1272,15 @@ namespace TD
 
 
 
-        private void UpdateBoostedInfo(int yDelta)
+        private void UpdateBoostedInfo(int towerInfoIndex)
         {
             _special = _specialLabelBoost;
-            int dps = SelectedTower.Boost * 10;
-            if (_specialLabelBoost.Number != dps)
+            int boostPercent = SelectedTower.Boost * 10;
+            if (_specialLabelBoost.Number != boostPercent)
             {
-                _specialLabelBoost.Number = dps;
+                _specialLabelBoost.Number = boostPercent;
                 _special.ValueOffset = _towerTextLabelOffset;
-                _special.Position = _towerInfoTextPositions[yDelta];
+                _special.Position = _towerInfoTextPositions[towerInfoIndex];
             }
         }
 
@@ -1424,8 +1424,8 @@ namespace TD
 
                 if (SelectedTower == null)
                 {
-                    GridTile gt = _level.Cursor.GridPosition as GridTile;
-                    if (gt != null && gt.Tower is TowerBase && next.TowerType != TowerType.Wall)
+                    GridTile gridTile = _level.Cursor.GridPosition as GridTile;
+                    if (gridTile != null && gridTile.Tower is TowerBase && next.TowerType != TowerType.Wall)
                     {
                         cost -= (_level.Cursor.GridPosition as GridTile).Tower.TotalCost;
                     }
@@ -1479,15 +1479,15 @@ namespace TD
                 {
                     _upgradeTextScaler = 208 / upgradeSellSum;
                 }
-                Vector2 positionSellText = new Vector2(
+                Vector2 positionUpgradeText = new Vector2(
                     _lowerBackgroundPosition.X + 727 - upgradeSellOffset, _upgradeLabelUpgradePosition.Y);
                 _upgrade.Scale = new Vector2(_upgradeTextScaler, 1);
-                _upgrade.Position = positionSellText;
+                _upgrade.Position = positionUpgradeText;
 
-                Vector2 positionUpgradeNumberText = new Vector2(
+                Vector2 positionSellText = new Vector2(
                     _upgrade.EndPosition.X + 10, _upgradeLabelUpgradePosition.Y);
                 _sellLabel.Scale = new Vector2(_upgradeTextScaler, 1);
-                _sellLabel.Position = positionUpgradeNumberText;
+                _sellLabel.Position = positionSellText;
             }
             // Just text cost, better be small enough to fit without scaling
             else
@@ -1553,7 +1553,7 @@ namespace TD
                     {
                         _ignoreInput = true;
                         CurrentPopup.IsVisible = false;
-                        ScreenManager.AddScreen((GameScreen)_messageBoxHideTips);
+                        ScreenManager.AddScreen(_messageBoxHideTips);
                     }
             }
             // Show current / next creeps

@@ -576,7 +576,7 @@ namespace TD
 				_camera.WorldToScreen(ref lowerLeftWorld, ref viewport, ref screenLLWorld);
 				_camera.WorldToScreen(ref lowerRightWorld, ref viewport, ref screenLRWorld);
 			}
-			(_tdGame.Camera as ArcBallCamera).Distance += 1;
+			_tdGame.Camera.Distance += 1;
 		}
 
 		public void AdjustCameraDistance()
@@ -604,13 +604,13 @@ namespace TD
 
 			_camera.WorldToScreen(ref lowerRightTile._worldPosition, ref viewport, ref screenLRWorld);
 
-			Vector2 SafeAreaUL = new Vector2(Player.SafeAreaLeft, HUD.SafeArea.X);
-			Vector2 SafeAreaLR = new Vector2(Player.SafeAreaRight, HUD.SafeArea.Y);
+			Vector2 safeAreaUL = new Vector2(Player.SafeAreaLeft, HUD.SafeArea.X);
+			Vector2 safeAreaLR = new Vector2(Player.SafeAreaRight, HUD.SafeArea.Y);
 
-			bool isULInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenULWorld);
-			bool isLLInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenLLWorld);
-			bool isURInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenURWorld);
-			bool isLRInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenLRWorld);
+			bool isULInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenULWorld);
+			bool isLLInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenLLWorld);
+			bool isURInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenURWorld);
+			bool isLRInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenLRWorld);
 
 			while (!isULInArea ||
 				   !isLLInArea ||
@@ -623,25 +623,25 @@ namespace TD
 				if (!isULInArea)
 				{
 					_camera.WorldToScreen(ref upperLeftTile._worldPosition, ref viewport, ref screenULWorld);
-					isULInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenULWorld);
+					isULInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenULWorld);
 				}
 
 				if (!isLLInArea)
 				{
 					_camera.WorldToScreen(ref lowerLeftTile._worldPosition, ref viewport, ref screenLLWorld);
-					isLLInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenLLWorld);
+					isLLInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenLLWorld);
 				}
 
 				if (!isURInArea)
 				{
 					_camera.WorldToScreen(ref upperRightTile._worldPosition, ref viewport, ref screenURWorld);
-					isURInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenURWorld);
+					isURInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenURWorld);
 				}
 
 				if (!isLRInArea)
 				{
 					_camera.WorldToScreen(ref lowerRightTile._worldPosition, ref viewport, ref screenLRWorld);
-					isLRInArea = IsInSafeArea(ref SafeAreaUL, ref SafeAreaLR, ref screenLRWorld);
+					isLRInArea = IsInSafeArea(ref safeAreaUL, ref safeAreaLR, ref screenLRWorld);
 				}
 			}
 
@@ -1021,7 +1021,7 @@ namespace TD
 			int refund = 0;
 			if (currentGridTile.Tower is TowerBase)
 			{
-				refund = (currentGridTile.Tower as Tower).TotalCost;
+				refund = currentGridTile.Tower.TotalCost;
 			}
 
 			if (_player.Cash < (int)_level.AvailableTowers[_buildTowerIndex].Cost - refund)
@@ -1159,8 +1159,7 @@ namespace TD
 			_level.Render();
 			RenderBuild();
 
-			RenderState r = manager.GraphicsDevice.RenderState;
-			NortaZo.Graphics.ParticleSystem.SetParticleRenderStates(r);
+			NortaZo.Graphics.ParticleSystem.SetParticleRenderStates(manager.GraphicsDevice.RenderState);
 			foreach (NortaZo.Graphics.ParticleSystem sys in _particleSystems)
 			{
 				sys.Render();

@@ -182,9 +182,9 @@ namespace TD
             GraphicsManager.Instance.SpriteBatch.Draw(_highlights[(int)_selectedType], _position, Color.White);
             for (int i = 0; i < 7; i++)
             {
-                Color c = (_lockedTowers[i]) ? _lockedColor : Color.White;
+                Color iconColor = (_lockedTowers[i]) ? _lockedColor : Color.White;
 
-                GraphicsManager.Instance.SpriteBatch.Draw(_towerIcons[i], _position, c);
+                GraphicsManager.Instance.SpriteBatch.Draw(_towerIcons[i], _position, iconColor);
             }
 
             GraphicsManager.Instance.SpriteBatch.End();
@@ -238,7 +238,7 @@ namespace TD
 
         public void ChangeSelectedPosition(float x, float y)
         {
-            TowerType originalPosition = _selectedType;
+            TowerType originalType = _selectedType;
 
             switch (SelectedPosition)
             {
@@ -354,7 +354,7 @@ namespace TD
                     break;
             }
 
-            if (originalPosition != _selectedType)
+            if (originalType != _selectedType)
             {
                 _canMove = false;
             }
